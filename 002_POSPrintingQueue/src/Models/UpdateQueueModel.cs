@@ -1,0 +1,9 @@
+namespace POSPrintingQueue.Models
+{
+    public class UpdateQueueModel
+    {
+        public int QueueID { get; set; }
+        public bool Printed { get; set; }
+        public string FailureReason { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+using BelraBex.Structs;
+using System.Collections.Generic;
+
+namespace StandalonePOS.Slips.Interfaces
+{
+    public interface IOrder
+    {
+        int PosTabID { get; set; }
+
+        int UserID { get; set; }
+
+        int POSTerminalID { get; set; }
+
+        List<int> TransactionIDs { get; set; }
+
+        List<POSProductsPerPrinter> ProductsPerPrinterList { get; set; }
+
+        List<PosTransactionListViewDetails> OrderItems { get; set; }
+
+        bool IsVoid { get; set; }
+
+        bool PrintRaw { get; set; }
+    }
+}
