@@ -1,0 +1,21 @@
+using System;
+using System.IO;
+
+namespace SdlBase
+{
+    /// <summary>
+    /// The desktop client's link to its server, and its log.
+    /// </summary>
+    public static class SdlDB
+    {
+        public enum LogType { Error, WinApp }
+
+        /// <summary>The log file; beside the program unless set.</summary>
+        public static string LogFile { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SdlBase.log");
+
+        public static void WriteLog(Exception pException, LogType pLogType)
+        {
+            File.AppendAllText(LogFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {pLogType}: {pException.Message}{Environment.NewLine}");
+        }
+    }
+}
