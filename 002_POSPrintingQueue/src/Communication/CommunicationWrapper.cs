@@ -190,7 +190,7 @@ namespace POSPrintingQueue.Communication
 
         private Parameter CreateParameter<T>(T paramObject)
         {
-            var p = new Parameter()
+            var p = new Parameter("application/json", JsonConvert.SerializeObject(paramObject), ParameterType.RequestBody)
             {
                 Name = "application/json",
                 Type = ParameterType.RequestBody,
