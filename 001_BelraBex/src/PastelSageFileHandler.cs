@@ -20,21 +20,21 @@ namespace BelraBex
         #region Public Functions
         public string GetExportPath()
         {
-            string lExportPath = AppDomain.CurrentDomain.BaseDirectory + @"\" + "Accounting" + @"\";
+            string lExportPath = AppDomain.CurrentDomain.BaseDirectory + Path.DirectorySeparatorChar + "Accounting" + Path.DirectorySeparatorChar;
 
-            if (!GarletorCache.ActiveVenue.ExportPath.Trim().EndsWith(@"\"))
+            if (GarletorCache.ActiveVenue.ExportPath.Trim() != "" && !GarletorCache.ActiveVenue.ExportPath.Trim().EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                GarletorCache.ActiveVenue.UpdateExportPath(GarletorCache.ActiveVenue.ExportPath.Trim() + "\\");
+                GarletorCache.ActiveVenue.UpdateExportPath(GarletorCache.ActiveVenue.ExportPath.Trim() + Path.DirectorySeparatorChar);
             }
 
-            if (GarletorCache.ActiveVenue.ExportPath.Trim() == "" || GarletorCache.ActiveVenue.ExportPath.Trim() == (AppDomain.CurrentDomain.BaseDirectory + @"\"))
+            if (GarletorCache.ActiveVenue.ExportPath.Trim() == "" || GarletorCache.ActiveVenue.ExportPath.Trim() == (AppDomain.CurrentDomain.BaseDirectory + Path.DirectorySeparatorChar))
             {
                 GarletorCache.ActiveVenue.UpdateExportPath(lExportPath);
             }
 
             lExportPath = Path.Combine(GarletorCache.ActiveVenue.ExportPath, mAppendedFolderName);
 
-            lExportPath += @"\";
+            lExportPath += Path.DirectorySeparatorChar;
 
             if (!Directory.Exists(lExportPath))
                 Directory.CreateDirectory(lExportPath);
