@@ -7,3 +7,6 @@ CREATE TABLE Venue (VenueID INTEGER PRIMARY KEY, Name TEXT, ExportPath TEXT, Int
     InvoiceExclLevyFromPackage BIT, ShowSubTotals BIT, ShowSummary BIT, ConfPackagesSummariseBy INTEGER);
 
 CREATE TABLE Interfaces (ESDStartDate DATETIME, ESDCurrency TEXT, ESDPosSerialNumber TEXT, ESDHostName TEXT, ESDPort INTEGER);
+
+-- Online ordering
+CREATE TABLE OnlineOrderingSupportedAreas (Countries TEXT, Provinces TEXT, Cities TEXT, Suburbs TEXT);
