@@ -7,3 +7,20 @@ CREATE TABLE Venue (VenueID INTEGER PRIMARY KEY, Name TEXT, ExportPath TEXT, Int
     InvoiceExclLevyFromPackage BIT, ShowSubTotals BIT, ShowSummary BIT, ConfPackagesSummariseBy INTEGER);
 
 CREATE TABLE Interfaces (ESDStartDate DATETIME, ESDCurrency TEXT, ESDPosSerialNumber TEXT, ESDHostName TEXT, ESDPort INTEGER);
+
+-- POS slip queue
+CREATE TABLE SlipQueue (QueueID INTEGER PRIMARY KEY, PosTabID INTEGER, UserID INTEGER, POSTerminalID INTEGER, SlipType INTEGER, DateQueued DATETIME,
+    TransactionIDs TEXT, CashupID INTEGER, ReservationID INTEGER, AccountName TEXT, RoomName TEXT, PrintRaw BIT, UserFirstName TEXT, UserLastName TEXT,
+    SupervisorID INTEGER, ShowDeletedTables BIT, InvoiceID INTEGER, FailureReason TEXT, ProductsPerPrinterList TEXT, OrderItems TEXT, IsVoid BIT, IsCashDrawer BIT);
+
+CREATE TABLE POSTerminals (POSTerminalID INTEGER PRIMARY KEY, Printer TEXT);
+
+CREATE TABLE Users (UserID INTEGER PRIMARY KEY, FirstName TEXT, LastName TEXT);
+
+CREATE TABLE PosTabs (PosTabID INTEGER PRIMARY KEY, TabName TEXT);
+
+CREATE TABLE TabTransactions (TransactionID INTEGER PRIMARY KEY, PosTabID INTEGER, Description TEXT, Quantity REAL, Amount REAL);
+
+CREATE TABLE Cashups (CashupID INTEGER PRIMARY KEY, Cash REAL, Card REAL, Account REAL, Payouts REAL);
+
+CREATE TABLE Payouts (TransactionID INTEGER PRIMARY KEY, UserID INTEGER, DateCreated DATETIME, Amount REAL, PayoutReason TEXT);
