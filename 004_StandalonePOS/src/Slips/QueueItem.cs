@@ -64,7 +64,7 @@ namespace StandalonePOS.Slips
 
                 if (QueueID <= 0)
                 {
-                    QueueID = SdlSequence.GetNextValue("SlipQueue");
+                    QueueID = GarletorSequence.GetNextValue("SlipQueue");
                     sql = @" INSERT INTO SlipQueue ( QueueID,PosTabID,UserID,POSTerminalID,SlipType,DateQueued,TransactionIDs,CashupID,ReservationID,AccountName,RoomName,PrintRaw,UserFirstName,UserLastName,SupervisorID,ShowDeletedTables,InvoiceID,FailureReason,ProductsPerPrinterList,OrderItems,IsVoid,IsCashDrawer ) VALUES (  @QueueID,@PosTabID,@UserID,@POSTerminalID,@SlipType,@DateQueued,@TransactionIDs,@CashupID,@ReservationID,@AccountName,@RoomName,@PrintRaw,@UserFirstName,@UserLastName,@SupervisorID,@ShowDeletedTables,@InvoiceID,@FailureReason,@ProductsPerPrinterList,@OrderItems,@IsVoid,@IsCashDrawer )";
                 }
                 else
@@ -123,7 +123,7 @@ namespace StandalonePOS.Slips
 
                     using (System.Data.Common.DbDataReader reader = ldbConnection.ExecuteReader())
                     {
-                        if (reader.Read())
+                        if (llRetval = reader.Read())
                         {
                             QueueID = ldbConnection.SQLGetId(reader, 0);
                             PosTabID = ldbConnection.SQLGetId(reader, 1);
