@@ -18,3 +18,42 @@ CREATE TABLE ProductTypes (ProductTypeID INTEGER PRIMARY KEY, Name TEXT, Product
 CREATE TABLE Accounts (AccountID INTEGER PRIMARY KEY, Name TEXT, DefaultContactID INTEGER, VATRegNumber TEXT);
 
 CREATE TABLE Contacts (ContactID INTEGER PRIMARY KEY, TelNumberWork TEXT, TelNumberCell TEXT);
+
+CREATE TABLE ProductVolumes (VolumeID INTEGER PRIMARY KEY, Name TEXT);
+
+CREATE TABLE ProductWeights (WeightID INTEGER PRIMARY KEY, Name TEXT);
+
+CREATE TABLE Users (UserID INTEGER PRIMARY KEY, FirstName TEXT, LastName TEXT);
+
+CREATE TABLE StorageAreas (StorageAreaID INTEGER PRIMARY KEY, Name TEXT);
+
+CREATE TABLE ActivityLog (ActivityDate DATETIME, Text TEXT, Category INTEGER, ID INTEGER, UserID INTEGER);
+
+CREATE TABLE StockOnHand (ProductID INTEGER, StorageAreaID INTEGER, UnitsOnHand REAL);
+
+-- the column order is that of PurchaseOrderHandler's INSERT without a column list
+CREATE TABLE GarletorPurchaseOrderHeader (OrderNumber TEXT, InternalOrderNumber TEXT, CaptureDateTime DATETIME, DeliveryDateTime DATETIME,
+    TaxPercent REAL, DiscountAmount REAL, DiscountInclTax BIT, DeliveryCost REAL, DeliveryCostInclTax BIT, VenueAccountName TEXT,
+    SupplierID INTEGER, SupplierContactID INTEGER, SupplierContacTelNo TEXT, SupplierContacCellNo TEXT, UserID INTEGER,
+    CompletedIndicator INTEGER, TotalAmount REAL, TotalTax REAL, StorageAreaID INTEGER, PurchaseOrderHeaderID INTEGER, TotalOrderAmount REAL);
+
+CREATE TABLE GarletorPurchaseOrderDetail (GoodsID INTEGER, OrderNumber TEXT, ProductID INTEGER, MeasurementID INTEGER, UnitsOrdered REAL,
+    UnitsReceived REAL, PriceIncl REAL, DateTimeRecieved DATETIME, EmployeeID INTEGER, IsCancelled BIT, DateTimeCancelled DATETIME,
+    CancelledEmployeeID INTEGER, Remarks TEXT, ExcludeVat BIT);
+
+CREATE TABLE SdlGoodsReceivedHeader (GoodsReceivedHeaderID INTEGER, OrderNumber TEXT, InvoiceNumber TEXT, SupplierID INTEGER,
+    VenueAccountNumber TEXT, DateTimeReceived DATETIME, ReceivingUserID INTEGER, StorageAreaID INTEGER, InvoiceTaxPerc REAL,
+    DiscountAmount REAL, DiscountIncTax BIT, DeliveryCost REAL, InvoiceInclTax BIT, DeliveryCostInclTax BIT, DeliveryCostTaxAmount REAL,
+    CurrencyNumber INTEGER, ForeignRate REAL, SupplierContactID INTEGER, SupplierContactTelNo TEXT, SupplierContactCellNo TEXT,
+    InvoiceAmount REAL, InvTaxTotal REAL, ESDDatePosted DATETIME);
+
+CREATE TABLE SdlGoodsReceivedDetail (GoodsID INTEGER, OrderNumber TEXT, ProductID INTEGER, NumUnitsReceived REAL, UnitPrice REAL,
+    TaxPerc REAL, TotUnitsReceived REAL, MeasurementID INTEGER, GoodsOnHand REAL, Discount REAL, CategoryID INTEGER,
+    SubCategoryID INTEGER, NumUnitsReturned REAL);
+
+CREATE TABLE SdlGoodsReturnedDetail (ReturnID INTEGER, GoodsID INTEGER, OrderNumber TEXT, ProductID INTEGER, NumUnitsReturned REAL,
+    UnitPrice REAL, TaxPerc REAL, TotUnitsReturned REAL, MeasurementID INTEGER, GoodsOnHand REAL, DateReturned DATETIME, StorageAreaID INTEGER);
+
+-- stock lots in storage areas; BalanceAvail is what is left of a lot (negative: taken off)
+CREATE TABLE SdlGoodsOnHand (GoodsID INTEGER, OrderNumber TEXT, ProductID INTEGER, StorageAreaID INTEGER, NumUnitsReceived REAL,
+    UnitPrice REAL, TaxPerc REAL, DateTimeReceived DATETIME, ReceivingUserID INTEGER, BalanceAvail REAL);

@@ -1,4 +1,3 @@
-using Base;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
@@ -81,11 +80,11 @@ namespace BelraBex
                                 ListDetails.OrderNumber = orderNumber;
                                 ListDetails.DateReceived = DB.SQLGetDateTime(SQLdta, 1);
                                 ListDetails.AccountID = DB.SQLGetId(SQLdta, 2);
-                                ListDetails.AccountName = SdlCache.GetAccountName(ListDetails.AccountID);
+                                ListDetails.AccountName = GarletorCache.GetAccountName(ListDetails.AccountID);
                                 ListDetails.InvoiceNumber = DB.SQLGetString(SQLdta, 3) == "?" ? "" : DB.SQLGetString(SQLdta, 3);
                                 ListDetails.InvoiceAmount = DB.SQLGetDecimal(SQLdta, 4);
                                 ListDetails.UserID = Convert.ToInt32(DB.SQLGetId(SQLdta, 5));
-                                ListDetails.UserName = SdlCache.GetUserFirstLastName(ListDetails.UserID);
+                                ListDetails.UserName = GarletorCache.GetUserFirstLastName(ListDetails.UserID);
                                 ListDetails.IsReturned = ((DB.SQLGetString(SQLdta, 6).Length > 0) ? true : false);
 
                                 if (!pShowReturns || (pShowReturns && ListDetails.IsReturned))
@@ -394,11 +393,11 @@ namespace BelraBex
                }
                 else
                 {
-                    SdlContact stats = new SdlContact(mSupplier.defaultContactID);
+                    GarletorContact stats = new GarletorContact(mSupplier.defaultContactID);
                     sql = "INSERT INTO SdlGoodsReceivedHeader (GoodsReceivedHeaderID,OrderNumber,InvoiceNumber,SupplierID,VenueAccountNumber,DateTimeReceived,ReceivingUserID" +
                              ",StorageAreaID,InvoiceTaxPerc,DiscountAmount,DiscountIncTax,DeliveryCost,InvoiceInclTax,DeliveryCostInclTax,DeliveryCostTaxAmount,CurrencyNumber,ForeignRate," +
                              "SupplierContactID,SupplierContactTelNo,SupplierContactCellNo) " +
-                             "VALUES (" + SdlSequence.GetNextValue("SdlGoodsReceivedHeader").ToString()
+                             "VALUES (" + GarletorSequence.GetNextValue("SdlGoodsReceivedHeader").ToString()
                             + "," + Utils.SQLString(mOrderNumber, false)
                             + "," + Utils.SQLString(mInvoiceNumber, true)
                             + "," + Utils.SQLSetIdStr(mSupplier.accountID)
@@ -680,7 +679,7 @@ namespace BelraBex
                                 sHeader.CurrencyNumber = DB.SQLGetId(SQLdta, 13);
 
                                 //contact stuff
-                                SdlContact GRVContact = new SdlContact(DB.SQLGetId(SQLdta, 15));
+                                GarletorContact GRVContact = new GarletorContact(DB.SQLGetId(SQLdta, 15));
                                 sHeader.SupplierContactID = GRVContact.ContactID;
                                 sHeader.ContactTel = DB.SQLGetString(SQLdta, 16) == "" ? GRVContact.TelNumberWork : DB.SQLGetString(SQLdta, 16);
                                 sHeader.ContactCell = DB.SQLGetString(SQLdta, 17) == "" ? GRVContact.TelNumberCell : DB.SQLGetString(SQLdta, 17);
@@ -871,9 +870,9 @@ namespace BelraBex
 
                         foreach (Structs.DetailsStruct dets in pDetails)
                         {
-                            transactionID = SdlSequence.GetNextValue("SdlGoodsReceivedDetail");
-                            int catID = SdlCache.GetProductTypeID(dets.ProductID);
-                            int subCatID = SdlCache.getSubCategoryID(dets.ProductID);
+                            transactionID = GarletorSequence.GetNextValue("SdlGoodsReceivedDetail");
+                            int catID = GarletorCache.GetProductTypeID(dets.ProductID);
+                            int subCatID = GarletorCache.getSubCategoryID(dets.ProductID);
 
                             sql += "SELECT " + Utils.SQLSetIdStr(transactionID)
                                 + "," + Utils.SQLString(dets.OrderNumber, true)
@@ -914,9 +913,9 @@ namespace BelraBex
                         //Insert the details one at a time
                         for (int i = 0; i < pDetails.Count; i++)
                         {
-                            transactionID = SdlSequence.GetNextValue("SdlGoodsReceivedDetail");
-                            int catID = SdlCache.GetProductTypeID(pDetails[i].ProductID);
-                            int subCatID = SdlCache.getSubCategoryID(pDetails[i].ProductID);
+                            transactionID = GarletorSequence.GetNextValue("SdlGoodsReceivedDetail");
+                            int catID = GarletorCache.GetProductTypeID(pDetails[i].ProductID);
+                            int subCatID = GarletorCache.getSubCategoryID(pDetails[i].ProductID);
                             sql = "INSERT INTO SdlGoodsReceivedDetail (GoodsID,OrderNumber,ProductID,NumUnitsReceived,UnitPrice,TaxPerc,TotUnitsReceived" +
                             ",MeasurementID,GoodsOnHand,Discount,CategoryID,SubCategoryID) VALUES("
                             + Utils.SQLSetIdStr(transactionID)
@@ -1118,18 +1117,18 @@ namespace BelraBex
                             {
                                 GoodsTableDisplayDetails details = new GoodsTableDisplayDetails();
                                 details.ProductID = DB.SQLGetId(SQLdta, 0);
-                                details.ProductName = SdlCache.GetProduct(details.ProductID).Name;
-                                details.ProductDescription = SdlCache.GetProduct(details.ProductID).Description;
-                                switch (SdlCache.GetProductMeasurementType(details.ProductID))
+                                details.ProductName = GarletorCache.GetProduct(details.ProductID).Name;
+                                details.ProductDescription = GarletorCache.GetProduct(details.ProductID).Description;
+                                switch (GarletorCache.GetProductMeasurementType(details.ProductID))
                                 {
                                     case Enums.MeasurementTypes.Volume:
                                         details.MeasurementType = "ml";
-                                        details.Measurement = (Convert.ToInt32(DB.SQLGetId(SQLdta, 5)) > 0) ? SdlCache.ProductVolumes.Find(delegate(ProductVolume PV) { return PV.VolumeID == DB.SQLGetId(SQLdta, 5); }).Name : "Litre";
+                                        details.Measurement = (Convert.ToInt32(DB.SQLGetId(SQLdta, 5)) > 0) ? GarletorCache.ProductVolumes.Find(delegate(ProductVolume PV) { return PV.VolumeID == DB.SQLGetId(SQLdta, 5); }).Name : "Litre";
 
                                         break;
                                     case Enums.MeasurementTypes.Weight:
                                         details.MeasurementType = "mg";
-                                        details.Measurement = (Convert.ToInt32(DB.SQLGetId(SQLdta, 5)) > 0) ? SdlCache.ProductWeights.Find(delegate(ProductWeight PW) { return PW.WeightID == DB.SQLGetId(SQLdta, 5); }).Name : "Kilogram";
+                                        details.Measurement = (Convert.ToInt32(DB.SQLGetId(SQLdta, 5)) > 0) ? GarletorCache.ProductWeights.Find(delegate(ProductWeight PW) { return PW.WeightID == DB.SQLGetId(SQLdta, 5); }).Name : "Kilogram";
                                         break;
                                     default:
                                         details.MeasurementType = "Units";
@@ -1224,7 +1223,7 @@ namespace BelraBex
                 {
                     GoodsTableDisplayDetails details = new GoodsTableDisplayDetails();
 
-                    foreach (SdhProduct product in SdlCache.Products)
+                    foreach (SdhProduct product in GarletorCache.Products)
                     {
                         //Dont care about accommodation items here as we will NEVER buy them from GRV
                         if (product.IsActive &&
@@ -1233,7 +1232,7 @@ namespace BelraBex
                             !product.IsRecipe &&
                             product.ProductTypeID >= 1000 && //forcing no addons etc
 
-                            SdlCache.GetProductType(product.ProductTypeID).ProductTypeType == Enums.ProductTypeTypes.NonAccommodation
+                            GarletorCache.GetProductType(product.ProductTypeID).ProductTypeType == Enums.ProductTypeTypes.NonAccommodation
                             )
                         {
                             //Does not have to be stocked
@@ -1261,7 +1260,7 @@ namespace BelraBex
                             details.ExclVat = false;
                             details.Visible = true;
                             details.LastCostPrice = Convert.ToDecimal(addTax(pTaxPercentage, Convert.ToDouble(productLastPrice))); //Set the last cost price
-                            details.ProductTypeID = SdlCache.getProductTypeID(product.ProductID);
+                            details.ProductTypeID = GarletorCache.GetProductTypeID(product.ProductID);
                             details.SubCategoryID = SdhProducts.GetProductSubCategory(product.ProductID);
                             details.Index = -1;
 
@@ -1272,7 +1271,7 @@ namespace BelraBex
                                     details.MeasurementType = "Units";
                                     break;
                                 case (int)Enums.MeasurementTypes.Volume:
-                                    details.Measurement = SdlCache.GetProductMeasurementString(product);
+                                    details.Measurement = GarletorCache.GetProductMeasurementString(product);
                                     details.MeasurementType = "ml";
                                     if (details.Measurement == "Unspecified")
                                     {
@@ -1280,7 +1279,7 @@ namespace BelraBex
                                     }
                                     break;
                                 case (int)Enums.MeasurementTypes.Weight:
-                                    details.Measurement = SdlCache.GetProductMeasurementString(product);
+                                    details.Measurement = GarletorCache.GetProductMeasurementString(product);
                                     details.MeasurementType = "mg";
                                     if (details.Measurement == "Unspecified")
                                     {
@@ -1339,7 +1338,7 @@ namespace BelraBex
                 {
                     sql = "INSERT INTO SdlGoodsReturnedDetail (ReturnID,GoodsID,OrderNumber,ProductID,NumUnitsReturned,UnitPrice,TaxPerc,TotUnitsReturned,MeasurementID" +
                                ",GoodsOnHand,DateReturned,StorageAreaID) VALUES("
-                                + Utils.SQLSetIdStr(SdlSequence.GetNextValue("SdlGoodsReturnedDetail"))
+                                + Utils.SQLSetIdStr(GarletorSequence.GetNextValue("SdlGoodsReturnedDetail"))
                                 + "," + pDetails[i].GoodsID
                                 + ",@OrderNumber"
                                 + "," + pDetails[i].ProductID
@@ -1365,7 +1364,7 @@ namespace BelraBex
                                 DB.CreateCommand("UPDATE SdlGoodsReceivedDetail SET NumUnitsReturned = (ISNULL(NumUnitsReturned,0) + " + pDetails[i].UnitsReturned + ") WHERE GoodsID = " + pDetails[i].GoodsID);
                                 DB.ExecuteNonQuery();
 
-                                productsReturning.Add(SdhProducts.GetProductName(pDetails[i].ProductID) + " (" + pDetails[i].UnitsReturned + " units - " + SdlCache.GetStorageAreaName(pDetails[i].StorageAreaID) + ")");
+                                productsReturning.Add(SdhProducts.GetProductName(pDetails[i].ProductID) + " (" + pDetails[i].UnitsReturned + " units - " + GarletorCache.GetStorageAreaName(pDetails[i].StorageAreaID) + ")");
                                 updateStockOnHand(pDetails[i].OrderNumber, pDetails[i].ProductID, pDetails[i].StorageAreaID, pDetails[i].UnitsReturned, pDetails[i].UnitPrice, pActiveUserID);
                                 bResult = true;
                             }
@@ -1397,7 +1396,7 @@ namespace BelraBex
                 }
 
                 //add log
-                SdlActivityLog.AddActivity("Goods Returned for Supplier Ref Number : " + pOrderNumber.Trim().ToUpper() + ", Products : " + products.Replace('\n', ','), Enums.ActivityCategory.Stock, -1, pActiveUserID);
+                GarletorActivityLog.AddActivity("Goods Returned for Supplier Ref Number : " + pOrderNumber.Trim().ToUpper() + ", Products : " + products.Replace('\n', ','), Enums.ActivityCategory.Stock, -1, pActiveUserID);
             }
 
             private static void updateStockOnHand(string pOrderNumber, int pProductID, int pStorageAreaID, decimal pUnitsReturned, decimal pUnitPrice, int pActiveUserID)

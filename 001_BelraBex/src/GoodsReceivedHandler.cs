@@ -39,9 +39,9 @@ namespace BelraBex
                     {
                         string SQL = "";
 
-                        if (Utils.CountRows("GarletorGoodsReceivedHeader", "WHERE OrderNumber=" + Utils.SQLString(pGoodsReceivedData.OrderNumber)) > 0 || (pGoodsReceivedData.OrderNumber == pGoodsReceivedData.Header.OrderNumber))
+                        if (Utils.CountRows("SdlGoodsReceivedHeader", "WHERE OrderNumber=" + Utils.SQLString(pGoodsReceivedData.OrderNumber)) > 0 || (pGoodsReceivedData.OrderNumber == pGoodsReceivedData.Header.OrderNumber))
                         {
-                            SQL = "UPDATE GarletorGoodsReceivedHeader SET OrderNumber=" + Utils.SQLString(pGoodsReceivedData.Header.OrderNumber) +
+                            SQL = "UPDATE SdlGoodsReceivedHeader SET OrderNumber=" + Utils.SQLString(pGoodsReceivedData.Header.OrderNumber) +
                                   ",InvoiceNumber=" + Utils.SQLString(pGoodsReceivedData.Header.InvoiceNumber, true) +
                                   ",SupplierID=" + Utils.SQLSetIdStr(pGoodsReceivedData.Header.Supplier.accountID) +
                                   ",VenueAccountNumber=" + Utils.SQLString(pGoodsReceivedData.Header.VenueAccountNumber) +
@@ -64,8 +64,8 @@ namespace BelraBex
                         else
                         {
                             GarletorContact iSupplierContact = new GarletorContact(pGoodsReceivedData.Header.Supplier.defaultContactID);
-                            SQL = "INSERT INTO GarletorGoodsReceivedHeader (GoodsReceivedHeaderID,OrderNumber,InvoiceNumber,SupplierID,VenueAccountNumber,DateTimeReceived,ReceivingUserID,StorageAreaID,InvoiceTaxPerc,DiscountAmount,DiscountIncTax,DeliveryCost,InvoiceInclTax,DeliveryCostInclTax,DeliveryCostTaxAmount,CurrencyNumber,ForeignRate,SupplierContactID,SupplierContactTelNo,SupplierContactCellNo) " +
-                                  " VALUES (" + GarletorSequence.GetNextValue("GarletorGoodsReceivedHeader") + "," +
+                            SQL = "INSERT INTO SdlGoodsReceivedHeader (GoodsReceivedHeaderID,OrderNumber,InvoiceNumber,SupplierID,VenueAccountNumber,DateTimeReceived,ReceivingUserID,StorageAreaID,InvoiceTaxPerc,DiscountAmount,DiscountIncTax,DeliveryCost,InvoiceInclTax,DeliveryCostInclTax,DeliveryCostTaxAmount,CurrencyNumber,ForeignRate,SupplierContactID,SupplierContactTelNo,SupplierContactCellNo) " +
+                                  " VALUES (" + GarletorSequence.GetNextValue("SdlGoodsReceivedHeader") + "," +
                                                 Utils.SQLString(pGoodsReceivedData.Header.OrderNumber) + "," +
                                                 Utils.SQLString(pGoodsReceivedData.Header.InvoiceNumber, true) + "," +
                                                 Utils.SQLSetIdStr(pGoodsReceivedData.Header.Supplier.accountID) + "," +
@@ -117,13 +117,13 @@ namespace BelraBex
                     try
                     {
                         string SQL = "";
-                        if ((pGoodsReceivedData.Details[0].OrderNumber == null ? 0 : Utils.CountRows("GarletorGoodsReceivedDetail", "WHERE OrderNumber=" + Utils.SQLString(pGoodsReceivedData.Details[0].OrderNumber))) == 0)
+                        if ((pGoodsReceivedData.Details[0].OrderNumber == null ? 0 : Utils.CountRows("SdlGoodsReceivedDetail", "WHERE OrderNumber=" + Utils.SQLString(pGoodsReceivedData.Details[0].OrderNumber))) == 0)
                         {
-                            SQL = "INSERT INTO GarletorGoodsReceivedDetail (GoodsID,OrderNumber,ProductID,NumUnitsReceived,UnitPrice,TaxPerc,TotUnitsReceived,MeasurementID,GoodsOnHand,Discount,CategoryID,SubCategoryID)";
+                            SQL = "INSERT INTO SdlGoodsReceivedDetail (GoodsID,OrderNumber,ProductID,NumUnitsReceived,UnitPrice,TaxPerc,TotUnitsReceived,MeasurementID,GoodsOnHand,Discount,CategoryID,SubCategoryID)";
 
                             foreach (BelraBex.Structs.DetailsStruct iDetail in pGoodsReceivedData.Details)
                             {
-                                int newGoodsReceivedID = GarletorSequence.GetNextValue("GarletorGoodsReceivedDetail");
+                                int newGoodsReceivedID = GarletorSequence.GetNextValue("SdlGoodsReceivedDetail");
                                 int iCategoryID = GarletorCache.GetProductTypeID(iDetail.ProductID);
                                 int iSubCategoryID = GarletorCache.getSubCategoryID(iDetail.ProductID);
                                 SQL += "SELECT " + Utils.SQLSetIdStr(newGoodsReceivedID) + "," + Utils.SQLString(iDetail.OrderNumber, true)
@@ -152,10 +152,10 @@ namespace BelraBex
                         {
                             for (int i = 0; i < pGoodsReceivedData.Details.Count; i++)
                             {
-                                int newGoodsReceivedID = GarletorSequence.GetNextValue("GarletorGoodsReceivedDetail");
+                                int newGoodsReceivedID = GarletorSequence.GetNextValue("SdlGoodsReceivedDetail");
                                 int iCategoryID = GarletorCache.GetProductTypeID(pGoodsReceivedData.Details[i].ProductID);
                                 int iSubCategoryID = GarletorCache.getSubCategoryID(pGoodsReceivedData.Details[i].ProductID);
-                                SQL = "INSERT INTO GarletorGoodsReceivedDetail (GoodsID,OrderNumber,ProductID,NumUnitsReceived,UnitPrice,TaxPerc,TotUnitsReceived,MeasurementID,GoodsOnHand,Discount,CategoryID,SubCategoryID) " +
+                                SQL = "INSERT INTO SdlGoodsReceivedDetail (GoodsID,OrderNumber,ProductID,NumUnitsReceived,UnitPrice,TaxPerc,TotUnitsReceived,MeasurementID,GoodsOnHand,Discount,CategoryID,SubCategoryID) " +
                                       "VALUES(" + Utils.SQLSetIdStr(newGoodsReceivedID) + "," + Utils.SQLString(pGoodsReceivedData.Details[i].OrderNumber) + "," + Utils.SQLSetIdStr(pGoodsReceivedData.Details[i].ProductID)
                                       + "," + pGoodsReceivedData.Details[i].UnitsReceived + "," + pGoodsReceivedData.Details[i].UnitPrice + "," + pGoodsReceivedData.Details[i].TaxPercentage
                                       + "," + pGoodsReceivedData.Details[i].TotalUnits + "," + pGoodsReceivedData.Details[i].MeasurementID + "," + pGoodsReceivedData.Details[i].TotalGoodsOnHand + "," + pGoodsReceivedData.Details[i].Discount + "," + iCategoryID + "," + iSubCategoryID + ")";
@@ -201,7 +201,7 @@ namespace BelraBex
                             SdhProduct iProduct = SdhProducts.GetProduct(goh.ProductID);
                             if (iProduct.IsStockItem)
                             {
-                                int newGoodsOnHandID = GarletorSequence.GetNextValue("GarletorGoodsOnHand");
+                                int newGoodsOnHandID = GarletorSequence.GetNextValue("SdlGoodsOnHand");
 
                                 if (iProduct.IsBulkProduct)
                                 {
@@ -232,7 +232,7 @@ namespace BelraBex
                                     ItemTotUnitsReceived = ItemTotUnitsReceived * -1;
                                 }
 
-                                string SQL = "INSERT INTO GarletorGoodsOnHand (GoodsID,OrderNumber,ProductID,StorageAreaID,NumUnitsReceived,UnitPrice,TaxPerc,DateTimeReceived,ReceivingUserID,BalanceAvail) " +
+                                string SQL = "INSERT INTO SdlGoodsOnHand (GoodsID,OrderNumber,ProductID,StorageAreaID,NumUnitsReceived,UnitPrice,TaxPerc,DateTimeReceived,ReceivingUserID,BalanceAvail) " +
                                       "VALUES (" + Utils.SQLSetIdStr(newGoodsOnHandID) + "," + Utils.SQLString(goh.OrderNumber) + "," + Utils.SQLSetIdStr(goh.ProductID) + "," + Utils.SQLSetIdStr(goh.StorageAreaID) + ","
                                                  + goh.UnitsReceived + "," + goh.UnitPrice + "," + goh.TaxPercentage + ",@Date," + goh.ReceivingUserID + "," + ItemTotUnitsReceived + ")";
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -100,6 +101,50 @@ namespace BelraBex
                 OnSave(iDB);
             }
             return true;
+        }
+
+        /// <summary>
+        /// Puts units of the product on hand in the storage area (takes them off when negative): a row of SdlGoodsOnHand
+        /// for the order at the unit price by the user; then its stock on hand is recalculated. The other values are not kept.
+        /// </summary>
+        public static void UpdateStockOnHand(int pProductID, int pStorageAreaID, decimal pUnits, decimal pUnits2, bool pFlag, int pUserID,
+                                             decimal pUnitPrice, string pOrderNumber, string pText, int pID)
+        {
+            int goodsID = GarletorSequence.GetNextValue("SdlGoodsOnHand");
+            using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
+            {
+                iDB.CreateCommand("INSERT INTO SdlGoodsOnHand (GoodsID, OrderNumber, ProductID, StorageAreaID, NumUnitsReceived, UnitPrice, TaxPerc, DateTimeReceived, ReceivingUserID, BalanceAvail) " +
+                                  "VALUES (@GoodsID, @OrderNumber, @ProductID, @StorageAreaID, @Units, @UnitPrice, 0, @Date, @UserID, @Units)");
+                iDB.AddParameter("@GoodsID", DbType.Int32, goodsID);
+                iDB.AddParameter("@OrderNumber", DbType.String, pOrderNumber);
+                iDB.AddParameter("@ProductID", DbType.Int32, pProductID);
+                iDB.AddParameter("@StorageAreaID", DbType.Int32, pStorageAreaID);
+                iDB.AddParameter("@Units", DbType.Decimal, pUnits);
+                iDB.AddParameter("@UnitPrice", DbType.Decimal, pUnitPrice);
+                iDB.AddParameter("@Date", DbType.DateTime, DateTime.Now);
+                iDB.AddParameter("@UserID", DbType.Int32, pUserID);
+                iDB.ExecuteNonQuery();
+
+                iDB.CreateCommand("RecalcStockOnHand");
+                iDB.SetCommandType(CommandType.StoredProcedure);
+                iDB.AddParameter("@ProductID", DbType.Int32, pProductID);
+                iDB.AddParameter("@StorageAreaID", DbType.Int32, pStorageAreaID);
+                iDB.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>The unit price (excl. tax) of the product's last goods received; its cost price when it was never received.</summary>
+        public static decimal GetProductLastPrice(int pProductID)
+        {
+            using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
+            {
+                iDB.CreateCommand("SELECT IFNULL((SELECT d.UnitPrice FROM SdlGoodsReceivedDetail d INNER JOIN SdlGoodsReceivedHeader h ON d.OrderNumber=h.OrderNumber " +
+                                  "WHERE d.ProductID=@ProductID ORDER BY h.DateTimeReceived DESC, d.GoodsID DESC LIMIT 1), " +
+                                  "(SELECT CostPrice FROM Products WHERE ProductID=@ProductID))");
+                iDB.AddParameter("@ProductID", DbType.Int32, pProductID);
+                using (DbDataReader reader = iDB.ExecuteReader())
+                    return reader.Read() ? iDB.SQLGetDecimal(reader, 0) : 0;
+            }
         }
     }
 }

@@ -10,5 +10,19 @@ namespace BelraBex
         {
             return SdhProduct.Load("WHERE ProductID=@ID", pProductID).Find(p => true);
         }
+
+        /// <summary>The product's sub-category; 0 when there is no such product.</summary>
+        public static int GetProductSubCategory(int pProductID)
+        {
+            SdhProduct product = GetProduct(pProductID);
+            return product == null ? 0 : product.SubCategoryID;
+        }
+
+        /// <summary>The product's name; empty when there is no such product.</summary>
+        public static string GetProductName(int pProductID)
+        {
+            SdhProduct product = GetProduct(pProductID);
+            return product == null ? string.Empty : product.Name;
+        }
     }
 }
