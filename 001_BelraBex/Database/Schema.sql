@@ -57,3 +57,12 @@ CREATE TABLE SdlGoodsReturnedDetail (ReturnID INTEGER, GoodsID INTEGER, OrderNum
 -- stock lots in storage areas; BalanceAvail is what is left of a lot (negative: taken off)
 CREATE TABLE SdlGoodsOnHand (GoodsID INTEGER, OrderNumber TEXT, ProductID INTEGER, StorageAreaID INTEGER, NumUnitsReceived REAL,
     UnitPrice REAL, TaxPerc REAL, DateTimeReceived DATETIME, ReceivingUserID INTEGER, BalanceAvail REAL);
+
+-- Documents
+ALTER TABLE Venue ADD COLUMN PDFTemplate INTEGER;
+CREATE TABLE RateNames (RateNameID INTEGER PRIMARY KEY, IsPackage BIT, PackageDetails TEXT);
+CREATE TABLE MonthRates (RateNameID INTEGER, Month INTEGER, Year INTEGER, ProductID INTEGER, ProductTypeID INTEGER, InvoiceDescription TEXT);
+CREATE TABLE Levies (LevyID INTEGER PRIMARY KEY, Name TEXT);
+CREATE TABLE Taxes (TaxID INTEGER PRIMARY KEY, Name TEXT, IsDefault BIT);
+CREATE TABLE CurrencyCodes (Number INTEGER PRIMARY KEY, Code TEXT);
+CREATE TABLE ExchangeRates (ReservationID INTEGER, CurrencyNumber INTEGER, ExchangeRate REAL);

@@ -1,57 +1,4 @@
-using BaseClasses;
-using DatabaseHandlers.DAO;
-using DatabaseHandlers.SpDataAccessLayerNS;
 using Newtonsoft.Json;
-using NightsbridgePosApi;
-using REST_MEW.Handlers;
-using SdhCashup;
-using SdhCascadeAsst;
-using SdhCedit;
-using SdhChannelManager;
-using SdhCodev;
-using SdhConference;
-using SdhCurrency;
-using SdhDepartment;
-using SdhDeposit;
-using SdhDeptCashup;
-using SdhDepUtils;
-using SdhDocCenter;
-using SdhDocument;
-using SdhEstimator;
-using SdhFolio;
-using SdhGeneric;
-using SdhGuest;
-using SdhLayout;
-using SdhLedger;
-using SdhMaintain;
-using SdhOws;
-using SdhPayPeriod;
-using SdhPayType;
-using SdhPrerequisite;
-using SdhProduct;
-using SdhPurchaseOrder;
-using SdhPurchaseOrderPayment;
-using SdhRefund;
-using SdhReport;
-using SdhReservation;
-using SdhResStatus;
-using SdhResTransfer;
-using SdhRevmaxi;
-using SdhRoomStats;
-using SdhRoomType;
-using SdhRoomUtils;
-using SdhSpaRest;
-using SdhSpaRestOcc;
-using SdhSMI;
-using SdhSummary;
-using SdhTransaction;
-using GARLETORCommunicationLibrary.Handlers;
-using GarletorDataModel.Trans;
-using GarletorGlobal;
-using GARLETORWeb.EBuildHandling;
-using SHDClasses;
-using SMBlib.VibeChefBooking;
-using SMBlib.VibeChefShowBooking;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -62,8 +9,6 @@ using System.Net.Http.Headers;
 using System.Web;
 using System.Windows.Forms;
 using System.Net.WebSockets;
-using NReco.ImageGenerator;
-using jsreport.Client;
 namespace BelraBex
 {
     public partial class BookmarkClass
@@ -265,7 +210,7 @@ namespace BelraBex
                             lValue += getTableData("", false, "right", 1);
                         }
                         TransActVals += T.mAmount - T.mTax;
-                        TransActVals += T.mLevies + T.mLevyTaxes; //fix up sub totals at bottom
+                        TransActVals += T.mLevies - T.mLevyTaxes; //fix up sub totals at bottom
                         lLevyVals += T.mLevies - T.mLevyTaxes;
                         lLevyTaxs += T.mTax + T.mLevyTaxes;
                         TransActTotals += T.mAmount + T.mLevies;

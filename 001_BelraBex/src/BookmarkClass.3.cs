@@ -19,11 +19,11 @@ namespace BelraBex
                     pHTMLDocType == Enums.HTMLDocType.CustomerStatement ||
                     pHTMLDocType == Enums.HTMLDocType.QuickQuote)
                 {
-                    this.mResCurrencyInfo = ApplyExchangeRate.GetExchangeCurrencyInfo(-1);
+                    this.mResCurrencyInfo = SdhReservation.ApplyExchangeRate.GetExchangeCurrencyInfo(-1);
                 }
                 else
                 {
-                    this.mResCurrencyInfo = ApplyExchangeRate.GetExchangeCurrencyInfo(pRes != null ? pRes.ReservationID : -1);
+                    this.mResCurrencyInfo = SdhReservation.ApplyExchangeRate.GetExchangeCurrencyInfo(pRes != null ? pRes.ReservationID : -1);
                 }
             }
             decimal myTotBalance, myTotAmount, myTotSalesAmt, myTotSalesTax, myTotExpensesAmt, myTotAmt, myTotTax, myTotPayAmt, myTotPayTax;
@@ -270,7 +270,7 @@ namespace BelraBex
                         LocalLine += "</tr>";
 
                         myTotBalance += (T.mAmount - T.mTax);
-                        myTotBalance += T.mLevies + T.mLevyTaxes;
+                        myTotBalance += T.mLevies - T.mLevyTaxes;
                         myTotAmount += (T.mLevies - T.mLevyTaxes);
                         myTotTax += T.mTax + T.mLevyTaxes;
                         myTotAmt += T.mAmount + T.mLevies;

@@ -12,9 +12,9 @@ using SBase;
 
 namespace BelraBex
 {
-    public class BookmarkClass
+    public partial class BookmarkClass
     {
-        SdlVenueInfo mActiveVenue;
+        GarletorVenueInfo mActiveVenue;
 
         string getStatementTransactions2(Enums.HTMLDocType pHTMLDocType, List<SdhTransaction.sTransDispInfo> pTrans, decimal pBalance, decimal pUnAllocated, SdhDebtor pDebtor, DateTime pStartDate, DateTime pEndDate, SdhHTMLDoc.StatementType pStatementType)
         {

@@ -1,0 +1,9 @@
+namespace SdlDatabaseStructs
+{
+    /// <summary>
+    /// The enums of the database structures; BookmarkClass.cs imports them statically and uses none.
+    /// </summary>
+    public static class Enums
+    {
+    }
+}
