@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using SdlBase.LordaliaWCF;
 
 namespace SdlBase
 {
@@ -9,6 +10,12 @@ namespace SdlBase
     public static class SdlDB
     {
         public enum LogType { Error, WinApp }
+
+        /// <summary>The server link.</summary>
+        public static DBServerClient DBServer { get; set; }
+
+        /// <summary>Whether there is a server link.</summary>
+        public static bool Active => DBServer != null;
 
         /// <summary>The log file; beside the program unless set.</summary>
         public static string LogFile { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SdlBase.log");
