@@ -1,0 +1,253 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
+using SdlBase;
+using SdlBase.LordaliaWCF;
+using SdlBase.LordaliaWCF.Enums;
+using SdlBase.LordaliaWCF.Structs;
+using SdlBase.SemperWCF.Structs;
+using SulUtils;
+using Xunit;
+
+[Collection("Database")]
+public class SulUtilsTests
+{
+    private readonly DBServerClient mServer = new DBServerClient { SupervisorPassword = "super" };
+
+    public SulUtilsTests()
+    {
+        SdlDB.DBServer = mServer;
+        SdlCache.Interfaces = new SdlInterfaces { ESDDeviceID = (int)ESDDevices.ePrinterSpoolDSICSID };
+        SdlCache.Taxes = new List<TaxInfo> { new TaxInfo { mTaxID = 1, mName = "VAT", mIsActive = true, mIsDefault = true }, new TaxInfo { mTaxID = 2, mName = "Old", mIsActive = false } };
+        foreach (SdlExpenseType lType in new[] {
+            new SdlExpenseType { ExpenseTypeID = (int)ExpenseValues.DefaultPayment, Name = "Default Payment", Description = "Payment" },
+            new SdlExpenseType { ExpenseTypeID = (int)ExpenseValues.BadDebt, Name = "Bad Debt", Description = "Written off" },
+            new SdlExpenseType { ExpenseTypeID = 1000, Name = "Parking", Description = "Guest parking", ESDMeasureUnit = "DAY" } })
+        {
+            SdlExpenseType lCopy = lType;
+            mServer.SaveExpenseType(ref lCopy);
+        }
+        mServer.MeasurementUnits.AddRange(new[] { new KeyValuePair<string, string>("Piece", "PCE"), new KeyValuePair<string, string>("Day", "DAY"), new KeyValuePair<string, string>("Box", "BX") });
+    }
+
+    /// <summary>Runs pAct; each modal dialog it opens goes to pAnswer, or is closed. Returns the messages shown.</summary>
+    private static List<string> answering(Action pAct, Action<Form> pAnswer = null)
+    {
+        List<string> lShown = new List<string>();
+        using (Timer lTimer = new Timer { Interval = 50 })
+        {
+            lTimer.Tick += (pSender, pArgs) =>
+            {
+                foreach (Form lDialog in Application.OpenForms.Cast<Form>().Where(F => F.Modal).ToList())
+                {
+                    lShown.Add(lDialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(lDialog) as string ?? lDialog.Text);
+                    if (pAnswer != null && !(lDialog.GetType().DeclaringType == typeof(MessageBox))) pAnswer(lDialog); else lDialog.Close();
+                }
+            };
+            lTimer.Start();
+            pAct();
+        }
+        return lShown;
+    }
+
+    private static T get<T>(object pForm, string pField)
+    {
+        return (T)pForm.GetType().GetField(pField, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pForm);
+    }
+
+    private static void call(object pForm, string pMethod, params object[] pArgs)
+    {
+        pForm.GetType().GetMethod(pMethod, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pForm, pArgs);
+    }
+
+    private static SuhExpenseTypes openExpenseType(int pID)
+    {
+        SuhExpenseTypes lForm = new SuhExpenseTypes(0, pID);
+        lForm.Show();
+        return lForm;
+    }
+
+    /// <summary>Leaves the edited controls (their bindings write back) and clicks OK.</summary>
+    private static List<string> save(SuhExpenseTypes pForm, params string[] pEdited)
+    {
+        foreach (string lControl in pEdited)
+            foreach (Binding lBinding in get<Control>(pForm, lControl).DataBindings) lBinding.WriteValue();
+        return answering(() => get<SulOkCancel>(pForm, "SulOkCancel").OKButton.PerformClick());
+    }
+
+    private SuhVenueForm openVenue(SdlVenueInfo pVenue)
+    {
+        mServer.SaveVenue(pVenue);
+        SuhVenueForm lForm = new SuhVenueForm();
+        lForm.Show();
+        return lForm;
+    }
+
+    [Fact]
+    public void J16_ExpenseTypeIsAddedThenEdited()
+    {
+        SuhExpenseTypes lForm = openExpenseType(0);
+        get<TextBox>(lForm, "NameTextBox").Text = "Laundry";
+        get<TextBox>(lForm, "DescTextBox").Text = "Laundry service";
+        get<CheckBox>(lForm, "TaxCheckBox").Checked = true;
+        get<ComboBox>(lForm, "TaxComboBox").SelectedIndex = 0;
+        get<ComboBox>(lForm, "ESDUnitsOfMeasureComboBox").SelectedItem = "Piece";
+        Assert.Empty(save(lForm, "NameTextBox", "DescTextBox", "TaxComboBox"));
+        Assert.True(lForm.IsDisposed);
+        SdlExpenseType lSaved = SdlCache.ExpenseTypes.Single(E => E.Name == "Laundry");
+        Assert.Equal((1001, "Laundry service", true, 1, "PCE"), (lSaved.ExpenseTypeID, lSaved.Description, lSaved.IsTaxable, lSaved.TaxID, lSaved.ESDMeasureUnit));
+        Assert.Contains("Laundry", mServer.Activities.Single());
+
+        lForm = openExpenseType(1001);
+        get<TextBox>(lForm, "DescTextBox").Text = "Washing";
+        save(lForm, "DescTextBox");
+        Assert.Equal(new[] { "Payment", "Written off", "Guest parking", "Washing" }, mServer.LoadAllExpenseTypes().OrderBy(E => E.ExpenseTypeID).Select(E => E.Description));
+    }
+
+    [Theory]
+    [InlineData("", "Linen", false, "The name may not be empty.")]
+    [InlineData("Linen", "", false, "The description may not be empty.")]
+    [InlineData("Linen", "Linen hire", true, "Please select a Tax Type.")]
+    public void J16_IncompleteExpenseTypeIsRefused(string pName, string pDescription, bool pTaxed, string pMessage)
+    {
+        SuhExpenseTypes lForm = openExpenseType(0);
+        get<TextBox>(lForm, "NameTextBox").Text = pName;
+        get<TextBox>(lForm, "DescTextBox").Text = pDescription;
+        get<CheckBox>(lForm, "TaxCheckBox").Checked = pTaxed;
+        get<ComboBox>(lForm, "TaxComboBox").SelectedIndex = -1;
+        Assert.Equal(new[] { pMessage }, save(lForm, "NameTextBox", "DescTextBox"));
+        Assert.False(lForm.IsDisposed);
+        Assert.Equal(3, mServer.LoadAllExpenseTypes().Count);
+        lForm.Dispose();
+    }
+
+    [Fact]
+    public void J16_FixedRecordsAreLockedAndBadDebtIsTaxed()
+    {
+        SuhExpenseTypes lForm = openExpenseType((int)ExpenseValues.BadDebt);
+        Assert.False(get<TextBox>(lForm, "NameTextBox").Enabled);
+        CheckBox lTaxed = get<CheckBox>(lForm, "TaxCheckBox");
+        Assert.True(lTaxed.Checked && !lTaxed.Enabled && !get<ComboBox>(lForm, "TaxComboBox").Enabled);
+        save(lForm);
+        SdlExpenseType lSaved = mServer.LoadAllExpenseTypes().Single(E => E.ExpenseTypeID == (int)ExpenseValues.BadDebt);
+        Assert.Equal((true, 1), (lSaved.IsTaxable, lSaved.TaxID));
+
+        lForm = openExpenseType(1000);
+        Assert.True(get<TextBox>(lForm, "NameTextBox").Enabled);
+        lForm.Dispose();
+    }
+
+    [Theory]
+    [InlineData((int)ESDDevices.ePrinterSpoolDSICSID, true)]
+    [InlineData(2, false)]
+    public void J16_ESDFieldsOnlyForTheDSICSDevice(int pDevice, bool pEnabled)
+    {
+        SdlCache.Interfaces.ESDDeviceID = pDevice;
+        SuhExpenseTypes lForm = openExpenseType(1000);
+        ComboBox lUnits = get<ComboBox>(lForm, "ESDUnitsOfMeasureComboBox");
+        Assert.Equal(pEnabled, get<GroupBox>(lForm, "groupBoxESD").Enabled);
+        Assert.Equal(pEnabled ? new[] { "Box", "Day", "Piece" } : new string[0], lUnits.Items.Cast<string>());
+        Assert.Equal(pEnabled ? "Day" : null, lUnits.SelectedItem);
+        lForm.Dispose();
+    }
+
+    [Fact]
+    public void J17_VenueSettingsAreLoadedAndSaved()
+    {
+        SuhVenueForm lForm = openVenue(new SdlVenueInfo { ReplicateOptionsMaster = 1 | 4, ReplicateOptionsSlave1 = 2, ReportServers = "rep1, rep2", DocumentFormats = new[] { 1, 1, 1, 4, 1 } });
+        DataTable lReplication = get<DataTable>(lForm, "mReplicationDataTable");
+        Assert.Equal(new[] { true, false, true, false, false }, lReplication.Rows.Cast<DataRow>().Select(R => (bool)R["Master"]));
+        Assert.Equal(3, get<ComboBox>(lForm, "WordQuotationTemplateComboBox").Items.Count);
+        get<DataGrid>(lForm, "DataGridReplication")[4, 3] = true;
+        get<DataGridView>(lForm, "DataGridViewReportServers").Rows.Add("rep3");
+        get<ComboBox>(lForm, "comboBoxInvoiceFormat").SelectedIndex = 3;
+        call(lForm, "OK_Clicked", true);
+        Assert.True(lForm.IsDisposed);
+        SdlVenueInfo lVenue = mServer.LoadVenue();
+        Assert.Equal((5, 2, 16, "rep1,rep2,rep3"), (lVenue.ReplicateOptionsMaster, lVenue.ReplicateOptionsSlave1, lVenue.ReplicateOptionsSlave2, lVenue.ReportServers));
+        Assert.Equal(new[] { 1, 4, 1, 4, 1 }, lVenue.DocumentFormats);
+    }
+
+    [Fact]
+    public void J17_EachFormatRefillsItsTemplates()
+    {
+        SuhVenueForm lForm = openVenue(new SdlVenueInfo());
+        foreach (string lDocument in new[] { "Proforma", "Invoice", "Deposit", "Quotation", "Waitlist" })
+        {
+            ComboBox lFormat = get<ComboBox>(lForm, $"comboBox{lDocument}Format"), lTemplates = get<ComboBox>(lForm, $"Word{lDocument}TemplateComboBox");
+            lFormat.SelectedIndex = 3;
+            Assert.Equal(3, lTemplates.Items.Count);
+            lFormat.SelectedIndex = 1;
+            Assert.Equal(7, lTemplates.Items.Count);
+        }
+        lForm.Dispose();
+    }
+
+    [Theory]
+    [InlineData("super", true)]
+    [InlineData("guess", false)]
+    public void J17_ProtectedValuesNeedTheSupervisorPassword(string pPassword, bool pUnlocked)
+    {
+        SuhVenueForm lForm = openVenue(new SdlVenueInfo());
+        answering(() => call(lForm, "ProtectedPosBtn_Click", null, EventArgs.Empty), pDialog =>
+        {
+            pDialog.Controls.OfType<TextBox>().Single().Text = pPassword;
+            pDialog.Controls.OfType<SulOkCancel>().Single().OKButton.PerformClick();
+        });
+        Assert.Equal(pUnlocked, get<GroupBox>(lForm, "ProtectedPosGroupBox").Enabled);
+        Assert.Equal(pUnlocked ? "Lock Protected Values" : "Edit Protected Values", get<Button>(lForm, "ProtectedPosBtn").Text);
+        lForm.Dispose();
+    }
+
+    [Fact]
+    public void J17_ESDDeviceChoiceAndStatus()
+    {
+        TcpListener lDevice = new TcpListener(IPAddress.Loopback, 0);
+        lDevice.Start();
+        SuhVenueForm lForm = openVenue(new SdlVenueInfo());
+        ComboBox lChoice = get<ComboBox>(lForm, "FiscalComboBox");
+        lChoice.SelectedIndex = 3;
+        Assert.Equal((true, false, false), (get<ComboBox>(lForm, "comboBoxESDDevice").Enabled, get<TextBox>(lForm, "textBoxESDIP").Enabled, get<Button>(lForm, "buttonCheckESDStatus").Enabled));
+        lChoice.SelectedIndex = (int)ESDDevices.ePrinterSpoolDSICSID;
+        Assert.Equal((false, true, true), (get<ComboBox>(lForm, "comboBoxESDDevice").Enabled, get<TextBox>(lForm, "textBoxESDIP").Enabled, get<Button>(lForm, "buttonCheckESDStatus").Enabled));
+        get<TextBox>(lForm, "textBoxESDIP").Text = "127.0.0.1";
+        get<TextBox>(lForm, "textBoxESDPort").Text = ((IPEndPoint)lDevice.LocalEndpoint).Port.ToString();
+
+        Assert.Equal(new[] { "Device ready for use" }, answering(() => call(lForm, "buttonCheckESDStatus_Click", null, EventArgs.Empty)));
+        lDevice.Stop();
+        Assert.NotEqual("Device ready for use", answering(() => call(lForm, "buttonCheckESDStatus_Click", null, EventArgs.Empty)).Single());
+        Assert.False(lForm.IsDisposed);
+        Assert.Equal((int)ESDDevices.ePrinterSpoolDSICSID, SdlCache.Interfaces.ESDDeviceID);
+        lForm.Dispose();
+    }
+
+    [Theory]
+    [InlineData(1, true)]
+    [InlineData(0, false)]
+    public void J17_FutureESDStartDateIsRefused(int pDaysAhead, bool pRefused)
+    {
+        SuhVenueForm lForm = openVenue(new SdlVenueInfo());
+        DateTimePicker lPicker = get<DateTimePicker>(lForm, "ESDStartDatePicker");
+        lPicker.Value = DateTime.Today.AddDays(pDaysAhead);
+        Assert.Equal(pRefused ? new[] { "Start date cannot be in the future" } : new string[0], answering(() => call(lForm, "ESDStartDatePicker_CloseUp", null, EventArgs.Empty)));
+        Assert.Equal(DateTime.Today, lPicker.Value.Date);
+        lForm.Dispose();
+    }
+
+    [Fact]
+    public void J17_NightsBridgeAndCasualSalesOverrideRemoteSettings()
+    {
+        SuhVenueForm lForm = openVenue(new SdlVenueInfo { POSRemoteResIPAddr = "127.0.0.1", POSRemoteResIPPort = 8090, ManagePOSGratuities = true });
+        get<TextBox>(lForm, "NightsBridgeBBIDTxb").Text = "BB42";
+        get<CheckBox>(lForm, "POSRemoteResPostCasualSalesCbx").Checked = true;
+        Assert.False(get<GroupBox>(lForm, "manageGratuityBox").Enabled);
+        call(lForm, "OK_Clicked", true);
+        SdlVenueInfo lVenue = mServer.LoadVenue();
+        Assert.Equal(("", 0, "BB42", true, false), (lVenue.POSRemoteResIPAddr, lVenue.POSRemoteResIPPort, lVenue.NightsBridgeBBID, lVenue.ManageRESGratuities, lVenue.ManagePOSGratuities));
+    }
+}
