@@ -18,7 +18,8 @@ namespace DatabaseHandlers
 
         public static IDatabase GetDatabaseHandler(string pConnection = "")
         {
-            return new SqliteDatabase(String.IsNullOrEmpty(pConnection) ? DefaultConnection : pConnection);
+            // WAL: a reader left open on one connection does not block the writes of another (as on SQL Server)
+            return new SqliteDatabase((String.IsNullOrEmpty(pConnection) ? DefaultConnection : pConnection) + ";Journal Mode=WAL");
         }
 
         public static string SQLBoolean(bool pValue)

@@ -29,8 +29,11 @@ namespace DatabaseHandlers
             mOwnsConnection = true;
             mConnection = new SqliteConnection(pConnection);
             mConnection.Open();
-            using (SqliteCommand cmd = new SqliteCommand("PRAGMA busy_timeout=30000; SELECT COUNT(*) FROM sqlite_master", mConnection))
+            using (SqliteCommand cmd = new SqliteCommand("PRAGMA busy_timeout=30000", mConnection))
             {
+                // the pragma answers with a row of its own: ask for the tables in a command of their own
+                cmd.ExecuteNonQuery();
+                cmd.CommandText = "SELECT COUNT(*) FROM sqlite_master";
                 if (Convert.ToInt32(cmd.ExecuteScalar()) == 0)
                 {
                     cmd.CommandText = DatabaseHandler.GetSqlResource("Schema");
