@@ -81,13 +81,13 @@ public class SlipQueueTests
 
         var slips = SlipQueue.GetSlipsToPrint(new List<string>() { "kitchen", "Front" });
 
-        Assert.Equal(new[] { $"{order} 0 Kitchen", $"{plate} 1 Front", $"{docket} 2 Front", $"{cashup} 3 Front", $"{payout} 4 Front" },
+        Assert.Equal(new[] { $"{order} 0 Kitchen", $"{order} 0 Office", $"{plate} 1 Front", $"{docket} 2 Front", $"{cashup} 3 Front", $"{payout} 4 Front" },
             slips.Select(s => $"{s.SlipQueueID} {s.SlipType} {s.PrinterName}"));
         Assert.Contains("2 x Burger", slips[0].SlipText);
-        Assert.Contains("Table: Table 5", slips[1].SlipText);
-        Assert.Contains("TOTAL                              34.50", slips[2].SlipText);
-        Assert.Contains("TOTAL                             170.25", slips[3].SlipText);
-        Assert.Contains("Ice delivery", slips[4].SlipText);
+        Assert.Contains("Table: Table 5", slips[2].SlipText);
+        Assert.Contains("TOTAL                              34.50", slips[3].SlipText);
+        Assert.Contains("TOTAL                             170.25", slips[4].SlipText);
+        Assert.Contains("Ice delivery", slips[5].SlipText);
         Assert.False(Queued(empty));
         Assert.True(Queued(formatted) && Queued(drawer) && Queued(old) && Queued(order));
     }
@@ -96,7 +96,7 @@ public class SlipQueueTests
     public void VoidOrderIsMarked()
     {
         Queue(SlipTypes.Order, i => { SetOrder(i); i.IsVoid = true; });
-        Assert.StartsWith("*** VOID ORDER ***", SlipQueue.GetSlipsToPrint(new List<string>() { "Kitchen" }).Single().SlipText);
+        Assert.All(SlipQueue.GetSlipsToPrint(new List<string>()), s => Assert.StartsWith("*** VOID ORDER ***", s.SlipText));
     }
 
     [Fact]

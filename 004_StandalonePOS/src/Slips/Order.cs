@@ -10,7 +10,7 @@ using StandalonePOS.Slips.Interfaces;
 namespace StandalonePOS.Slips
 {
     /// <summary>
-    /// An order's slips: one per printer of its products (kitchen, bar, ...) that is installed where it prints.
+    /// An order's slips: one per printer of its products (kitchen, bar, ...); a printer the terminal lacks reports the slip's failure.
     /// </summary>
     public static class Order
     {
@@ -22,7 +22,7 @@ namespace StandalonePOS.Slips
             foreach (POSProductsPerPrinter printer in pItem.ProductsPerPrinterList)
             {
                 List<PosTransactionListViewDetails> lines = pItem.OrderItems.Where(o => printer.ProductIDs.Contains(o.ProductID)).ToList();
-                if (lines.Count == 0 || !pInstalledPrinters.Contains(printer.PrinterName, StringComparer.OrdinalIgnoreCase))
+                if (lines.Count == 0)
                     continue;
 
                 StringBuilder text = SlipText.Header(pItem.IsVoid ? "*** VOID ORDER ***" : "ORDER",
