@@ -6,6 +6,8 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using BelraBex;
+using BelraBex.Enums;
+using BelraBex.Structs;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 
@@ -21,6 +23,7 @@ namespace BelraBexExample
             if (args.Length < 2)
             {
                 Console.WriteLine("usage: BelraBexExample.exe <database file> venue|price|areas|export|guest ...");
+                Console.WriteLine("       stock-setup|po|grv|grvs|return|grv-delete|doc-transactions|statement ...");
                 return 1;
             }
             DatabaseHandler.DefaultConnection = "Data Source=" + args[0];
@@ -41,6 +44,32 @@ namespace BelraBexExample
                     break;
                 case "guest":
                     Guest(a);
+                    break;
+                // stock (issue 4) and documents (issue 6)
+                case "stock-setup":
+                    StockSetup();
+                    break;
+                case "po":
+                    PurchaseOrder(a);
+                    break;
+                case "grv":
+                    Grv(a);
+                    break;
+                case "grvs":
+                    GrvList(DateTime.Parse(a[0], CultureInfo.InvariantCulture), DateTime.Parse(a[1], CultureInfo.InvariantCulture));
+                    break;
+                case "return":
+                    Return(a[0], decimal.Parse(a[1], CultureInfo.InvariantCulture));
+                    break;
+                case "grv-delete":
+                    Console.WriteLine("deleted: " + GoodsReceived.DeleteGoodsReceived(a[0], 2));
+                    PrintStockOnHand();
+                    break;
+                case "doc-transactions":
+                    DocTransactions(a[0], a.Length > 1 ? int.Parse(a[1]) : 2, a.Contains("foreign"));
+                    break;
+                case "statement":
+                    Statement(a);
                     break;
                 default:
                     Console.WriteLine("unknown job " + args[1]);
@@ -142,6 +171,157 @@ namespace BelraBexExample
             else
                 foreach (SPMS2CRS.GuestRegistrationField field in info.Fields)
                     Console.WriteLine($"  {field.Name}{(field.Mandatory ? " (mandatory)" : "")}");
+        }
+
+        // ---- stock (issue 4): product, supplier 7, user 2 and storage area 1 are set up by stock-setup ----
+
+        /// <summary>stock-setup: the product 1 (Soap, counted in units), supplier 7, user 2 and storage area 1 the stock jobs use (the host's part).</summary>
+        static void StockSetup()
+        {
+            using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
+            {
+                iDB.CreateCommand("INSERT OR REPLACE INTO ProductTypes VALUES (1000, 'Household', 1);" +
+                    "INSERT OR REPLACE INTO Products VALUES (1, 'Soap', 'Bar', 1000, 8, 0, 0, 0, 2, 1, 1, 0, 0, 1, 0);" +
+                    "INSERT OR REPLACE INTO Accounts VALUES (7, 'Fresh Foods', 0, 'VAT7'); INSERT OR REPLACE INTO Users VALUES (2, 'Ann', 'Lee');" +
+                    "INSERT OR REPLACE INTO StorageAreas VALUES (1, 'Main Store');");
+                iDB.ExecuteNonQuery();
+            }
+            Console.WriteLine("product 1 " + SdhProducts.GetProductName(1) + ", supplier 7 " + new SdlAccount(7).name + ", user 2, storage area 1");
+        }
+
+        /// <summary>po &lt;order number&gt; &lt;product id&gt; &lt;units&gt; &lt;price incl&gt;: saves a purchase order of one line.</summary>
+        static void PurchaseOrder(string[] a)
+        {
+            PrintResponse(PurchaseOrderHandler.SavePurchaseOrderData(new PurchaseOrderHandler.PurchaseOrderData
+            {
+                OrderNumber = a[0],
+                Header = new GarletorPurchaseOrderHeader { OrderNumber = a[0], InternalOrderNumber = GoodsReceived.GoodsReceivedHeader.GenerateNewInternalOrderNumber(), SupplierID = 7, StorageAreaID = 1 },
+                Details = new List<PurchaseOrderDetailsStruct> { new PurchaseOrderDetailsStruct { OrderNumber = a[0], ProductID = int.Parse(a[1]), UnitsOrdered = number(a[2]), PriceIncl = number(a[3]), DateTimeRecieved = DateTime.Now } }
+            }));
+        }
+
+        /// <summary>grv &lt;order number&gt; &lt;product id&gt; &lt;units&gt; &lt;unit price&gt; [po]: captures goods received (po: converted from that purchase order).</summary>
+        static void Grv(string[] a)
+        {
+            List<DetailsStruct> lines = new List<DetailsStruct> { new DetailsStruct { OrderNumber = a[0], ProductID = int.Parse(a[1]), UnitsReceived = number(a[2]), UnitPrice = number(a[3]), TaxPercentage = 15, TotalUnits = number(a[2]), TotalGoodsOnHand = number(a[2]) } };
+            PrintResponse(GoodsReceivedHandler.SaveGoodsReceivedOnHand(new GoodsReceivedHandler.GoodsReceivedOnHandData
+            {
+                OrderNumber = "",
+                Header = new GoodsReceived.GoodsReceivedHeader { OrderNumber = a[0], InvoiceNumber = "F" + a[0], Supplier = new SdlAccount(7), StorageAreaID = 1, UserID = 2, TaxPercentage = 15, DeliveryDate = DateTime.Today },
+                Details = lines,
+                GoodsOnHand = lines.Select(l => new GoodsOnHand { ProductID = l.ProductID, OrderNumber = a[0], StorageAreaID = 1, UnitsReceived = l.UnitsReceived, UnitPrice = l.UnitPrice, ReceivingUserID = 2 }).ToList(),
+                SaveProdCostPrice = true,
+                ActiveUserID = 2,
+                ConvertedFromPurchaseOrder = a.Length > 4 && a[4] == "po"
+            }));
+            PrintStockOnHand();
+        }
+
+        /// <summary>grvs &lt;from&gt; &lt;to&gt; (yyyy-mm-dd): the goods received vouchers of all suppliers delivered in the period.</summary>
+        static void GrvList(DateTime pFrom, DateTime pTo)
+        {
+            foreach (GoodsReceived.GoodsReceivedListDetails grv in GoodsReceived.GetGoodsReceivedList(0, pFrom, pTo, false))
+                Console.WriteLine($"  {grv.OrderNumber}  {grv.DateReceived:yyyy-MM-dd}  {grv.AccountName}  invoice {grv.InvoiceNumber} {grv.InvoiceAmount:0.00}  by {grv.UserName}{(grv.IsReturned ? "  (returns)" : "")}");
+        }
+
+        /// <summary>return &lt;order number&gt; &lt;units&gt;: returns units of the voucher's first line to the supplier.</summary>
+        static void Return(string pOrderNumber, decimal pUnits)
+        {
+            DetailsStruct line = GoodsReceived.GoodsReceivedDetails.GetGoodsReceivedDetails(pOrderNumber).First();
+            Console.WriteLine("returned: " + GoodsReceived.GoodsReturnedDetails.Save(new List<GoodsReturnDetailsStruct> { new GoodsReturnDetailsStruct { GoodsID = line.GoodsID, OrderNumber = pOrderNumber, ProductID = line.ProductID, UnitsReturned = pUnits, UnitPrice = line.UnitPrice, StorageAreaID = 1 } }, 2));
+            PrintStockOnHand();
+        }
+
+        static decimal number(string pText)
+        {
+            return decimal.Parse(pText, CultureInfo.InvariantCulture);
+        }
+
+        static void PrintResponse(ResponseStruct pResponse)
+        {
+            Console.WriteLine((pResponse.Result ? "saved: " : "refused: ") + pResponse.MessageText);
+        }
+
+        static void PrintStockOnHand()
+        {
+            using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
+            {
+                iDB.CreateCommand("SELECT ProductID, StorageAreaID, UnitsOnHand FROM StockOnHand ORDER BY ProductID");
+                using (var reader = iDB.ExecuteReader())
+                    while (reader.Read())
+                        Console.WriteLine($"  stock on hand: product {reader.GetInt32(0)} area {reader.GetInt32(1)}: {reader.GetDecimal(2):0.##}");
+            }
+        }
+
+        // ---- documents (issue 6) ----
+
+        /// <summary>The venue (symbol R, the PDF layout, foreign currency or not) and the tax, levy, currencies and exchange rates the renderer reads (the host's part).</summary>
+        static void DocSetup(int pLayout, bool pForeign)
+        {
+            using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
+            {
+                iDB.CreateCommand("INSERT INTO Venue (VenueID, Name) SELECT 1, 'Venue' WHERE NOT EXISTS (SELECT 1 FROM Venue);" +
+                    "UPDATE Venue SET CurrencyNumber = 710, CurrencySymbol = 'R', ShowSubTotals = 1, ShowSummary = 1, ActivateForeignCurrency = @Foreign, PDFTemplate = @Layout;" +
+                    "DELETE FROM Taxes; DELETE FROM Levies; DELETE FROM CurrencyCodes; DELETE FROM ExchangeRates;" +
+                    "INSERT INTO Taxes VALUES (1, 'VAT', 1); INSERT INTO Levies VALUES (1, 'Tourism Levy'); INSERT INTO CurrencyCodes VALUES (840, 'USD'), (978, 'EUR');" +
+                    "INSERT INTO ExchangeRates VALUES (-1, 978, 25), (5, 840, 5);");
+                iDB.AddParameter("@Foreign", DbType.Boolean, pForeign);
+                iDB.AddParameter("@Layout", DbType.Int32, pLayout);
+                iDB.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>doc-transactions &lt;html file&gt; [layout 2|3] [foreign]: the invoice table of reservation 5 (a room with a levy, laundry, a card payment).</summary>
+        static void DocTransactions(string pFile, int pLayout, bool pForeign)
+        {
+            DocSetup(pLayout, pForeign);
+            DateTime day = DateTime.Today;
+            List<SdhTransaction.sTransDispInfo> trans = new List<SdhTransaction.sTransDispInfo>
+            {
+                new SdhTransaction.sTransDispInfo { mProductID = 10, mPackageID = -1, mDateEffective = day, mDescription = "Room", mQuantity = 1, mAmount = 1150, mTax = 150, mLevyID = 1, mLevies = 11.5m, mLevyTaxes = 1.5m },
+                new SdhTransaction.sTransDispInfo { mExpenseTypeID = 3, mPackageID = -1, mDateEffective = day, mDescription = "Laundry", mQuantity = 1, mAmount = 115, mTax = 15 },
+                new SdhTransaction.sTransDispInfo { mPaymentTypeID = 2, mPackageID = -1, mBankDate = day, mDescription = "Card payment", mQuantity = 1, mAmount = -500 }
+            };
+            writeHtml(pFile, new BookmarkClass().GetTransactionsTable(HTMLDocType.Invoice, trans, new SdhReservation { ReservationID = 5 }));
+        }
+
+        /// <summary>statement &lt;html file&gt; current|custom [from to]: the statement table of a debtor (default period: the last 30 days).</summary>
+        static void Statement(string[] a)
+        {
+            DocSetup(2, false);
+            DateTime today = DateTime.Today;
+            SdhDebtor debtor = new SdhDebtor
+            {
+                AccountID = 1,
+                DebtorInvoices = new List<DebtorInvoice>
+                {
+                    new DebtorInvoice { mInvoiceID = 101, mDate = today.AddDays(-10), mDescription = "Stay", mTotal = 1000, balance = 400 },
+                    new DebtorInvoice { mInvoiceID = 102, mDate = today.AddDays(-5), mDescription = "Dinner", mTotal = 200, balance = 0 }
+                },
+                PaymentAllocations = new List<DebtorTrans>
+                {
+                    new DebtorTrans { mTransactionID = 201, mInvoiceID = 101, mDate = today.AddDays(-8), mDescription = "Card", mAmount = -600 },
+                    new DebtorTrans { mTransactionID = 202, mInvoiceID = 102, mDate = today.AddDays(-4), mDescription = "Cash", mAmount = -200 }
+                },
+                DebtorPayments = new List<DebtorTrans>
+                {
+                    new DebtorTrans { mTransactionID = 201, mDate = today.AddDays(-8), mDescription = "Card", mAmount = -600 },
+                    new DebtorTrans { mTransactionID = 202, mDate = today.AddDays(-4), mDescription = "Cash", mAmount = -200 },
+                    new DebtorTrans { mTransactionID = 203, mDate = today.AddDays(-3), mDescription = "EFT", mAmount = -150 }
+                },
+                DebtorExpenses = new List<DebtorTrans> { new DebtorTrans { mTransactionID = 301, mDate = today.AddDays(-2), mDescription = "Laundry", mAmount = 50 } },
+                DebtorCommisionsPaid = new List<DebtorCommTrans> { new DebtorCommTrans { mIsPaid = true, mDatePaid = today.AddDays(-1), mDate = today.AddDays(-9), mDescription = "Agent commission", mAmount = -80 } }
+            };
+            DateTime from = a.Length > 3 ? DateTime.Parse(a[2], CultureInfo.InvariantCulture) : today.AddDays(-30);
+            DateTime to = a.Length > 3 ? DateTime.Parse(a[3], CultureInfo.InvariantCulture) : today;
+            SdhHTMLDoc.StatementType type = a[1] == "custom" ? SdhHTMLDoc.StatementType.Custom : SdhHTMLDoc.StatementType.Current;
+            writeHtml(a[0], new BookmarkClass().GetStatementTable(HTMLDocType.CustomerStatement, debtor, type, from, to));
+        }
+
+        static void writeHtml(string pFile, string pHtml)
+        {
+            File.WriteAllText(pFile, pHtml);
+            Console.WriteLine($"{pFile}: {pHtml.Length} characters, {pHtml.Split(new[] { "<tr" }, StringSplitOptions.None).Length - 1} rows");
         }
     }
 }
