@@ -31,7 +31,8 @@ CREATE TABLE Payouts (TransactionID INTEGER PRIMARY KEY, UserID INTEGER, DateCre
 -- Stock
 CREATE TABLE Products (ProductID INTEGER PRIMARY KEY, Name TEXT, Description TEXT, ProductTypeID INTEGER, SubCategoryID INTEGER,
     MeasurementTypeID INTEGER, MeasurementID INTEGER, SalesQuantity REAL, CostPrice REAL, IsActive BIT, CanBePurchased BIT,
-    IsSmallProduct BIT, IsRecipe BIT, IsStockItem BIT, IsBulkProduct BIT);
+    IsSmallProduct BIT, IsRecipe BIT, IsStockItem BIT, IsBulkProduct BIT, Price REAL, NeverSold BIT, ESDIsService BIT,
+    ESDGoodsCode TEXT, ESDMeasureUnit TEXT, ESDCategoryCode TEXT, ESDName TEXT);
 
 CREATE TABLE ProductTypes (ProductTypeID INTEGER PRIMARY KEY, Name TEXT, ProductTypeType INTEGER);
 
@@ -79,7 +80,18 @@ CREATE TABLE SdlGoodsOnHand (GoodsID INTEGER, OrderNumber TEXT, ProductID INTEGE
 -- Documents
 CREATE TABLE RateNames (RateNameID INTEGER PRIMARY KEY, IsPackage BIT, PackageDetails TEXT);
 CREATE TABLE MonthRates (RateNameID INTEGER, Month INTEGER, Year INTEGER, ProductID INTEGER, ProductTypeID INTEGER, InvoiceDescription TEXT);
-CREATE TABLE Levies (LevyID INTEGER PRIMARY KEY, Name TEXT);
-CREATE TABLE Taxes (TaxID INTEGER PRIMARY KEY, Name TEXT, IsDefault BIT);
+CREATE TABLE Levies (LevyID INTEGER PRIMARY KEY, Name TEXT, AmountType INTEGER, Amount REAL, ESDTaxCategoryCode TEXT);
+CREATE TABLE Taxes (TaxID INTEGER PRIMARY KEY, Name TEXT, IsDefault BIT, Percentage REAL, ESDTaxCategoryCode TEXT);
 CREATE TABLE CurrencyCodes (Number INTEGER PRIMARY KEY, Code TEXT);
 CREATE TABLE ExchangeRates (ReservationID INTEGER, CurrencyNumber INTEGER, ExchangeRate REAL);
+
+-- EFRIS
+-- an invoice or a credit note (IsCreditNote, against OriginalInvoiceID) and what the fiscal device returned for it
+CREATE TABLE Invoices (InvoiceID INTEGER PRIMARY KEY, UserID INTEGER, IssueDate DATETIME, IsCreditNote BIT, OriginalInvoiceID INTEGER,
+    BuyerTPIN TEXT, BuyerRegName TEXT, BuyerAddress TEXT, BuyerType INTEGER, ESDPrinted BIT, ESDInvoiceCode TEXT, ESDInvoiceNumber TEXT,
+    ESDAntifakeCode TEXT, ESDQRCode TEXT, ESDReferenceNo TEXT, ESDTransactionID INTEGER);
+CREATE TABLE Transactions (TransactionID INTEGER PRIMARY KEY, InvoiceID INTEGER, ProductID INTEGER, ExpenseTypeID INTEGER, PaymentTypeID INTEGER,
+    LevyID INTEGER, LevySource_TransactionID INTEGER, ReservationID INTEGER, Amount REAL, AmountInclLevies REAL, UnitPrice REAL, Quantity INTEGER,
+    Comments TEXT, Tax1ID INTEGER, Tax1 REAL, Tax1Perc REAL);
+CREATE TABLE ExpenseTypes (ExpenseTypeID INTEGER PRIMARY KEY, Name TEXT, ESDIsService BIT, ESDGoodsCode TEXT, ESDMeasureUnit TEXT,
+    ESDCategoryCode TEXT, ESDName TEXT);

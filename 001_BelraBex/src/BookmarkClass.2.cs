@@ -1,3 +1,4 @@
+using BaseClasses;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

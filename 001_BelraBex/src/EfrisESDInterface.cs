@@ -309,6 +309,10 @@ namespace BelraBex
                     }
                 }
             }
+            else if (String.IsNullOrEmpty(vResponse) == true)
+            {
+                return false;
+            }
             else
             {
                 GoodsReceived.GoodsReceivedHeader.SetESDDatePosted(pOrderNumber, DateTime.Now);
@@ -416,6 +420,10 @@ namespace BelraBex
                         return false;
                     }
                 }
+            }
+            else if (String.IsNullOrEmpty(vResponse) == true)
+            {
+                return false;
             }
             return string.IsNullOrEmpty(pMessage);
         }

@@ -6,6 +6,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using BelraBex;
+using Newtonsoft.Json.Linq;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 
@@ -20,7 +21,7 @@ namespace BelraBexExample
         {
             if (args.Length < 2)
             {
-                Console.WriteLine("usage: BelraBexExample.exe <database file> venue|price|areas|export|guest ...");
+                Console.WriteLine("usage: BelraBexExample.exe <database file> venue|price|areas|export|guest|efris ...");
                 return 1;
             }
             DatabaseHandler.DefaultConnection = "Data Source=" + args[0];
@@ -41,6 +42,9 @@ namespace BelraBexExample
                     break;
                 case "guest":
                     Guest(a);
+                    break;
+                case "efris":
+                    Efris(a);
                     break;
                 default:
                     Console.WriteLine("unknown job " + args[1]);
@@ -142,6 +146,88 @@ namespace BelraBexExample
             else
                 foreach (SPMS2CRS.GuestRegistrationField field in info.Fields)
                     Console.WriteLine($"  {field.Name}{(field.Mandatory ? " (mandatory)" : "")}");
+        }
+
+        /// <summary>
+        /// efris &lt;host:port&gt; setup &lt;venue TIN&gt; &lt;device no&gt; &lt;currency value&gt; &lt;start date&gt; | sign | goods [code] | categories [code] |
+        /// post | map | stock &lt;GRV order number&gt; | taxpayer &lt;TIN&gt; | units | currencies | key: the venue's EFRIS device at host:port.
+        /// </summary>
+        static void Efris(string[] a)
+        {
+            string[] host = a[0].Split(':');
+            using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
+            {
+                if (a[1] == "setup")
+                {
+                    iDB.CreateCommand("UPDATE Venue SET VATRegNo=@TIN; DELETE FROM Interfaces; INSERT INTO Interfaces (ESDPosSerialNumber, ESDCurrency, ESDStartDate) VALUES (@Device, @Currency, @Start)");
+                    iDB.AddParameter("@TIN", DbType.String, a[2]);
+                    iDB.AddParameter("@Device", DbType.String, a[3]);
+                    iDB.AddParameter("@Currency", DbType.String, a[4]);
+                    iDB.AddParameter("@Start", DbType.DateTime, DateTime.Parse(a[5], CultureInfo.InvariantCulture));
+                    iDB.ExecuteNonQuery();
+                }
+                iDB.CreateCommand("UPDATE Interfaces SET ESDHostName=@Host, ESDPort=@Port");
+                iDB.AddParameter("@Host", DbType.String, host[0]);
+                iDB.AddParameter("@Port", DbType.Int32, int.Parse(host[1]));
+                iDB.ExecuteNonQuery();
+            }
+            GarletorVenueInfo venue = GarletorCache.ActiveVenue;
+            GarletorInterfaces settings = GarletorCache.Interfaces;
+            string code = a.Length > 2 ? a[2] : "", message = "";
+            bool result = true;
+            switch (a[1])
+            {
+                case "setup":
+                    Console.WriteLine($"venue TIN {venue.VATRegNo}, device {settings.ESDPosSerialNumber} at {settings.ESDHostName}:{settings.ESDPort}, currency {settings.ESDCurrency}, since {settings.ESDStartDate:yyyy-MM-dd}");
+                    return;
+                case "sign":
+                    List<SdhInvoice> unsigned = SdhInvoice.getUnsignedESDInvoices(settings.ESDStartDate);
+                    if (unsigned.Count > 0)
+                        EfrisESDInterface.SignInvoice(unsigned[0], -1, null, venue, venue.InterfaceUserID, "");
+                    using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
+                    {
+                        iDB.CreateCommand("SELECT InvoiceID, IsCreditNote, ESDPrinted, ESDInvoiceNumber, ESDAntifakeCode, ESDReferenceNo, ESDQRCode FROM Invoices ORDER BY InvoiceID");
+                        using (var reader = iDB.ExecuteReader())
+                            while (reader.Read())
+                                Console.WriteLine($"{(iDB.SQLGetBoolean(reader, 1) ? "credit note" : "invoice")} {iDB.SQLGetId(reader, 0)}: " +
+                                    (iDB.SQLGetBoolean(reader, 2) ? $"signed {iDB.SQLGetString(reader, 3)}{iDB.SQLGetString(reader, 5)} {iDB.SQLGetString(reader, 4)} {iDB.SQLGetString(reader, 6)}" : "unsigned"));
+                    }
+                    return;
+                case "goods":
+                    foreach (JObject goods in EfrisESDInterface.GetGoods(venue, settings, code))
+                        Console.WriteLine($"{goods["goodsCode"]}  {goods["goodsName"]}  {goods["measureUnit"]}  {goods["commodityCategoryCode"]}  price {goods["unitPrice"]}  stock {goods["stock"]}");
+                    return;
+                case "categories":
+                    foreach (JObject category in EfrisESDInterface.GetCommodityCategories(venue, settings, code))
+                        Console.WriteLine($"{category["commodityCategoryCode"]}  {category["commodityCategoryName"]}");
+                    return;
+                case "post":
+                    JArray known = EfrisESDInterface.GetGoods(venue, settings);
+                    result = EfrisESDInterface.PostGoods(GarletorCache.Products, known, out message) && EfrisESDInterface.PostGoods(GarletorCache.ExpenseTypes, known, out message);
+                    break;
+                case "map":
+                    result = EfrisESDInterface.DoMapping(settings, out message);
+                    break;
+                case "stock":
+                    result = EfrisESDInterface.UpdateStock(code, out message);
+                    break;
+                case "taxpayer":
+                    GarletorContact contact = EfrisESDInterface.ValidateTaxPayer(code);
+                    Console.WriteLine(contact.BuyerRegName == null ? "unknown TIN " + code : $"{contact.BuyerRegName}, {contact.BuyerAddress} ({contact.BuyerType})");
+                    return;
+                case "units":
+                case "currencies":
+                    foreach (KeyValuePair<string, string> entry in a[1] == "units" ? EfrisESDInterface.GetMeasurementUnits(venue) : EfrisESDInterface.GetCurrencies(venue))
+                        Console.WriteLine($"{entry.Value}  {entry.Key}");
+                    return;
+                case "key":
+                    Console.WriteLine("key requested: '" + EfrisESDInterface.GetPrivateKey(venue) + "'");
+                    return;
+                default:
+                    Console.WriteLine("unknown efris job " + a[1]);
+                    return;
+            }
+            Console.WriteLine((result ? "done" : "failed") + (message == "" ? "" : ": " + message));
         }
     }
 }

@@ -22,7 +22,7 @@ public class BookmarkClassTests
         DatabaseHandler.DefaultConnection = "Data Source=" + Path.GetTempFileName();
         File.Delete(DatabaseHandler.DefaultConnection.Substring(12));
         exec($"INSERT INTO Venue (VenueID, CurrencyNumber, CurrencySymbol, ActivateForeignCurrency, InvoiceSummarisePackages, ShowSubTotals, ShowSummary, PDFTemplate) VALUES (1, 710, 'R', {(pForeign ? 1 : 0)}, {(pSummarise ? 1 : 0)}, 1, 1, {pTemplate});" +
-             "INSERT INTO Taxes VALUES (1, 'VAT', 1); INSERT INTO Levies VALUES (1, 'Tourism Levy'); INSERT INTO Levies VALUES (2, 'Bed Levy');" +
+             "INSERT INTO Taxes (TaxID, Name, IsDefault) VALUES (1, 'VAT', 1); INSERT INTO Levies (LevyID, Name) VALUES (1, 'Tourism Levy'); INSERT INTO Levies (LevyID, Name) VALUES (2, 'Bed Levy');" +
              "INSERT INTO CurrencyCodes VALUES (840, 'USD'); INSERT INTO CurrencyCodes VALUES (978, 'EUR');" +
              "INSERT INTO ExchangeRates VALUES (-1, 978, 25); INSERT INTO ExchangeRates VALUES (5, 840, 5);");
         GarletorCache.ActiveVenue = null;

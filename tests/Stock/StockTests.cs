@@ -22,7 +22,8 @@ namespace Tests.Stock
             GarletorCache.ProductTypes = null;
             GarletorCache.ProductVolumes = null;
             GarletorCache.ProductWeights = null;
-            Sql("INSERT INTO Products VALUES (1,'Beer','Lager 340ml',1000,5,1,1,340,10,1,1,0,0,1,0), (2,'Flour','Cake flour',1001,6,2,0,0,2,1,1,0,0,1,1), " +
+            Sql("INSERT INTO Products (ProductID, Name, Description, ProductTypeID, SubCategoryID, MeasurementTypeID, MeasurementID, SalesQuantity, CostPrice, " +
+                "IsActive, CanBePurchased, IsSmallProduct, IsRecipe, IsStockItem, IsBulkProduct) VALUES (1,'Beer','Lager 340ml',1000,5,1,1,340,10,1,1,0,0,1,0), (2,'Flour','Cake flour',1001,6,2,0,0,2,1,1,0,0,1,1), " +
                 "(3,'Napkins','Paper',1000,7,0,0,0,1,1,1,0,0,0,0), (4,'Room','Double',1002,0,0,0,0,0,1,1,0,0,0,0), " +
                 "(5,'Soap','Bar',1000,8,0,0,0,2,1,1,0,0,1,0), (6,'Old','Gone',1000,0,0,0,0,0,0,1,0,0,1,0);" +
                 "INSERT INTO ProductTypes VALUES (1000,'Drinks',1), (1001,'Dry goods',1), (1002,'Rooms',0);" +
@@ -36,7 +37,7 @@ namespace Tests.Stock
                 File.Delete(mFile + suffix);
         }
 
-        static void Sql(string pSql)
+        internal static void Sql(string pSql)
         {
             using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
             {
@@ -46,7 +47,7 @@ namespace Tests.Stock
         }
 
         /// <summary>The rows of a query: columns joined by ',', rows by ';'.</summary>
-        static string Rows(string pSql)
+        internal static string Rows(string pSql)
         {
             List<string> rows = new List<string>();
             using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())

@@ -11,6 +11,11 @@ namespace CurrencyCodes
     {
         readonly List<CurrencyCode> mCodes = new List<CurrencyCode>();
 
+        public List<CurrencyCode> CurrCodes
+        {
+            get { return mCodes; }
+        }
+
         public CurrencyCodes()
         {
             using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
