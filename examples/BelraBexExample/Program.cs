@@ -185,7 +185,7 @@ namespace BelraBexExample
             using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
             {
                 iDB.CreateCommand("INSERT OR REPLACE INTO ProductTypes VALUES (1000, 'Household', 1);" +
-                    "INSERT OR REPLACE INTO Products VALUES (1, 'Soap', 'Bar', 1000, 8, 0, 0, 0, 2, 1, 1, 0, 0, 1, 0);" +
+                    "INSERT OR REPLACE INTO Products (ProductID, Name, Description, ProductTypeID, SubCategoryID, MeasurementTypeID, MeasurementID, SalesQuantity, CostPrice, IsActive, CanBePurchased, IsSmallProduct, IsRecipe, IsStockItem, IsBulkProduct) VALUES (1, 'Soap', 'Bar', 1000, 8, 0, 0, 0, 2, 1, 1, 0, 0, 1, 0);" +
                     "INSERT OR REPLACE INTO Accounts VALUES (7, 'Fresh Foods', 0, 'VAT7'); INSERT OR REPLACE INTO Users VALUES (2, 'Ann', 'Lee');" +
                     "INSERT OR REPLACE INTO StorageAreas VALUES (1, 'Main Store');");
                 iDB.ExecuteNonQuery();
@@ -267,7 +267,7 @@ namespace BelraBexExample
                 iDB.CreateCommand("INSERT INTO Venue (VenueID, Name) SELECT 1, 'Venue' WHERE NOT EXISTS (SELECT 1 FROM Venue);" +
                     "UPDATE Venue SET CurrencyNumber = 710, CurrencySymbol = 'R', ShowSubTotals = 1, ShowSummary = 1, ActivateForeignCurrency = @Foreign, PDFTemplate = @Layout;" +
                     "DELETE FROM Taxes; DELETE FROM Levies; DELETE FROM CurrencyCodes; DELETE FROM ExchangeRates;" +
-                    "INSERT INTO Taxes VALUES (1, 'VAT', 1); INSERT INTO Levies VALUES (1, 'Tourism Levy'); INSERT INTO CurrencyCodes VALUES (840, 'USD'), (978, 'EUR');" +
+                    "INSERT INTO Taxes (TaxID, Name, IsDefault) VALUES (1, 'VAT', 1); INSERT INTO Levies (LevyID, Name) VALUES (1, 'Tourism Levy'); INSERT INTO CurrencyCodes VALUES (840, 'USD'), (978, 'EUR');" +
                     "INSERT INTO ExchangeRates VALUES (-1, 978, 25), (5, 840, 5);");
                 iDB.AddParameter("@Foreign", DbType.Boolean, pForeign);
                 iDB.AddParameter("@Layout", DbType.Int32, pLayout);
@@ -326,6 +326,8 @@ namespace BelraBexExample
         {
             File.WriteAllText(pFile, pHtml);
             Console.WriteLine($"{pFile}: {pHtml.Length} characters, {pHtml.Split(new[] { "<tr" }, StringSplitOptions.None).Length - 1} rows");
+        }
+
         /// <summary>
         /// efris &lt;host:port&gt; setup &lt;venue TIN&gt; &lt;device no&gt; &lt;currency value&gt; &lt;start date&gt; | sign | goods [code] | categories [code] |
         /// post | map | stock &lt;GRV order number&gt; | taxpayer &lt;TIN&gt; | units | currencies | key: the venue's EFRIS device at host:port.
