@@ -59,7 +59,7 @@ namespace BelraBex
         }
 
         /// <summary>The first column of the first row the query finds, as text; empty when none. @ID is pID.</summary>
-        internal static string ReadString(string pSql, int pID = 0)
+        public static string ReadString(string pSql, int pID = 0)
         {
             using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
             {

@@ -4,6 +4,7 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using BelraBex;
 using BelraBex.Enums;
 using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
@@ -45,23 +46,12 @@ namespace StandalonePOS.Slips
 
         public static string UserName(int pUserID)
         {
-            return Lookup("SELECT FirstName || ' ' || LastName FROM Users WHERE UserID=@ID", pUserID);
+            return GarletorCache.ReadString("SELECT FirstName || ' ' || LastName FROM Users WHERE UserID=@ID", pUserID);
         }
 
         public static string TabName(int pPosTabID)
         {
-            return Lookup("SELECT TabName FROM PosTabs WHERE PosTabID=@ID", pPosTabID);
-        }
-
-        static string Lookup(string pSql, int pID)
-        {
-            using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
-            {
-                iDB.CreateCommand(pSql);
-                iDB.AddParameter("@ID", DbType.Int32, pID);
-                using (System.Data.Common.DbDataReader reader = iDB.ExecuteReader())
-                    return reader.Read() ? iDB.SQLGetString(reader, 0) : string.Empty;
-            }
+            return GarletorCache.ReadString("SELECT TabName FROM PosTabs WHERE PosTabID=@ID", pPosTabID);
         }
 
         /// <summary>A tab's transactions, or only the given ones of it.</summary>
