@@ -143,7 +143,7 @@ namespace BelraBex
             string vResponse = doRequest(
                 new JObject { { "content", null }, { "dataDescription", vDataDescription } },
                 pActiveVenue, GarletorCache.Interfaces, pActiveVenue.InterfaceUserID, InterfaceCode.GetKeyAndSignature);
-            return String.Empty;
+            return vResponse;
         }
         public static JArray GetGoods(GarletorVenueInfo pActiveVenue, GarletorInterfaces pInterfaceSettings, string pGoodsCode = "")
         {

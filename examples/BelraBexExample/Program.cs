@@ -231,7 +231,13 @@ namespace BelraBexExample
         /// <summary>return &lt;order number&gt; &lt;units&gt;: returns units of the voucher's first line to the supplier.</summary>
         static void Return(string pOrderNumber, decimal pUnits)
         {
-            DetailsStruct line = GoodsReceived.GoodsReceivedDetails.GetGoodsReceivedDetails(pOrderNumber).First();
+            List<DetailsStruct> lines = GoodsReceived.GoodsReceivedDetails.GetGoodsReceivedDetails(pOrderNumber);
+            if (lines.Count == 0)
+            {
+                Console.WriteLine("no goods received voucher " + pOrderNumber);
+                return;
+            }
+            DetailsStruct line = lines[0];
             Console.WriteLine("returned: " + GoodsReceived.GoodsReturnedDetails.Save(new List<GoodsReturnDetailsStruct> { new GoodsReturnDetailsStruct { GoodsID = line.GoodsID, OrderNumber = pOrderNumber, ProductID = line.ProductID, UnitsReturned = pUnits, UnitPrice = line.UnitPrice, StorageAreaID = 1 } }, 2));
             PrintStockOnHand();
         }

@@ -150,7 +150,8 @@ namespace Tests.Efris
         {
             Assert.Equal("Piece=PP,Unit=UN", string.Join(",", EfrisESDInterface.GetMeasurementUnits(GarletorCache.ActiveVenue).Select(u => u.Key + "=" + u.Value)));
             Assert.Equal("UGX=101", string.Join(",", EfrisESDInterface.GetCurrencies(GarletorCache.ActiveVenue).Select(u => u.Key + "=" + u.Value)));
-            Assert.Equal("", EfrisESDInterface.GetPrivateKey(GarletorCache.ActiveVenue));
+            JObject answer = JObject.Parse(EfrisESDInterface.GetPrivateKey(GarletorCache.ActiveVenue));
+            Assert.Contains("passowrdDes", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String((string)answer["data"]["content"])));
         }
 
         [Fact]

@@ -218,21 +218,28 @@ namespace Tests.Stock
         }
 
         [Fact]
-        public void J7_ReturnsAndDeleteTakeStockOff()
+        public void J7_ReturnsTakeOffWhatTheReturnedUnitsWereOnHand()
         {
-            Capture("R-1", false, Line("R-1", 5, 10, 2));
+            Capture("R-1", false, Line("R-1", 1, 10, 2));
+            Assert.Equal("3400", Rows("SELECT UnitsOnHand FROM StockOnHand"));
             int goodsID = int.Parse(Rows("SELECT GoodsID FROM SdlGoodsReceivedDetail"));
             foreach (decimal units in new[] { 2m, 3m })
-                Assert.True(GoodsReceived.GoodsReturnedDetails.Save(new List<GoodsReturnDetailsStruct> { new GoodsReturnDetailsStruct { GoodsID = goodsID, OrderNumber = "R-1", ProductID = 5, UnitsReturned = units, UnitPrice = 2, StorageAreaID = 1 } }, 2));
+                Assert.True(GoodsReceived.GoodsReturnedDetails.Save(new List<GoodsReturnDetailsStruct> { new GoodsReturnDetailsStruct { GoodsID = goodsID, OrderNumber = "R-1", ProductID = 1, UnitsReturned = units, UnitPrice = 2, StorageAreaID = 1 } }, 2));
             Assert.Equal("5", Rows("SELECT NumUnitsReturned FROM SdlGoodsReceivedDetail"));
             Assert.Equal("2;3", Rows("SELECT NumUnitsReturned FROM SdlGoodsReturnedDetail ORDER BY ReturnID"));
-            Assert.Equal("Goods Returned for Supplier Ref Number : R-1, Products : Soap (3 units - Main Store),", Rows("SELECT Text FROM ActivityLog ORDER BY rowid DESC LIMIT 1"));
-            Assert.Equal("5", Rows("SELECT UnitsOnHand FROM StockOnHand"));
+            Assert.Equal("Goods Returned for Supplier Ref Number : R-1, Products : Beer (3 units - Main Store),", Rows("SELECT Text FROM ActivityLog ORDER BY rowid DESC LIMIT 1"));
+            Assert.Equal("1700", Rows("SELECT UnitsOnHand FROM StockOnHand"));
+        }
 
-            Capture("R-2", false, Line("R-2", 5, 4, 2));
-            Assert.Equal("9", Rows("SELECT UnitsOnHand FROM StockOnHand"));
+        [Fact]
+        public void J7_DeleteTakesOffWhatCapturePutOn()
+        {
+            Capture("R-1", false, Line("R-1", 2, 1, 2));
+            Capture("R-2", false, Line("R-2", 2, 2, 2), Line("R-2", 1, 1, 10), Line("R-2", 3, 2, 1));
+            Assert.Equal("1,340;2,3000", Rows("SELECT ProductID, UnitsOnHand FROM StockOnHand ORDER BY ProductID"));
             Assert.True(GoodsReceived.DeleteGoodsReceived("R-2", 2));
-            Assert.Equal("5", Rows("SELECT UnitsOnHand FROM StockOnHand"));
+            Assert.Equal("1,0;2,1000", Rows("SELECT ProductID, UnitsOnHand FROM StockOnHand ORDER BY ProductID"));
+            Assert.Equal("0", Rows("SELECT COUNT(*) FROM SdlGoodsOnHand WHERE ProductID=3"));
             Assert.Equal("R-1", Rows("SELECT OrderNumber FROM SdlGoodsReceivedHeader UNION SELECT OrderNumber FROM SdlGoodsReceivedDetail"));
         }
 

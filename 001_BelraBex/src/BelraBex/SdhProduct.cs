@@ -106,10 +106,20 @@ namespace BelraBex
         /// <summary>
         /// Puts units of the product on hand in the storage area (takes them off when negative): a row of SdlGoodsOnHand
         /// for the order at the unit price by the user; then its stock on hand is recalculated. The other values are not kept.
+        /// The units are a voucher's, turned into stock units as goods received capture does; a product that is not a stock item is left alone.
         /// </summary>
         public static void UpdateStockOnHand(int pProductID, int pStorageAreaID, decimal pUnits, decimal pUnits2, bool pFlag, int pUserID,
                                              decimal pUnitPrice, string pOrderNumber, string pText, int pID)
         {
+            SdhProduct product = SdhProducts.GetProduct(pProductID);
+            if (product == null || product.IsStockItem == false)
+                return;
+            bool weight = product.MeasurementTypeID == (int)Enums.ProductMeasurementType.Weight;
+            bool liquid = product.MeasurementTypeID == (int)Enums.ProductMeasurementType.Liquids;
+            if (product.IsBulkProduct)
+                pUnits = pUnits * (weight ? 1000 : liquid ? 1000000 : 1);
+            else if (product.SalesQuantity > 0 && (weight || liquid))
+                pUnits = pUnits * product.SalesQuantity;
             int goodsID = GarletorSequence.GetNextValue("SdlGoodsOnHand");
             using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
             {
