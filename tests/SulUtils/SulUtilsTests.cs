@@ -23,7 +23,7 @@ public class SulUtilsTests
     {
         SdlDB.DBServer = mServer;
         SdlCache.Interfaces = new SdlInterfaces { ESDDeviceID = (int)ESDDevices.ePrinterSpoolDSICSID };
-        SdlCache.Taxes = new List<TaxInfo> { new TaxInfo { mTaxID = 1, mName = "VAT", mIsActive = true, mIsDefault = true }, new TaxInfo { mTaxID = 2, mName = "Old", mIsActive = false } };
+        SdlCache.Taxes = new List<TaxInfo> { new TaxInfo { mTaxID = 1, mName = "VAT", mIsActive = true, mIsDefault = true }, new TaxInfo { mTaxID = 2, mName = "Old", mIsActive = false }, new TaxInfo { mTaxID = 3, mName = "Zero", mIsActive = true } };
         foreach (SdlExpenseType lType in new[] {
             new SdlExpenseType { ExpenseTypeID = (int)ExpenseValues.DefaultPayment, Name = "Default Payment", Description = "Payment" },
             new SdlExpenseType { ExpenseTypeID = (int)ExpenseValues.BadDebt, Name = "Bad Debt", Description = "Written off" },
@@ -72,12 +72,20 @@ public class SulUtilsTests
         return lForm;
     }
 
-    /// <summary>Leaves the edited controls (their bindings write back) and clicks OK.</summary>
-    private static List<string> save(SuhExpenseTypes pForm, params string[] pEdited)
+    /// <summary>Types into a box as a user does: the focus moves into it (and out of the box before, which validates).</summary>
+    private static void type(Form pForm, string pBox, string pText)
     {
-        foreach (string lControl in pEdited)
-            foreach (Binding lBinding in get<Control>(pForm, lControl).DataBindings) lBinding.WriteValue();
-        return answering(() => get<SulOkCancel>(pForm, "SulOkCancel").OKButton.PerformClick());
+        TextBox lBox = get<TextBox>(pForm, pBox);
+        lBox.Focus();
+        lBox.Text = pText;
+    }
+
+    /// <summary>Clicks OK as a user does: the focus moves to it, then it is pressed. Returns the messages shown.</summary>
+    private static List<string> ok(Form pForm)
+    {
+        Button lOK = get<SulOkCancel>(pForm, "SulOkCancel").OKButton;
+        lOK.Focus();
+        return answering(() => lOK.PerformClick());
     }
 
     private SuhVenueForm openVenue(SdlVenueInfo pVenue)
@@ -92,35 +100,32 @@ public class SulUtilsTests
     public void J16_ExpenseTypeIsAddedThenEdited()
     {
         SuhExpenseTypes lForm = openExpenseType(0);
-        get<TextBox>(lForm, "NameTextBox").Text = "Laundry";
-        get<TextBox>(lForm, "DescTextBox").Text = "Laundry service";
+        type(lForm, "NameTextBox", "Laundry");
+        type(lForm, "DescTextBox", "Laundry service");
         get<CheckBox>(lForm, "TaxCheckBox").Checked = true;
         get<ComboBox>(lForm, "TaxComboBox").SelectedIndex = 0;
         get<ComboBox>(lForm, "ESDUnitsOfMeasureComboBox").SelectedItem = "Piece";
-        Assert.Empty(save(lForm, "NameTextBox", "DescTextBox", "TaxComboBox"));
+        Assert.Empty(ok(lForm));
         Assert.True(lForm.IsDisposed);
         SdlExpenseType lSaved = SdlCache.ExpenseTypes.Single(E => E.Name == "Laundry");
         Assert.Equal((1001, "Laundry service", true, 1, "PCE"), (lSaved.ExpenseTypeID, lSaved.Description, lSaved.IsTaxable, lSaved.TaxID, lSaved.ESDMeasureUnit));
         Assert.Contains("Laundry", mServer.Activities.Single());
 
         lForm = openExpenseType(1001);
-        get<TextBox>(lForm, "DescTextBox").Text = "Washing";
-        save(lForm, "DescTextBox");
+        type(lForm, "DescTextBox", "Washing");
+        ok(lForm);
         Assert.Equal(new[] { "Payment", "Written off", "Guest parking", "Washing" }, mServer.LoadAllExpenseTypes().OrderBy(E => E.ExpenseTypeID).Select(E => E.Description));
     }
 
     [Theory]
-    [InlineData("", "Linen", false, "The name may not be empty.")]
-    [InlineData("Linen", "", false, "The description may not be empty.")]
-    [InlineData("Linen", "Linen hire", true, "Please select a Tax Type.")]
-    public void J16_IncompleteExpenseTypeIsRefused(string pName, string pDescription, bool pTaxed, string pMessage)
+    [InlineData("", "Linen", "The name may not be empty.")]
+    [InlineData("Linen", "", "The description may not be empty.")]
+    public void J16_IncompleteExpenseTypeIsRefused(string pName, string pDescription, string pMessage)
     {
         SuhExpenseTypes lForm = openExpenseType(0);
-        get<TextBox>(lForm, "NameTextBox").Text = pName;
-        get<TextBox>(lForm, "DescTextBox").Text = pDescription;
-        get<CheckBox>(lForm, "TaxCheckBox").Checked = pTaxed;
-        get<ComboBox>(lForm, "TaxComboBox").SelectedIndex = -1;
-        Assert.Equal(new[] { pMessage }, save(lForm, "NameTextBox", "DescTextBox"));
+        type(lForm, "NameTextBox", pName);
+        type(lForm, "DescTextBox", pDescription);
+        Assert.Equal(new[] { pMessage }, ok(lForm));
         Assert.False(lForm.IsDisposed);
         Assert.Equal(3, mServer.LoadAllExpenseTypes().Count);
         lForm.Dispose();
@@ -133,13 +138,42 @@ public class SulUtilsTests
         Assert.False(get<TextBox>(lForm, "NameTextBox").Enabled);
         CheckBox lTaxed = get<CheckBox>(lForm, "TaxCheckBox");
         Assert.True(lTaxed.Checked && !lTaxed.Enabled && !get<ComboBox>(lForm, "TaxComboBox").Enabled);
-        save(lForm);
+        ok(lForm);
         SdlExpenseType lSaved = mServer.LoadAllExpenseTypes().Single(E => E.ExpenseTypeID == (int)ExpenseValues.BadDebt);
         Assert.Equal((true, 1), (lSaved.IsTaxable, lSaved.TaxID));
 
         lForm = openExpenseType(1000);
         Assert.True(get<TextBox>(lForm, "NameTextBox").Enabled);
         lForm.Dispose();
+    }
+
+    [Fact]
+    public void J16_UntaxedExpenseTypeIsSavedAndTheDialogCloses()
+    {
+        SuhExpenseTypes lForm = openExpenseType(0);
+        type(lForm, "NameTextBox", "Parking Fine");
+        type(lForm, "DescTextBox", "Parking fine");
+        Assert.Empty(ok(lForm));
+        Assert.True(lForm.IsDisposed);
+        SdlExpenseType lSaved = mServer.LoadAllExpenseTypes().Single(E => E.Name == "Parking Fine");
+        Assert.Equal(("Parking fine", false, -1), (lSaved.Description, lSaved.IsTaxable, lSaved.TaxID));
+    }
+
+    [Fact]
+    public void J16_TaxPickedAfterTheTaxMessageIsSaved()
+    {
+        SuhExpenseTypes lForm = openExpenseType(0);
+        type(lForm, "NameTextBox", "Towels");
+        type(lForm, "DescTextBox", "Towel hire");
+        get<CheckBox>(lForm, "TaxCheckBox").Checked = true;
+        Assert.Equal(new[] { "Please select a Tax Type." }, ok(lForm));
+        ComboBox lTaxes = get<ComboBox>(lForm, "TaxComboBox");
+        Assert.True(lTaxes.DroppedDown);
+        lTaxes.SelectedIndex = 1;
+        Assert.Empty(ok(lForm));
+        Assert.True(lForm.IsDisposed);
+        SdlExpenseType lSaved = mServer.LoadAllExpenseTypes().Single(E => E.Name == "Towels");
+        Assert.Equal((true, 3), (lSaved.IsTaxable, lSaved.TaxID));
     }
 
     [Theory]
