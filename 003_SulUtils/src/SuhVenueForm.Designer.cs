@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
@@ -11,6 +12,8 @@ namespace SulUtils
         private static readonly string[] mDocumentNames = { "Pro forma", "Invoice", "Deposit", "Quotation", "Waitlist" };
 
         private SdlVenueInfo mActiveVenue;
+        private List<KeyValuePair<string, string>> mESDCurrencies;
+        private List<ComboStruct> mZapperCurrencies;
         private DataTable mReplicationDataTable;
 
         private DataGrid DataGridReplication;
@@ -34,7 +37,6 @@ namespace SulUtils
         private GroupBox manageGratuityBox;
         private TextBox NightsBridgeBBIDTxb, POSRemoteResIPAddrTextBox, POSRemoteResIPPortTextBox;
         private SulOkCancel OkCancel;
-        //currency lists are not loaded by this form: the controls stay unplaced
         private ComboBox comboBoxESDCurrency, comboBoxZapperCurrencY;
 
         /// <summary>Adds pControl to pParent at (pX, pY), after a label when pCaption is given.</summary>
@@ -59,11 +61,13 @@ namespace SulUtils
                 lPOS = new TabPage("POS"), lReviews = new TabPage("Reviews");
             lTabs.TabPages.AddRange(new[] { TabInvoices, lReplication, lReports, lESD, lPOS, lReviews });
 
+            //the format handlers enable every control of the tab: the template lists sit in a group, where their own setting stands
+            GroupBox lTemplates = place(TabInvoices, new GroupBox { Text = "Template", Height = 150 }, null, 262, 0, 140);
             for (int i = 0; i < mDocumentNames.Length; i++)
             {
                 mFormatCombos[i] = place(TabInvoices, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, mDocumentNames[i], 10, 12 + 28 * i, 120);
                 mFormatCombos[i].Items.AddRange(new object[] { "Standard", "Word", "HTML", "PDF" });
-                mTemplateCombos[i] = place(TabInvoices, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, null, 270, 12 + 28 * i, 120);
+                mTemplateCombos[i] = place(lTemplates, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, null, 8, 14 + 27 * i, 120);
             }
             comboBoxProformaFormat = mFormatCombos[0];
             comboBoxInvoiceFormat = mFormatCombos[1];
@@ -95,8 +99,14 @@ namespace SulUtils
                 lStyle.GridColumnStyles.Add(new DataGridBoolColumn { MappingName = lServer, HeaderText = lServer, AllowNull = false, Width = 70 });
             }
             mReplicationDataTable.DefaultView.AllowNew = mReplicationDataTable.DefaultView.AllowDelete = false;
+            mReplicationDataTable.ColumnChanging += mReplicationDataTable_ColumnChanging;
             DataGridReplication = new DataGrid { Dock = DockStyle.Fill, CaptionVisible = false, DataSource = mReplicationDataTable.DefaultView };
             DataGridReplication.TableStyles.Add(lStyle);
+            //Mono's check box columns start as if row 0 were being edited, unticked: end that edit, or row 0 shows unticked and the mouse leaving the grid saves it so
+            DataGridReplication.HandleCreated += (pSender, pArgs) =>
+            {
+                foreach (DataGridColumnStyle lColumn in lStyle.GridColumnStyles) DataGridReplication.EndEdit(lColumn, 0, true);
+            };
             DataGridReplication.MouseLeave += DataGridReplication_MouseLeave;
             DataGridReplication.Leave += DataGridReplication_Leave;
             lReplication.Controls.Add(DataGridReplication);
@@ -115,7 +125,11 @@ namespace SulUtils
             comboBoxESDDevice = place(lESD, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, "Serial port", 10, 152);
             ESDStartDatePicker = place(lESD, new DateTimePicker { Format = DateTimePickerFormat.Short }, "Start date", 10, 180, 120);
             ESDStartDatePicker.CloseUp += ESDStartDatePicker_CloseUp;
-            buttonCheckESDStatus = place(lESD, new Button { Text = "Check Status" }, null, 140, 212, 120);
+            //Mono's DateTimePicker raises no CloseUp: a date picked is checked as it changes
+            ESDStartDatePicker.ValueChanged += ESDStartDatePicker_CloseUp;
+            comboBoxESDCurrency = place(lESD, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, "ESD currency", 10, 208);
+            comboBoxZapperCurrencY = place(lESD, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, "Zapper currency", 10, 236);
+            buttonCheckESDStatus = place(lESD, new Button { Text = "Check Status" }, null, 140, 266, 120);
             buttonCheckESDStatus.Click += buttonCheckESDStatus_Click;
 
             ProtectedPosBtn = place(lPOS, new Button { Text = "Edit Protected Values" }, null, 10, 10, 160);

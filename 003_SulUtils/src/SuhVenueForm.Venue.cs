@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows.Forms;
 using SdlBase;
 using SdlBase.LordaliaWCF;
 
@@ -10,7 +13,7 @@ namespace SulUtils
         public SuhVenueForm()
         {
             InitializeComponent();
-            OkCancel.mOKFunc += () => OK_Clicked();
+            OkCancel.mOKFunc += () => OK_Clicked(true);
             OkCancel.mCancelFunc += Close;
             CancelButton = OkCancel.CancelButton;
             mActiveVenue = SdlDB.DBServer.LoadVenue();
@@ -45,6 +48,11 @@ namespace SulUtils
             textBoxESDPort.Text = lESD.ESDPort.ToString();
             getPortNames(comboBoxESDDevice, lESD.ESDSerialPort);
             ESDStartDatePicker.Value = lESD.ESDStartDate;
+            mESDCurrencies = SdlDB.DBServer.GetESDCurrencies();
+            fillList(comboBoxESDCurrency, mESDCurrencies, C => C.Key, C => C.Value == lESD.ESDCurrency);
+            mZapperCurrencies = SdlDB.DBServer.GetZapperCurrencies();
+            fillList(comboBoxZapperCurrencY, mZapperCurrencies, C => C.Text, C => C.Text == lESD.ZapperCurrency);
+            fillList(comboBoxBDCReviewuser, SdlDB.DBServer.LoadAllUsers(), U => new UserStruct { mID = U.UserID, mName = U.Name }, U => U.UserID == lESD.BDCReviewUserID);
 
             POSRemoteResIPAddrTextBox.Text = mActiveVenue.POSRemoteResIPAddr;
             POSRemoteResIPPortTextBox.Text = mActiveVenue.POSRemoteResIPPort.ToString();
@@ -55,8 +63,29 @@ namespace SulUtils
             managePOSGratuitiesCbx.Checked = mActiveVenue.ManagePOSGratuities;
         }
 
-        /// <summary>Writes the controls into the venue and saves it; closes the form unless pClose is false.</summary>
-        private void OK_Clicked(bool pClose = true)
+        /// <summary>Adds an item to the list for each of pItems, and selects the one that pSelected picks.</summary>
+        private static void fillList<T>(ComboBox pList, List<T> pItems, Func<T, object> pShown, Func<T, bool> pSelected)
+        {
+            foreach (T lItem in pItems)
+            {
+                pList.Items.Add(pShown(lItem));
+                if (pSelected(lItem)) pList.SelectedIndex = pList.Items.Count - 1;
+            }
+        }
+
+        /// <summary>Ticking a server in a row of the replication grid first clears the row: a row goes to one server.</summary>
+        private void mReplicationDataTable_ColumnChanging(object sender, DataColumnChangeEventArgs e)
+        {
+            int lRow = mReplicationDataTable.Rows.IndexOf(e.Row);
+            if (lRow >= 0 && e.Column.Ordinal >= 2 && true.Equals(e.ProposedValue))
+            {
+                deselectAll(lRow);
+                DataGridReplication.Invalidate();
+            }
+        }
+
+        /// <summary>Writes the controls into the venue and saves it; closes the form when pClose is true.</summary>
+        private void OK_Clicked(bool pClose = false)
         {
             DataGridReplication_Leave(this, EventArgs.Empty);
             mActiveVenue.ReportServers = getReportServers();
@@ -77,6 +106,10 @@ namespace SulUtils
             lESD.ESDPort = lESDPort;
             lESD.ESDSerialPort = comboBoxESDDevice.SelectedIndex > 0 ? comboBoxESDDevice.SelectedItem.ToString() : "";
             lESD.ESDStartDate = ESDStartDatePicker.Value.Date;
+            if (comboBoxESDCurrency.SelectedItem != null)
+                lESD.ESDCurrency = mESDCurrencies.Find(isSelectedESDCurrency).Value;
+            if (comboBoxZapperCurrencY.SelectedItem != null)
+                lESD.ZapperCurrency = mZapperCurrencies.Find(isSelectedZapperCurrency).Text;
             if (comboBoxBDCReviewuser.SelectedItem != null)
                 lESD.BDCReviewUserID = ((UserStruct)comboBoxBDCReviewuser.SelectedItem).mID;
 

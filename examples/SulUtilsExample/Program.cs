@@ -24,7 +24,7 @@ namespace SulUtilsExample
             {
                 ReplicateOptionsMaster = 3, ReplicateOptionsSlave1 = 4, ReportServers = "reports1, reports2", LevyHeading = "Tourism levy",
                 POSRemoteResIPAddr = "127.0.0.1", POSRemoteResIPPort = 8090,
-                Interfaces = new SdlInterfaces { ESDDeviceID = (int)ESDDevices.ePrinterSpoolDSICSID, ESDIP = "127.0.0.1", ESDPort = 9880 }
+                Interfaces = new SdlInterfaces { ESDDeviceID = (int)ESDDevices.ePrinterSpoolDSICSID, ESDIP = "127.0.0.1", ESDPort = 9880, ESDCurrency = "101", ZapperCurrency = "ZAR" }
             });
             foreach (SdlExpenseType lType in new[]
             {
@@ -36,6 +36,10 @@ namespace SulUtilsExample
                 SdlExpenseType lCopy = lType;
                 lServer.SaveExpenseType(ref lCopy);
             }
+            lServer.SaveUser(new SdlUser { UserID = 1, Name = "Anna Smith" });
+            lServer.SaveUser(new SdlUser { UserID = 2, Name = "Ben Dlamini" });
+            lServer.ESDCurrencies.AddRange(new[] { new KeyValuePair<string, string>("UGX", "101"), new KeyValuePair<string, string>("USD", "102") });
+            lServer.ZapperCurrencies.AddRange(new[] { new ComboStruct { Text = "ZAR" }, new ComboStruct { Text = "USD" } });
             lServer.MeasurementUnits.AddRange(new[] { new KeyValuePair<string, string>("Piece", "PCE"), new KeyValuePair<string, string>("Day", "DAY"), new KeyValuePair<string, string>("Hour", "HR") });
 
             SdlDB.DBServer = lServer;
@@ -52,6 +56,7 @@ namespace SulUtilsExample
                 SdlVenueInfo lVenue = lServer.LoadVenue();
                 Console.WriteLine($"Replication master {lVenue.ReplicateOptionsMaster}, slave1 {lVenue.ReplicateOptionsSlave1}, slave2 {lVenue.ReplicateOptionsSlave2}; report servers '{lVenue.ReportServers}'");
                 Console.WriteLine($"Formats {string.Join(",", lVenue.DocumentFormats)}, templates {string.Join(",", lVenue.DocumentTemplates)}; ESD device {lVenue.Interfaces.ESDDeviceID} at {lVenue.Interfaces.ESDIP}:{lVenue.Interfaces.ESDPort} from {lVenue.Interfaces.ESDStartDate:d}");
+                Console.WriteLine($"ESD currency {lVenue.Interfaces.ESDCurrency}, Zapper currency {lVenue.Interfaces.ZapperCurrency}, Booking.com review user {lVenue.Interfaces.BDCReviewUserID}");
                 Console.WriteLine($"Remote res {lVenue.POSRemoteResIPAddr}:{lVenue.POSRemoteResIPPort}, BBID '{lVenue.NightsBridgeBBID}', casual sales {lVenue.POSRemoteResPostCasualSales}, gratuities RES {lVenue.ManageRESGratuities} POS {lVenue.ManagePOSGratuities}");
             }
             else if (lDialog == "expensetype")

@@ -15,10 +15,17 @@ namespace SdlBase.LordaliaWCF
     public class DBServerClient
     {
         private readonly List<SdlExpenseType> mExpenseTypes = new List<SdlExpenseType>();
+        private readonly List<SdlUser> mUsers = new List<SdlUser>();
         private SdlVenueInfo mVenue = new SdlVenueInfo();
 
         /// <summary>The ESD's measurement units (name, code).</summary>
         public List<KeyValuePair<string, string>> MeasurementUnits { get; } = new List<KeyValuePair<string, string>>();
+
+        /// <summary>The ESD's currencies (name, code).</summary>
+        public List<KeyValuePair<string, string>> ESDCurrencies { get; } = new List<KeyValuePair<string, string>>();
+
+        /// <summary>The currencies Zapper takes.</summary>
+        public List<ComboStruct> ZapperCurrencies { get; } = new List<ComboStruct>();
 
         public string SupervisorPassword { get; set; }
 
@@ -46,6 +53,17 @@ namespace SdlBase.LordaliaWCF
             return true;
         }
 
+        public List<SdlUser> LoadAllUsers()
+        {
+            return mUsers.Select(copy).ToList();
+        }
+
+        public void SaveUser(SdlUser pUser)
+        {
+            mUsers.RemoveAll(U => U.UserID == pUser.UserID);
+            mUsers.Add(copy(pUser));
+        }
+
         public void AddActivity(string pDescription, ActivityCategory pCategory, int pReferenceID, int pUserID)
         {
             Activities.Add($"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {pCategory} ref {pReferenceID} user {pUserID}: {pDescription}");
@@ -54,6 +72,16 @@ namespace SdlBase.LordaliaWCF
         public List<KeyValuePair<string, string>> GetESDMeasurementUnits()
         {
             return new List<KeyValuePair<string, string>>(MeasurementUnits);
+        }
+
+        public List<KeyValuePair<string, string>> GetESDCurrencies()
+        {
+            return new List<KeyValuePair<string, string>>(ESDCurrencies);
+        }
+
+        public List<ComboStruct> GetZapperCurrencies()
+        {
+            return new List<ComboStruct>(ZapperCurrencies);
         }
 
         /// <summary>Booking.com cannot be reached here: the retrieval only checks that the venue names a user to file the reviews under.</summary>

@@ -22,7 +22,14 @@ namespace SdlBase.LordaliaWCF
         public bool ESDIsService { get; set; }
     }
 
-    /// <summary>The venue's interface settings: its fiscal device (ESD) and the Booking.com review user.</summary>
+    /// <summary>A user of the desktop client.</summary>
+    public class SdlUser
+    {
+        public int UserID { get; set; }
+        public string Name { get; set; }
+    }
+
+    /// <summary>The venue's interface settings: its fiscal device (ESD) and its currency, the Zapper currency and the Booking.com review user.</summary>
     public class SdlInterfaces
     {
         public int ESDDeviceID { get; set; }
@@ -32,6 +39,9 @@ namespace SdlBase.LordaliaWCF
         public int ESDPort { get; set; }
         public string ESDSerialPort { get; set; }
         public DateTime ESDStartDate { get; set; } = DateTime.Today;
+        /// <summary>The code of the ESD's currency (as the ESD's measurement units, a name shows it).</summary>
+        public string ESDCurrency { get; set; }
+        public string ZapperCurrency { get; set; }
         public int BDCReviewUserID { get; set; }
     }
 }

@@ -60,9 +60,12 @@ public class SulUtilsTests
         return (T)pForm.GetType().GetField(pField, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pForm);
     }
 
-    private static void call(object pForm, string pMethod, params object[] pArgs)
+    /// <summary>Clicks a button as a user does: its tab comes to the front, the focus moves to it, then it is pressed. Returns the messages shown.</summary>
+    private static List<string> click(Button pButton, Action<Form> pAnswer = null)
     {
-        pForm.GetType().GetMethod(pMethod, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pForm, pArgs);
+        if (pButton.Parent is TabPage lPage) ((TabControl)lPage.Parent).SelectedTab = lPage;
+        pButton.Focus();
+        return answering(() => pButton.PerformClick(), pAnswer);
     }
 
     private static SuhExpenseTypes openExpenseType(int pID)
@@ -80,12 +83,9 @@ public class SulUtilsTests
         lBox.Text = pText;
     }
 
-    /// <summary>Clicks OK as a user does: the focus moves to it, then it is pressed. Returns the messages shown.</summary>
     private static List<string> ok(Form pForm)
     {
-        Button lOK = get<SulOkCancel>(pForm, "SulOkCancel").OKButton;
-        lOK.Focus();
-        return answering(() => lOK.PerformClick());
+        return click(get<SulOkCancel>(pForm, pForm is SuhVenueForm ? "OkCancel" : "SulOkCancel").OKButton);
     }
 
     private SuhVenueForm openVenue(SdlVenueInfo pVenue)
@@ -197,10 +197,14 @@ public class SulUtilsTests
         DataTable lReplication = get<DataTable>(lForm, "mReplicationDataTable");
         Assert.Equal(new[] { true, false, true, false, false }, lReplication.Rows.Cast<DataRow>().Select(R => (bool)R["Master"]));
         Assert.Equal(3, get<ComboBox>(lForm, "WordQuotationTemplateComboBox").Items.Count);
-        get<DataGrid>(lForm, "DataGridReplication")[4, 3] = true;
+        DataGrid lGrid = get<DataGrid>(lForm, "DataGridReplication");
+        ((TabControl)lGrid.Parent.Parent).SelectedTab = (TabPage)lGrid.Parent;
+        lGrid[4, 3] = true;
+        //the mouse passes over the grid and leaves it (Mono's check box columns once wrote row 0 unticked then)
+        typeof(Control).GetMethod("OnMouseLeave", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lGrid, new object[] { EventArgs.Empty });
         get<DataGridView>(lForm, "DataGridViewReportServers").Rows.Add("rep3");
         get<ComboBox>(lForm, "comboBoxInvoiceFormat").SelectedIndex = 3;
-        call(lForm, "OK_Clicked", true);
+        ok(lForm);
         Assert.True(lForm.IsDisposed);
         SdlVenueInfo lVenue = mServer.LoadVenue();
         Assert.Equal((5, 2, 16, "rep1,rep2,rep3"), (lVenue.ReplicateOptionsMaster, lVenue.ReplicateOptionsSlave1, lVenue.ReplicateOptionsSlave2, lVenue.ReportServers));
@@ -208,16 +212,17 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J17_EachFormatRefillsItsTemplates()
+    public void J17_EachFormatRefillsItsTemplatesWhichOnlyWordAndPDFUse()
     {
         SuhVenueForm lForm = openVenue(new SdlVenueInfo());
         foreach (string lDocument in new[] { "Proforma", "Invoice", "Deposit", "Quotation", "Waitlist" })
         {
             ComboBox lFormat = get<ComboBox>(lForm, $"comboBox{lDocument}Format"), lTemplates = get<ComboBox>(lForm, $"Word{lDocument}TemplateComboBox");
-            lFormat.SelectedIndex = 3;
-            Assert.Equal(3, lTemplates.Items.Count);
-            lFormat.SelectedIndex = 1;
-            Assert.Equal(7, lTemplates.Items.Count);
+            foreach (int lChoice in new[] { 3, 1, 0, 2 })
+            {
+                lFormat.SelectedIndex = lChoice;
+                Assert.Equal((lChoice == 3 ? 3 : 7, lChoice % 2 == 1), (lTemplates.Items.Count, lTemplates.Enabled));
+            }
         }
         lForm.Dispose();
     }
@@ -228,7 +233,7 @@ public class SulUtilsTests
     public void J17_ProtectedValuesNeedTheSupervisorPassword(string pPassword, bool pUnlocked)
     {
         SuhVenueForm lForm = openVenue(new SdlVenueInfo());
-        answering(() => call(lForm, "ProtectedPosBtn_Click", null, EventArgs.Empty), pDialog =>
+        click(get<Button>(lForm, "ProtectedPosBtn"), pDialog =>
         {
             pDialog.Controls.OfType<TextBox>().Single().Text = pPassword;
             pDialog.Controls.OfType<SulOkCancel>().Single().OKButton.PerformClick();
@@ -252,12 +257,55 @@ public class SulUtilsTests
         get<TextBox>(lForm, "textBoxESDIP").Text = "127.0.0.1";
         get<TextBox>(lForm, "textBoxESDPort").Text = ((IPEndPoint)lDevice.LocalEndpoint).Port.ToString();
 
-        Assert.Equal(new[] { "Device ready for use" }, answering(() => call(lForm, "buttonCheckESDStatus_Click", null, EventArgs.Empty)));
+        Assert.Equal(new[] { "Device ready for use" }, click(get<Button>(lForm, "buttonCheckESDStatus")));
         lDevice.Stop();
-        Assert.NotEqual("Device ready for use", answering(() => call(lForm, "buttonCheckESDStatus_Click", null, EventArgs.Empty)).Single());
+        Assert.NotEqual("Device ready for use", click(get<Button>(lForm, "buttonCheckESDStatus")).Single());
         Assert.False(lForm.IsDisposed);
         Assert.Equal((int)ESDDevices.ePrinterSpoolDSICSID, SdlCache.Interfaces.ESDDeviceID);
         lForm.Dispose();
+    }
+
+    [Fact]
+    public void J17_TickingAServerClearsTheRow()
+    {
+        SuhVenueForm lForm = openVenue(new SdlVenueInfo { ReplicateOptionsMaster = 1 });
+        DataGrid lGrid = get<DataGrid>(lForm, "DataGridReplication");
+        lGrid[0, 2] = true;
+        Assert.Equal(new object[] { false, true, false }, new[] { lGrid[0, 1], lGrid[0, 2], lGrid[0, 3] });
+        ok(lForm);
+        SdlVenueInfo lVenue = mServer.LoadVenue();
+        Assert.Equal((0, 1, 0), (lVenue.ReplicateOptionsMaster, lVenue.ReplicateOptionsSlave1, lVenue.ReplicateOptionsSlave2));
+    }
+
+    [Fact]
+    public void J17_ESDAndZapperCurrenciesAreChosen()
+    {
+        mServer.ESDCurrencies.AddRange(new[] { new KeyValuePair<string, string>("UGX", "101"), new KeyValuePair<string, string>("USD", "102") });
+        mServer.ZapperCurrencies.AddRange(new[] { new ComboStruct { Text = "ZAR" }, new ComboStruct { Text = "USD" } });
+        SuhVenueForm lForm = openVenue(new SdlVenueInfo { Interfaces = new SdlInterfaces { ESDCurrency = "102", ZapperCurrency = "ZAR" } });
+        ComboBox lESD = get<ComboBox>(lForm, "comboBoxESDCurrency"), lZapper = get<ComboBox>(lForm, "comboBoxZapperCurrencY");
+        Assert.Equal(new object[] { "USD", "ZAR" }, new[] { lESD.SelectedItem, lZapper.SelectedItem });
+        lESD.SelectedIndex = 0;
+        lZapper.SelectedIndex = 1;
+        ok(lForm);
+        SdlInterfaces lSaved = mServer.LoadVenue().Interfaces;
+        Assert.Equal(("101", "USD"), (lSaved.ESDCurrency, lSaved.ZapperCurrency));
+    }
+
+    [Fact]
+    public void J17_ReviewsAreRetrievedForTheChosenUserAndTheFormStaysOpen()
+    {
+        mServer.SaveUser(new SdlUser { UserID = 5, Name = "Anna" });
+        mServer.SaveUser(new SdlUser { UserID = 6, Name = "Ben" });
+        SuhVenueForm lForm = openVenue(new SdlVenueInfo());
+        Button lRetrieve = get<Button>(lForm, "buttonCheckBDCReviews");
+        Assert.Equal(new[] { "Error retrieving reviews !\nNo user is set to receive the reviews !" }, click(lRetrieve));
+        get<ComboBox>(lForm, "comboBoxBDCReviewuser").SelectedIndex = 1;
+        Assert.Equal(new[] { "Reviews successfully retrieved." }, click(lRetrieve));
+        Assert.False(lForm.IsDisposed);
+        Assert.Equal(6, mServer.LoadVenue().Interfaces.BDCReviewUserID);
+        lForm.Dispose();
+        Assert.Equal("Ben", get<ComboBox>(openVenue(mServer.LoadVenue()), "comboBoxBDCReviewuser").SelectedItem.ToString());
     }
 
     [Theory]
@@ -265,10 +313,9 @@ public class SulUtilsTests
     [InlineData(0, false)]
     public void J17_FutureESDStartDateIsRefused(int pDaysAhead, bool pRefused)
     {
-        SuhVenueForm lForm = openVenue(new SdlVenueInfo());
+        SuhVenueForm lForm = openVenue(new SdlVenueInfo { Interfaces = new SdlInterfaces { ESDStartDate = DateTime.Today.AddDays(-30) } });
         DateTimePicker lPicker = get<DateTimePicker>(lForm, "ESDStartDatePicker");
-        lPicker.Value = DateTime.Today.AddDays(pDaysAhead);
-        Assert.Equal(pRefused ? new[] { "Start date cannot be in the future" } : new string[0], answering(() => call(lForm, "ESDStartDatePicker_CloseUp", null, EventArgs.Empty)));
+        Assert.Equal(pRefused ? new[] { "Start date cannot be in the future" } : new string[0], answering(() => lPicker.Value = DateTime.Today.AddDays(pDaysAhead)));
         Assert.Equal(DateTime.Today, lPicker.Value.Date);
         lForm.Dispose();
     }
@@ -280,7 +327,7 @@ public class SulUtilsTests
         get<TextBox>(lForm, "NightsBridgeBBIDTxb").Text = "BB42";
         get<CheckBox>(lForm, "POSRemoteResPostCasualSalesCbx").Checked = true;
         Assert.False(get<GroupBox>(lForm, "manageGratuityBox").Enabled);
-        call(lForm, "OK_Clicked", true);
+        ok(lForm);
         SdlVenueInfo lVenue = mServer.LoadVenue();
         Assert.Equal(("", 0, "BB42", true, false), (lVenue.POSRemoteResIPAddr, lVenue.POSRemoteResIPPort, lVenue.NightsBridgeBBID, lVenue.ManageRESGratuities, lVenue.ManagePOSGratuities));
     }
