@@ -130,7 +130,8 @@ namespace BelraBex
                             {
                                 int TransProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
                                 if (lRatesHandler.mRateVals == null
-                                        || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID)
+                                        || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID
+                                        || lRatesHandler.mRateVals[0].mMonth != T.mDateEffective.Month || lRatesHandler.mRateVals[0].mYear != T.mDateEffective.Year)
                                 {
                                     lRatesHandler.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
@@ -233,8 +234,8 @@ namespace BelraBex
                     {
                         lValue += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                         lValue += "<th style=\"text-align:right; background-color:" + lFontColor + "\">Sub-Total</th>";
-                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(TransActVals - lLevies) + "</span></th>";
-                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(TransActTotals) + "</span></th>";
+                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(TransActVals - lLevies) + "</span></th>";
+                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(TransActTotals) + "</span></th>";
                     }
                     else
                     {
@@ -245,7 +246,7 @@ namespace BelraBex
 
                     if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                     {
-                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + getExchangeValue(TransActTotals) + "</span></th>";
+                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(TransActTotals) + "</span></th>";
                     }
                     else
                     {
@@ -289,7 +290,8 @@ namespace BelraBex
                             {
                                 int TransProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
                                 if (lRatesHandler.mRateVals == null
-                                        || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID)
+                                        || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID
+                                        || lRatesHandler.mRateVals[0].mMonth != T.mDateEffective.Month || lRatesHandler.mRateVals[0].mYear != T.mDateEffective.Year)
                                 {
                                     lRatesHandler.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
@@ -395,7 +397,8 @@ namespace BelraBex
                             {
                                 int TransProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
                                 if (lRatesHandler.mRateVals == null
-                                        || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID)
+                                        || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID
+                                        || lRatesHandler.mRateVals[0].mMonth != T.mDateEffective.Month || lRatesHandler.mRateVals[0].mYear != T.mDateEffective.Year)
                                 {
                                     lRatesHandler.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
@@ -491,8 +494,8 @@ namespace BelraBex
                     {
                         lValue += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                         lValue += "<th colspan=\"1\" style=\"font-style: bold; text-align:right; background-color:" + lFontColor + "\">Sub-Total</th>";
-                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(Total) + "</span></th>";
-                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(TransTotalAmount) + "</span></th>";
+                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(Total) + "</span></th>";
+                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(TransTotalAmount) + "</span></th>";
                     }
                     else
                     {
@@ -503,7 +506,7 @@ namespace BelraBex
 
                     if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                     {
-                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + getExchangeValue(TransTotalAmount) + "</span></th>";
+                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(TransTotalAmount) + "</span></th>";
                     }
                     else
                     {
@@ -522,19 +525,19 @@ namespace BelraBex
             if (mShowLocalRates)
             {
                 lValue += "<th colspan=\"2\" style=\"border-top:solid; background-color:" + lFontColor + "\"></th>";
-                lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;><span style=\"color:" + lFontColor + "\">Balance</span></th>";
-                lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(RunningBalance) + "</span></th>";
+                lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">Balance</span></th>";
+                lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(RunningBalance) + "</span></th>";
             }
             else
             {
                 lValue += "<th colspan=\"2\" style=\"border-top:solid; background-color:" + lFontColor + "\"></th>";
-                lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;><span style=\"color:" + lFontColor + "\">Balance</span></th>";
+                lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">Balance</span></th>";
             }
 
             //Foreign rates
             if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
             {
-                lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;><span style=\"color:" + lFontColor + "\">" + getExchangeValue(RunningBalance) + "</span></th>";
+                lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(RunningBalance) + "</span></th>";
             }
             else
             {
@@ -549,18 +552,18 @@ namespace BelraBex
                 if (mShowLocalRates)
                 {
                     lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "\"></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">Sales Excl</span></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(TransActVals - lLevies) + "</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">Sales Excl</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(TransActVals - lLevies) + "</span></th>";
                 }
                 else
                 {
                     lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "\"></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">Sales Excl</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">Sales Excl</span></th>";
                 }
                 //Foreign rates
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + getExchangeValue(TransActVals - lLevies) + "</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(TransActVals - lLevies) + "</span></th>";
                 }
                 else
                 {
@@ -572,18 +575,18 @@ namespace BelraBex
                 if (mShowLocalRates)
                 {
                     lValue += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
-                    lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">Expenses Excl</span></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(ExpExclVals) + "</span></th>";
+                    lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">Expenses Excl</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(ExpExclVals) + "</span></th>";
                 }
                 else
                 {
                     lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "\"></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">Expenses Excl</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">Expenses Excl</span></th>";
                 }
                 //Foreign rates
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + getExchangeValue(ExpExclVals) + "</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(ExpExclVals) + "</span></th>";
                 }
                 else
                 {
@@ -637,7 +640,7 @@ namespace BelraBex
                         lTaxesTmp = lTransLevyTaxs;
                     }
                 }
-                TaxAmount += lLevyTaxs + TransVals + lTaxesTmp;
+                TaxAmount += lLevyTaxs + ExpTaxs + lTaxesTmp;
                 SubTotal += TransActVals + ExpExclVals + TaxAmount + lTaxesVal;
                 FinalBalance += SubTotal + PayTotals;
                 if (TaxAmount > 0)
@@ -647,18 +650,18 @@ namespace BelraBex
                     {
 
                         lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "\"></th>";
-                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + GarletorCache.GetDefaultTaxName() + "</span></th>";
-                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(TaxAmount) + "</span></th>";
+                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.GetDefaultTaxName() + "</span></th>";
+                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(TaxAmount) + "</span></th>";
                     }
                     else
                     {
                         lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "\"></th>";
-                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + GarletorCache.GetDefaultTaxName() + "</span></th>";
+                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.GetDefaultTaxName() + "</span></th>";
                     }
                     //Foreign rates
                     if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                     {
-                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + lFontColor + "\">" + getExchangeValue(TaxAmount) + "</span></th>";
+                        lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(TaxAmount) + "</span></th>";
                     }
                     else
                     {
@@ -676,18 +679,18 @@ namespace BelraBex
                 if (mShowLocalRates)
                 {
                     lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "\"></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;><span style=\"color:" + lFontColor + "\">Sub-Total </ span ></ th > ";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(SubTotal) + "</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\"><span style=\"color:" + lFontColor + "\">Sub-Total </span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(SubTotal) + "</span></th>";
                 }
                 else
                 {
                     lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "\"></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;><span style=\"color:" + lFontColor + "\">Sub-Total </ span ></ th > ";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\"><span style=\"color:" + lFontColor + "\">Sub-Total </span></th>";
                 }
                 //Foreign rates
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;><span style=\"color:" + lFontColor + "\">" + getExchangeValue(SubTotal) + "</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(SubTotal) + "</span></th>";
                 }
                 else
                 {
@@ -698,18 +701,18 @@ namespace BelraBex
                 if (mShowLocalRates)
                 {
                     lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "\"></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + lFontColor + "\">Payments</ span ></ th > ";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(PayTotals) + "</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">Payments</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(PayTotals) + "</span></th>";
                 }
                 else
                 {
                     lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "\"></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + lFontColor + "\">Payments</ span ></ th > ";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">Payments</span></th>";
                 }
                 //Foreign rates
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + lFontColor + "\">" + getExchangeValue(PayTotals) + "</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(PayTotals) + "</span></th>";
                 }
                 else
                 {
@@ -721,18 +724,18 @@ namespace BelraBex
                 if (mShowLocalRates)
                 {
                     lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "\"></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + lFontColor + "\">Balance</span></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(FinalBalance) + "</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">Balance</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.FormatToCurrencyString(FinalBalance) + "</span></th>";
                 }
                 else
                 {
                     lValue += "<th colspan=\"2\" style=\"background-color:" + lFontColor + "\"></th>";
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + lFontColor + "\">Balance</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">Balance</span></th>";
                 }
                 //Foreign rates
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + lFontColor + "\">" + getExchangeValue(FinalBalance) + "</span></th>";
+                    lValue += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(FinalBalance) + "</span></th>";
                 }
                 else
                 {

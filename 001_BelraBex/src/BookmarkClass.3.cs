@@ -66,6 +66,7 @@ namespace BelraBex
                     LocalLine += "<th style=\"background-color:" + bkIsRemote + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:18%\"><span style=\"color:" + bkIsRemote + "\">" + GarletorCache.CurrencyCodes.GetCode(this.mResCurrencyInfo.CurrencyNumber) + "</span></th>";
                 }
             }
+            LocalLine += "</tr>";
 
             myTotBalance = 0;
             myTotAmount = 0;
@@ -110,7 +111,8 @@ namespace BelraBex
                             {
                                 int tProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
 
-                                if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID)
+                                if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID
+                                    || mPackage.mRateVals[0].mMonth != T.mDateEffective.Month || mPackage.mRateVals[0].mYear != T.mDateEffective.Year)
                                 {
                                     mPackage.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
@@ -292,15 +294,15 @@ namespace BelraBex
                     LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
                     LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
                     LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">Sub-Total</th>";
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotBalance - lM, false, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotBalance - lM, false, false) + "</span></th>";
 
                     if (mShowLocalRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotAmt, false, false) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotAmt, false, false) + "</span></th>";
                     }
                     if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotAmt, false) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotAmt, false) + "</span></th>";
                     }
                     LocalLine += "</tr>";
 
@@ -332,7 +334,8 @@ namespace BelraBex
                             {
                                 int tProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
 
-                                if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID)
+                                if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID
+                                    || mPackage.mRateVals[0].mMonth != T.mDateEffective.Month || mPackage.mRateVals[0].mYear != T.mDateEffective.Year)
                                 {
                                     mPackage.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
@@ -435,7 +438,8 @@ namespace BelraBex
                             {
                                 int tProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
 
-                                if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID)
+                                if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID
+                                    || mPackage.mRateVals[0].mMonth != T.mDateEffective.Month || mPackage.mRateVals[0].mYear != T.mDateEffective.Year)
                                 {
                                     mPackage.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
@@ -516,7 +520,7 @@ namespace BelraBex
                         }
                         if (mShowLocalRates)
                         {
-                            LocalLine += getTableData(getAmountString((T.mAmount - T.mTax), false, false), true, "right", 1);
+                            LocalLine += getTableData(getAmountString((T.mAmount + T.mLevies), false, false), true, "right", 1);
                         }
                         if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                         {
@@ -533,7 +537,7 @@ namespace BelraBex
                 }
 
                 myTotSubExcl += myTotSalesAmt + myTotPayAmt;
-                myTotSubTax += myTotSalesTax + myTotPayTax;
+                myTotSubTax += myTotSalesTax;
                 myTotSubAmt += myTotPayments + myTotExpensesAmt;
                 if (foundExpense == true && (mActiveVenue.ShowSubTotals == true && !pRes.ExcludeLocalPricePDF && !pRes.ExcludeForeignPricePDF))
                 {
@@ -545,14 +549,14 @@ namespace BelraBex
                         LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
                     }
                     LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">Sub-Total</th>";
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotUnitAmt, false, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotUnitAmt, false, false) + "</span></th>";
                     if (mShowLocalRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotSubExcl, false, false) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotSubAmt, false, false) + "</span></th>";
                     }
                     if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotSubAmt, false) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotSubAmt, false) + "</span></th>";
                     }
                     LocalLine += "</tr>";
                 }
@@ -572,11 +576,11 @@ namespace BelraBex
                         LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">Sub-Total</th>";
                         if (mShowLocalRates)
                         {
-                            LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotLevy, false, false) + "</span></th>";
+                            LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotLevy, false, false) + "</span></th>";
                         }
                         if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                         {
-                            LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotLevy, false) + "</span></th>";
+                            LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotLevy, false) + "</span></th>";
                         }
                         LocalLine += "</tr>";
                     }
@@ -595,11 +599,11 @@ namespace BelraBex
             LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\">Balance</th>";
             if (mShowLocalRates)
             {
-                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotGrandAmt, false, false) + "</span></th>";
+                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotGrandAmt, false, false) + "</span></th>";
             }
             if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
             {
-                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotGrandAmt, false) + "</span></th>";
+                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotGrandAmt, false) + "</span></th>";
             }
             LocalLine += "</tr>";
 
@@ -617,11 +621,11 @@ namespace BelraBex
                 LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">Sales Excl</th>";
                 if (mShowLocalRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotBalance - lM, false, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotBalance - lM, false, false) + "</span></th>";
                 }
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotBalance - lM, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotBalance - lM, false) + "</span></th>";
                 }
                 LocalLine += "</tr>";
 
@@ -636,11 +640,11 @@ namespace BelraBex
                 LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">Expenses Excl</th>";
                 if (mShowLocalRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotExpenseExcl, false, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotExpenseExcl, false, false) + "</span></th>";
                 }
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotExpenseExcl, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotExpenseExcl, false) + "</span></th>";
                 }
                 LocalLine += "</tr>";
 
@@ -705,11 +709,11 @@ namespace BelraBex
                     LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">" + GarletorCache.GetDefaultTaxName() + "</th>";
                     if (mShowLocalRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotTaxAll, true, false) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotTaxAll, true, false) + "</span></th>";
                     }
                     if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotTaxAll, true) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotTaxAll, true) + "</span></th>";
                     }
                     LocalLine += "</tr>";
                 }
@@ -729,11 +733,11 @@ namespace BelraBex
                 LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\">" + ((pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF) ? "Total" : "Sub - Total") + "</th>";
                 if (mShowLocalRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotSubTotal, true, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotSubTotal, true, false) + "</span></th>";
                 }
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotSubTotal, true) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotSubTotal, true) + "</span></th>";
                 }
                 LocalLine += "</tr>";
                 LocalLine += "<tr>";
@@ -747,11 +751,11 @@ namespace BelraBex
                 LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\">Payments</th>";
                 if (mShowLocalRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotPayments, false, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotPayments, false, false) + "</span></th>";
                 }
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotPayments, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotPayments, false) + "</span></th>";
                 }
                 LocalLine += "</tr>";
                 LocalLine += "<tr>";
@@ -765,11 +769,11 @@ namespace BelraBex
                 LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid; \">Balance</th>";
                 if (mShowLocalRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotDue, false, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotDue, false, false) + "</span></th>";
                 }
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotDue, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotDue, false) + "</span></th>";
                 }
                 LocalLine += "</tr>";
                 // transaction total lines - end

@@ -240,14 +240,14 @@ namespace BelraBex
                                 vBookmarkTxt += "</tr>";
                             }
 
-                            vCumBalance += vT.mAmount;
+                            vCumBalance += vT.mAmount - vAllocatedAmount;
 
                             vBookmarkTxt += "<tr>";
                             vBookmarkTxt += getTableData(vT.mDate != SqlDateTime.MinValue.Value ? vT.mDate.ToString("dd-MMM-yy") : "", true, "left");
                             vBookmarkTxt += getTableData("", true, "center");
                             vBookmarkTxt += getTableData(vT.mDescription, true, "left");
                             vBookmarkTxt += getTableData((vT.mAmount - vAllocatedAmount).CurrenceyFormat(), true, "right");
-                            vBookmarkTxt += getTableData((vCumBalance - vAllocatedAmount).CurrenceyFormat(), true, "right");
+                            vBookmarkTxt += getTableData(vCumBalance.CurrenceyFormat(), true, "right");
                             vBookmarkTxt += "</tr>";
 
                             pBalance += vT.mAmount + (vAllocatedAmount * -1); //adjust the account balance accordingly
@@ -449,11 +449,11 @@ namespace BelraBex
                         }
                     }
                 }
-
-                vBookmarkTxt += "</tbody>";
-
-                vBookmarkTxt += "</table>";
             }
+
+            vBookmarkTxt += "</tbody>";
+
+            vBookmarkTxt += "</table>";
 
             return vBookmarkTxt;
         }

@@ -981,7 +981,7 @@ namespace BelraBex
                     vGrossTotal += vAmount;
                     vGrossTax += vTax;
                     int vUnits = pInvoice.Transactions[i].Quantity;
-                    decimal vUnitPrice = Math.Round(vAmount / vUnits, 2, MidpointRounding.AwayFromZero);
+                    decimal vUnitPrice = Math.Round(vAmount / (vUnits != 0 ? vUnits : 1), 2, MidpointRounding.AwayFromZero);
                     if (pCreditNoteTransID > 0)
                     {
                         if (vAmount > 0)
@@ -1263,7 +1263,7 @@ namespace BelraBex
 
             JObject vRequestJObj = new JObject { { "content", Convert.ToBase64String(Encoding.UTF8.GetBytes(vContent.ConvertJsonToString())) },
                     { "DataDescription", vDataDescription },
-                    { "siganture", pSignature } };
+                    { "signature", pSignature } };
             if (vJaPayments != null && pCreditNoteTransID <= 0)
             {
                 vRequestJObj["PayWay"] = vJaPayments;

@@ -2,6 +2,7 @@ using DatabaseHandlers;
 using DatabaseHandlers.DatabaseInterface;
 using SBase;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -380,12 +381,12 @@ namespace BelraBex
                     sql = "UPDATE SdlGoodsReceivedHeader SET OrderNumber=" + Utils.SQLString(mOrderNumber, false) +
                             ",InvoiceNumber=" + Utils.SQLString(mInvoiceNumber, true) + ",SupplierID=" + Utils.SQLSetIdStr(mSupplier.accountID)
                             + ",VenueAccountNumber=" + Utils.SQLString(mVenueAccountNumber, false) + ",ReceivingUserID=" + Utils.SQLSetIdStr(mUserID)
-                            + ",StorageAreaID=" + Utils.SQLSetIdStr(mStorageAreaID) + ",InvoiceTaxPerc=" + mTaxPercentage.ToString() + ",DiscountAmount=" + mSupplierDiscount.ToString()
-                            + ",DiscountIncTax=" + DatabaseHandler.SQLBoolean(mDiscountInclTax) + ",DeliveryCost=" + mDeliveryCost.ToString()
+                            + ",StorageAreaID=" + Utils.SQLSetIdStr(mStorageAreaID) + ",InvoiceTaxPerc=" + mTaxPercentage.ToString(CultureInfo.InvariantCulture) + ",DiscountAmount=" + mSupplierDiscount.ToString(CultureInfo.InvariantCulture)
+                            + ",DiscountIncTax=" + DatabaseHandler.SQLBoolean(mDiscountInclTax) + ",DeliveryCost=" + mDeliveryCost.ToString(CultureInfo.InvariantCulture)
                             + ",InvoiceInclTax=" + DatabaseHandler.SQLBoolean(mInvoiceInclTax)
-                            + ",DeliveryCostInclTax=" + DatabaseHandler.SQLBoolean(mDeliveryInclTax) + ",DeliveryCostTaxAmount=" + mDeliveryTaxAmount.ToString() +
+                            + ",DeliveryCostInclTax=" + DatabaseHandler.SQLBoolean(mDeliveryInclTax) + ",DeliveryCostTaxAmount=" + mDeliveryTaxAmount.ToString(CultureInfo.InvariantCulture) +
                             ",CurrencyNumber=" + Utils.SQLSetIdStr(CurrencyNumber) +
-                            ",ForeignRate=" + ForeignRate.ToString() +
+                            ",ForeignRate=" + ForeignRate.ToString(CultureInfo.InvariantCulture) +
                             ",SupplierContactID=" + Utils.SQLSetIdStr(mSupplierContactID) +
                             ",SupplierContactTelNo=" + Utils.SQLString(mContactTel, true) +
                             ",SupplierContactCellNo=" + Utils.SQLString(mContactCell, true) +
@@ -404,15 +405,15 @@ namespace BelraBex
                             + "," + Utils.SQLString(mVenueAccountNumber, false)
                             + ",@Date" + "," + Utils.SQLSetIdStr(mUserID)
                             + "," + Utils.SQLSetIdStr(mStorageAreaID)
-                            + "," + mTaxPercentage.ToString()
-                            + "," + mSupplierDiscount.ToString()
+                            + "," + mTaxPercentage.ToString(CultureInfo.InvariantCulture)
+                            + "," + mSupplierDiscount.ToString(CultureInfo.InvariantCulture)
                             + "," + DatabaseHandler.SQLBoolean(mDiscountInclTax)
-                            + "," + mDeliveryCost.ToString()
+                            + "," + mDeliveryCost.ToString(CultureInfo.InvariantCulture)
                             + "," + DatabaseHandler.SQLBoolean(mInvoiceInclTax)
                             + "," + DatabaseHandler.SQLBoolean(mDeliveryInclTax)
-                            + "," + mDeliveryTaxAmount.ToString() +
+                            + "," + mDeliveryTaxAmount.ToString(CultureInfo.InvariantCulture) +
                             "," + Utils.SQLSetIdStr(CurrencyNumber) +
-                            "," + ForeignRate.ToString() +
+                            "," + ForeignRate.ToString(CultureInfo.InvariantCulture) +
                             "," + Utils.SQLSetIdStr(mSupplierContactID) +
                             "," + Utils.SQLString(mContactTel, true) +
                             "," + Utils.SQLString(mContactCell, true) +
@@ -675,8 +676,10 @@ namespace BelraBex
                                 sHeader.StorageAreaID = DB.SQLGetId(SQLdta, 8);
                                 sHeader.DiscountInclTax = DB.SQLGetBoolean(SQLdta, 9);
                                 sHeader.DeliveryCost = DB.SQLGetDecimal(SQLdta, 10);
+                                sHeader.InvoiceInclTax = DB.SQLGetBoolean(SQLdta, 11);
 
                                 sHeader.CurrencyNumber = DB.SQLGetId(SQLdta, 13);
+                                sHeader.ForeignRate = DB.SQLGetDecimal(SQLdta, 14);
 
                                 //contact stuff
                                 GarletorContact GRVContact = new GarletorContact(DB.SQLGetId(SQLdta, 15));
@@ -778,7 +781,7 @@ namespace BelraBex
                     {
                         DB.CreateCommand(sql);
                         DB.SetCommandTimeout(0);
-                        bResult = DB.ExecuteNonQuery() > 0;
+                        DB.ExecuteNonQuery();
                     }
                 }
                 catch (Exception e)
@@ -877,13 +880,13 @@ namespace BelraBex
                             sql += "SELECT " + Utils.SQLSetIdStr(transactionID)
                                 + "," + Utils.SQLString(dets.OrderNumber, true)
                                 + "," + Utils.SQLSetIdStr(dets.ProductID)
-                                + "," + dets.UnitsReceived.ToString()
-                                + "," + dets.UnitPrice.ToString()
-                                + "," + dets.TaxPercentage
-                                + "," + dets.TotalUnits.ToString()
+                                + "," + dets.UnitsReceived.ToString(CultureInfo.InvariantCulture)
+                                + "," + dets.UnitPrice.ToString(CultureInfo.InvariantCulture)
+                                + "," + dets.TaxPercentage.ToString(CultureInfo.InvariantCulture)
+                                + "," + dets.TotalUnits.ToString(CultureInfo.InvariantCulture)
                                 + "," + dets.MeasurementID
-                                + "," + dets.TotalGoodsOnHand.ToString()
-                                + "," + dets.Discount.ToString()
+                                + "," + dets.TotalGoodsOnHand.ToString(CultureInfo.InvariantCulture)
+                                + "," + dets.Discount.ToString(CultureInfo.InvariantCulture)
                                 + "," + catID.ToString()
                                 + "," + subCatID.ToString()
                                 + " UNION ALL ";
@@ -900,6 +903,7 @@ namespace BelraBex
 
                         catch (Exception e)
                         {
+                            Utils.WriteLog(e, Utils.LogType.db);
                             if (bActionBatch)
                             {
                                 throw new Exception("Could not save Details", e);
@@ -921,13 +925,13 @@ namespace BelraBex
                             + Utils.SQLSetIdStr(transactionID)
                             + "," + Utils.SQLString(pDetails[i].OrderNumber, false)
                             + "," + Utils.SQLSetIdStr(pDetails[i].ProductID)
-                            + "," + pDetails[i].UnitsReceived
-                            + "," + pDetails[i].UnitPrice
-                            + "," + pDetails[i].TaxPercentage
-                            + "," + pDetails[i].TotalUnits
+                            + "," + pDetails[i].UnitsReceived.ToString(CultureInfo.InvariantCulture)
+                            + "," + pDetails[i].UnitPrice.ToString(CultureInfo.InvariantCulture)
+                            + "," + pDetails[i].TaxPercentage.ToString(CultureInfo.InvariantCulture)
+                            + "," + pDetails[i].TotalUnits.ToString(CultureInfo.InvariantCulture)
                             + "," + pDetails[i].MeasurementID
-                            + "," + pDetails[i].TotalGoodsOnHand
-                            + "," + pDetails[i].Discount
+                            + "," + pDetails[i].TotalGoodsOnHand.ToString(CultureInfo.InvariantCulture)
+                            + "," + pDetails[i].Discount.ToString(CultureInfo.InvariantCulture)
                             + "," + catID.ToString()
                             + "," + subCatID.ToString()
                             + ")";
@@ -938,10 +942,12 @@ namespace BelraBex
                             }
                             catch (Exception e)
                             {
+                                Utils.WriteLog(e, Utils.LogType.db);
                                 if (bActionBatch)
                                 {
                                     throw new Exception("Could not update Details", e);
                                 }
+                                return false;
                             }
                         }
                     }
@@ -1143,7 +1149,7 @@ namespace BelraBex
                                 double _dbDiscountIncl = (SQLdta.IsDBNull(8) ? 0 : Utils.SQLGetDouble(SQLdta[8]));
                                 double _dbDiscountExcl = addTax(_dbTaxedPerc, Convert.ToDouble(_dbDiscountIncl));
 
-                                double _dbUnitPriceExcl = Utils.SQLGetDouble(SQLdta[2]) + (_dbDiscountIncl / _dbUnitsRcvd);
+                                double _dbUnitPriceExcl = Utils.SQLGetDouble(SQLdta[2]) + (_dbUnitsRcvd != 0 ? _dbDiscountIncl / _dbUnitsRcvd : 0);
                                 double _dbUnitPriceIncl = addTax(_dbTaxedPerc, Convert.ToDouble(_dbUnitPriceExcl));
 
                                 double _dbTotalExcl = (_dbUnitsRcvd - _dbUnitsReturned) * _dbUnitPriceExcl;
@@ -1342,12 +1348,12 @@ namespace BelraBex
                                 + "," + pDetails[i].GoodsID
                                 + ",@OrderNumber"
                                 + "," + pDetails[i].ProductID
-                                + "," + pDetails[i].UnitsReturned
-                                + "," + pDetails[i].UnitPrice
-                                + "," + pDetails[i].TaxPercentage
-                                + "," + pDetails[i].TotalGoodsOnHand
+                                + "," + pDetails[i].UnitsReturned.ToString(CultureInfo.InvariantCulture)
+                                + "," + pDetails[i].UnitPrice.ToString(CultureInfo.InvariantCulture)
+                                + "," + pDetails[i].TaxPercentage.ToString(CultureInfo.InvariantCulture)
+                                + "," + pDetails[i].TotalGoodsOnHand.ToString(CultureInfo.InvariantCulture)
                                 + "," + pDetails[i].MeasurementID
-                                + "," + pDetails[i].TotalGoodsOnHand
+                                + "," + pDetails[i].TotalGoodsOnHand.ToString(CultureInfo.InvariantCulture)
                                 + ",@Date,"
                                 + Utils.SQLSetIdStr(pDetails[i].StorageAreaID)
                                 + ")";
@@ -1361,7 +1367,7 @@ namespace BelraBex
                             DB.AddParameter("@Date", DbType.DateTime, DateTime.Now, ParameterDirection.Input);
                             if (DB.ExecuteNonQuery() > 0)
                             {
-                                DB.CreateCommand("UPDATE SdlGoodsReceivedDetail SET NumUnitsReturned = (ISNULL(NumUnitsReturned,0) + " + pDetails[i].UnitsReturned + ") WHERE GoodsID = " + pDetails[i].GoodsID);
+                                DB.CreateCommand("UPDATE SdlGoodsReceivedDetail SET NumUnitsReturned = (ISNULL(NumUnitsReturned,0) + " + pDetails[i].UnitsReturned.ToString(CultureInfo.InvariantCulture) + ") WHERE GoodsID = " + pDetails[i].GoodsID);
                                 DB.ExecuteNonQuery();
 
                                 productsReturning.Add(SdhProducts.GetProductName(pDetails[i].ProductID) + " (" + pDetails[i].UnitsReturned + " units - " + GarletorCache.GetStorageAreaName(pDetails[i].StorageAreaID) + ")");

@@ -1,5 +1,6 @@
 using SBase;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using BelraBex;
@@ -47,15 +48,15 @@ namespace BelraBex
                                   ",VenueAccountNumber=" + Utils.SQLString(pGoodsReceivedData.Header.VenueAccountNumber) +
                                   ",ReceivingUserID=" + Utils.SQLSetIdStr(pGoodsReceivedData.Header.UserID) +
                                   ",StorageAreaID=" + Utils.SQLSetIdStr(pGoodsReceivedData.Header.StorageAreaID) +
-                                  ",InvoiceTaxPerc=" + pGoodsReceivedData.Header.TaxPercentage +
-                                  ",DiscountAmount=" + pGoodsReceivedData.Header.SupplierDiscount +
+                                  ",InvoiceTaxPerc=" + pGoodsReceivedData.Header.TaxPercentage.ToString(CultureInfo.InvariantCulture) +
+                                  ",DiscountAmount=" + pGoodsReceivedData.Header.SupplierDiscount.ToString(CultureInfo.InvariantCulture) +
                                   ",DiscountIncTax=" + Db.SQLBoolean(pGoodsReceivedData.Header.DiscountInclTax) +
-                                  ",DeliveryCost=" + pGoodsReceivedData.Header.DeliveryCost +
+                                  ",DeliveryCost=" + pGoodsReceivedData.Header.DeliveryCost.ToString(CultureInfo.InvariantCulture) +
                                   ",InvoiceInclTax=" + Db.SQLBoolean(pGoodsReceivedData.Header.InvoiceInclTax) +
                                   ",DeliveryCostInclTax=" + Db.SQLBoolean(pGoodsReceivedData.Header.DeliveryIncludeTax) +
-                                  ",DeliveryCostTaxAmount=" + pGoodsReceivedData.Header.DeliveryTaxAmount +
+                                  ",DeliveryCostTaxAmount=" + pGoodsReceivedData.Header.DeliveryTaxAmount.ToString(CultureInfo.InvariantCulture) +
                                   ",CurrencyNumber=" + Utils.SQLSetIdStr(pGoodsReceivedData.Header.CurrencyNumber) +
-                                  ",ForeignRate=" + pGoodsReceivedData.Header.ForeignRate +
+                                  ",ForeignRate=" + pGoodsReceivedData.Header.ForeignRate.ToString(CultureInfo.InvariantCulture) +
                                   ",SupplierContactID=" + Utils.SQLSetIdStr(pGoodsReceivedData.Header.SupplierContactID) +
                                   ",SupplierContactTelNo=" + Utils.SQLString(pGoodsReceivedData.Header.ContactTel, true) +
                                   ",SupplierContactCellNo=" + Utils.SQLString(pGoodsReceivedData.Header.ContactCell, true) +
@@ -128,9 +129,9 @@ namespace BelraBex
                                 int iSubCategoryID = GarletorCache.getSubCategoryID(iDetail.ProductID);
                                 SQL += "SELECT " + Utils.SQLSetIdStr(newGoodsReceivedID) + "," + Utils.SQLString(iDetail.OrderNumber, true)
                                     + "," + Utils.SQLSetIdStr(iDetail.ProductID)
-                                    + "," + iDetail.UnitsReceived + "," + iDetail.UnitPrice + "," + iDetail.TaxPercentage
-                                    + "," + iDetail.TotalUnits + "," + iDetail.MeasurementID + "," + iDetail.TotalGoodsOnHand
-                                    + "," + iDetail.Discount + "," + iCategoryID + "," + iSubCategoryID + " UNION ALL ";
+                                    + "," + iDetail.UnitsReceived.ToString(CultureInfo.InvariantCulture) + "," + iDetail.UnitPrice.ToString(CultureInfo.InvariantCulture) + "," + iDetail.TaxPercentage.ToString(CultureInfo.InvariantCulture)
+                                    + "," + iDetail.TotalUnits.ToString(CultureInfo.InvariantCulture) + "," + iDetail.MeasurementID + "," + iDetail.TotalGoodsOnHand.ToString(CultureInfo.InvariantCulture)
+                                    + "," + iDetail.Discount.ToString(CultureInfo.InvariantCulture) + "," + iCategoryID + "," + iSubCategoryID + " UNION ALL ";
                             }
                             SQL = SQL.Substring(0, SQL.Length - 10);
 
@@ -157,8 +158,8 @@ namespace BelraBex
                                 int iSubCategoryID = GarletorCache.getSubCategoryID(pGoodsReceivedData.Details[i].ProductID);
                                 SQL = "INSERT INTO SdlGoodsReceivedDetail (GoodsID,OrderNumber,ProductID,NumUnitsReceived,UnitPrice,TaxPerc,TotUnitsReceived,MeasurementID,GoodsOnHand,Discount,CategoryID,SubCategoryID) " +
                                       "VALUES(" + Utils.SQLSetIdStr(newGoodsReceivedID) + "," + Utils.SQLString(pGoodsReceivedData.Details[i].OrderNumber) + "," + Utils.SQLSetIdStr(pGoodsReceivedData.Details[i].ProductID)
-                                      + "," + pGoodsReceivedData.Details[i].UnitsReceived + "," + pGoodsReceivedData.Details[i].UnitPrice + "," + pGoodsReceivedData.Details[i].TaxPercentage
-                                      + "," + pGoodsReceivedData.Details[i].TotalUnits + "," + pGoodsReceivedData.Details[i].MeasurementID + "," + pGoodsReceivedData.Details[i].TotalGoodsOnHand + "," + pGoodsReceivedData.Details[i].Discount + "," + iCategoryID + "," + iSubCategoryID + ")";
+                                      + "," + pGoodsReceivedData.Details[i].UnitsReceived.ToString(CultureInfo.InvariantCulture) + "," + pGoodsReceivedData.Details[i].UnitPrice.ToString(CultureInfo.InvariantCulture) + "," + pGoodsReceivedData.Details[i].TaxPercentage.ToString(CultureInfo.InvariantCulture)
+                                      + "," + pGoodsReceivedData.Details[i].TotalUnits.ToString(CultureInfo.InvariantCulture) + "," + pGoodsReceivedData.Details[i].MeasurementID + "," + pGoodsReceivedData.Details[i].TotalGoodsOnHand.ToString(CultureInfo.InvariantCulture) + "," + pGoodsReceivedData.Details[i].Discount.ToString(CultureInfo.InvariantCulture) + "," + iCategoryID + "," + iSubCategoryID + ")";
 
                                 DB.CreateCommand(SQL, tranSP);
                                 iResponse.Result = DB.ExecuteNonQuery() > 0;
@@ -212,7 +213,7 @@ namespace BelraBex
                                     }
                                     else if (iProduct.MeasurementTypeID == (int)Enums.ProductMeasurementType.Liquids)
                                     {
-                                        goh.UnitsReceived = goh.UnitsReceived * 1000000; //Litre
+                                        goh.UnitsReceived = goh.UnitsReceived * 1000; //Litre
                                     }
                                 }
                                 else
@@ -234,7 +235,7 @@ namespace BelraBex
 
                                 string SQL = "INSERT INTO SdlGoodsOnHand (GoodsID,OrderNumber,ProductID,StorageAreaID,NumUnitsReceived,UnitPrice,TaxPerc,DateTimeReceived,ReceivingUserID,BalanceAvail) " +
                                       "VALUES (" + Utils.SQLSetIdStr(newGoodsOnHandID) + "," + Utils.SQLString(goh.OrderNumber) + "," + Utils.SQLSetIdStr(goh.ProductID) + "," + Utils.SQLSetIdStr(goh.StorageAreaID) + ","
-                                                 + goh.UnitsReceived + "," + goh.UnitPrice + "," + goh.TaxPercentage + ",@Date," + goh.ReceivingUserID + "," + ItemTotUnitsReceived + ")";
+                                                 + goh.UnitsReceived.ToString(CultureInfo.InvariantCulture) + "," + goh.UnitPrice.ToString(CultureInfo.InvariantCulture) + "," + goh.TaxPercentage.ToString(CultureInfo.InvariantCulture) + ",@Date," + goh.ReceivingUserID + "," + ItemTotUnitsReceived.ToString(CultureInfo.InvariantCulture) + ")";
 
                                 DB.CreateCommand(SQL, tranSP);
                                 DB.AddParameter("@Date", System.Data.DbType.DateTime, DateTime.Now, System.Data.ParameterDirection.Input);
@@ -289,7 +290,7 @@ namespace BelraBex
             }
             catch (Exception iEx)
             {
-                if (tranSP != null)
+                if (tranSP != null && tranSP.Connection != null)
                 {
                     tranSP.Rollback();
                 }
@@ -306,7 +307,7 @@ namespace BelraBex
 
             try
             {
-                if ((string.IsNullOrEmpty(pGoodsReceivedData.OrderNumber)) && (string.IsNullOrEmpty(pGoodsReceivedData.Header.OrderNumber)))
+                if ((string.IsNullOrEmpty(pGoodsReceivedData.OrderNumber)) && (pGoodsReceivedData.Header == null || string.IsNullOrEmpty(pGoodsReceivedData.Header.OrderNumber)))
                 {
                     pResponse.CaptionText = "Error on goods received";
                     pResponse.MessageText = "No order number specified";

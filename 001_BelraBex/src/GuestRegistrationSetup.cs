@@ -69,6 +69,7 @@ namespace BelraBex
                 pRegistrationSetupInfo = null;
                 Utils.WriteLog("Could not Save Guest Registration Setup Info !", Utils.LogType.Critical);
                 Utils.WriteLog(ex, Utils.LogType.Critical);
+                return false;
             }
             return true;
         }

@@ -16,6 +16,7 @@ namespace BelraBex
             CalculationType lCalcType = new CalculationType();
             try
             {
+                lCalcType.mGpAmount = pGpAmount;
                 lCalcType.mPriceExcl = pCostPrice + pGpAmount;
 
                 if (pIsTaxable)
@@ -126,6 +127,7 @@ namespace BelraBex
                 }
 
                 lCalcType.mGpAmount = lCalcType.mPriceExcl - pCostPrice;
+                lCalcType.mGpPercentage = pGpPercent;
             }
             catch
             {

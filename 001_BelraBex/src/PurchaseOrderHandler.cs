@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -51,10 +52,10 @@ namespace BelraBex
                                 " ,InternalOrderNumber=@InternalOrderNumber" +
                                 " ,CaptureDateTime=@CaptureDateTime" +
                                 " ,DeliveryDateTime=@DeliveryDateTime" +
-                                " ,TaxPercent=" + pPurchaseOrderData.Header.TaxPercentage.ToString() +
-                                " ,DiscountAmount=" + pPurchaseOrderData.Header.DiscountAmount.ToString() +
+                                " ,TaxPercent=" + pPurchaseOrderData.Header.TaxPercentage.ToString(CultureInfo.InvariantCulture) +
+                                " ,DiscountAmount=@DiscountAmount" +
                                 " ,DiscountInclTax=" + DatabaseHandler.SQLBoolean(pPurchaseOrderData.Header.DiscountInclTax) +
-                                " ,DeliveryCost=" + pPurchaseOrderData.Header.DeliveryCost.ToString() +
+                                " ,DeliveryCost=@DeliveryCost" +
                                 " ,DeliveryCostInclTax=" + DatabaseHandler.SQLBoolean(pPurchaseOrderData.Header.DeliveryCostInclTax) +
                                 " ,VenueAccountName=@VenueAccountName" +
                                 " ,SupplierID=" + pPurchaseOrderData.Header.SupplierID.ToString() +
@@ -63,10 +64,10 @@ namespace BelraBex
                                 " ,SupplierContacCellNo=@SupplierContacCellNo" +
                                 " ,UserID=" + pPurchaseOrderData.Header.UserID +
                                 " ,CompletedIndicator=" + pPurchaseOrderData.Header.CompletedIndicator +
-                                " ,TotalAmount=" + pPurchaseOrderData.Header.TotalAmount +
-                                " ,TotalTax=" + pPurchaseOrderData.Header.TotalTax +
+                                " ,TotalAmount=@TotalAmount" +
+                                " ,TotalTax=@TotalTax" +
                                 " ,StorageAreaID=" + pPurchaseOrderData.Header.StorageAreaID +
-                                " ,TotalOrderAmount=" + pPurchaseOrderData.Header.TotalOrderAmount +
+                                " ,TotalOrderAmount=@TotalOrderAmount" +
                                 " WHERE InternalOrderNumber=@InternalOrderNumber";
                         }
                         else
@@ -76,7 +77,7 @@ namespace BelraBex
                                         ",@InternalOrderNumber" +
                                         ",@CaptureDateTime" +
                                         ",@DeliveryDateTime" +
-                                        "," + pPurchaseOrderData.Header.TaxPercentage.ToString() +
+                                        "," + pPurchaseOrderData.Header.TaxPercentage.ToString(CultureInfo.InvariantCulture) +
                                         ",@DiscountAmount" +
                                         "," + DatabaseHandler.SQLBoolean(pPurchaseOrderData.Header.DiscountInclTax) +
                                         ",@DeliveryCost" +
@@ -160,9 +161,9 @@ namespace BelraBex
                                     ",@OrderNumber" + lDetailIndex +
                                     "," + Utils.SQLSetIdStr(pDetail.ProductID) +
                                     "," + Utils.SQLSetIdStr(pDetail.MeasurementID) +
-                                    "," + pDetail.UnitsOrdered +
-                                    "," + pDetail.UnitsReceived +
-                                    "," + pDetail.PriceIncl +
+                                    "," + pDetail.UnitsOrdered.ToString(CultureInfo.InvariantCulture) +
+                                    "," + pDetail.UnitsReceived.ToString(CultureInfo.InvariantCulture) +
+                                    "," + pDetail.PriceIncl.ToString(CultureInfo.InvariantCulture) +
                                     ",@DateTimeRecieved" +
                                       "," + Utils.SQLSetIdStr(pDetail.EmployeeID) +
                                       "," + DatabaseHandler.SQLBoolean(pDetail.IsCancelled) +
@@ -203,9 +204,9 @@ namespace BelraBex
 
                                     x += "IF EXISTS (SELECT GoodsID FROM GarletorPurchaseOrderDetail WHERE GoodsID=" + Utils.SQLSetIdStr(lNewGoodsId) +
                                        ") BEGIN UPDATE GarletorPurchaseOrderDetail SET" +
-                                         " UnitsOrdered=" + pDetail.UnitsOrdered +
-                                         " ,UnitsReceived=" + pDetail.UnitsReceived +
-                                         " ,PriceIncl=" + pDetail.PriceIncl +
+                                         " UnitsOrdered=" + pDetail.UnitsOrdered.ToString(CultureInfo.InvariantCulture) +
+                                         " ,UnitsReceived=" + pDetail.UnitsReceived.ToString(CultureInfo.InvariantCulture) +
+                                         " ,PriceIncl=" + pDetail.PriceIncl.ToString(CultureInfo.InvariantCulture) +
                                          " ,DateTimeRecieved=@DateTimeRecieved" +
                                          " ,EmployeeID=" + Utils.SQLSetIdStr(pDetail.EmployeeID) +
                                          " ,Remarks=@Remarks" + lDetailIndex +
@@ -233,9 +234,9 @@ namespace BelraBex
                                            ",@OrderNumber" + lDetailIndex +
                                            "," + Utils.SQLSetIdStr(pDetail.ProductID) +
                                            "," + Utils.SQLSetIdStr(pDetail.MeasurementID) +
-                                           "," + pDetail.UnitsOrdered +
-                                           "," + pDetail.UnitsReceived +
-                                           "," + pDetail.PriceIncl +
+                                           "," + pDetail.UnitsOrdered.ToString(CultureInfo.InvariantCulture) +
+                                           "," + pDetail.UnitsReceived.ToString(CultureInfo.InvariantCulture) +
+                                           "," + pDetail.PriceIncl.ToString(CultureInfo.InvariantCulture) +
                                            ",@DateTimeRecieved" +
                                            "," + Utils.SQLSetIdStr(pDetail.EmployeeID) +
                                            "," + DatabaseHandler.SQLBoolean(pDetail.IsCancelled) +
@@ -288,7 +289,7 @@ namespace BelraBex
             }
             catch (Exception ex)
             {
-                if (lDbTransaction != null) lDbTransaction.Rollback();
+                if (lDbTransaction != null && lDbTransaction.Connection != null) lDbTransaction.Rollback();
 
                 Utils.WriteLog(ex);
                 throw new Exception("Could not save purchase order", ex);

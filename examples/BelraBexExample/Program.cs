@@ -67,7 +67,7 @@ namespace BelraBexExample
                     PrintStockOnHand();
                     break;
                 case "doc-transactions":
-                    DocTransactions(a[0], a.Length > 1 ? int.Parse(a[1]) : 2, a.Contains("foreign"));
+                    DocTransactions(a[0], a.Length > 1 && a[1] != "foreign" ? int.Parse(a[1]) : 2, a.Contains("foreign"));
                     break;
                 case "statement":
                     Statement(a);

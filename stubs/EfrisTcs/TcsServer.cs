@@ -143,8 +143,8 @@ namespace EfrisTcs
                 {
                     case "T103": vContent = logIn(vTin, vGlobal, vData); break;
                     case "T104": vContent = keyAndSignature(); break;
-                    case "T109": vContent = billingUpload((JObject)vReqContent, (string)(vReqData["siganture"] ?? vReqData["signature"]), vGlobal); break;
-                    case "T110": vContent = creditApplication((JObject)vReqContent, (string)(vReqData["siganture"] ?? vReqData["signature"])); break;
+                    case "T109": vContent = billingUpload((JObject)vReqContent, (string)vReqData["signature"], vGlobal); break;
+                    case "T110": vContent = creditApplication((JObject)vReqContent, (string)vReqData["signature"]); break;
                     case "T115": vContent = new JObject { { "rateUnit", mSeed["measurementUnits"] }, { "currencyType", mSeed["currencies"] } }; break;
                     case "T119": vContent = taxpayer((string)vReqContent["tin"]); break;
                     case "T124": vContent = page(((JArray)mSeed["commodityCategories"]).Cast<JObject>().ToList(), (JObject)vReqContent, "commodityCategoryCode"); break;

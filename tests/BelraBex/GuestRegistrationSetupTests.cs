@@ -55,6 +55,13 @@ namespace Tests.BelraBex
         }
 
         [Fact]
+        public void SetupTheServiceRefusesIsNotSaved()
+        {
+            GuestAPIClient.DefaultUrl += "nowhere/";
+            Assert.False(global::BelraBex.GuestRegistrationSetup.SaveSetupInfo(setup("Name")));
+        }
+
+        [Fact]
         public void TypeOutsideAllowListIsRefused()
         {
             MemoryStream stream = new MemoryStream();

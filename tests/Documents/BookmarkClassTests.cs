@@ -55,14 +55,14 @@ public class BookmarkClassTests
             mAmount = pAmount, mTax = pTax, mLevyID = pLevyID, mLevies = pLevies, mLevyTaxes = pLevyTaxes };
     }
 
-    /// <summary>A room with a levy, laundry and a card payment.</summary>
+    /// <summary>A room with a levy, laundry and a card payment that carries tax.</summary>
     static List<SdhTransaction.sTransDispInfo> folio()
     {
         return new List<SdhTransaction.sTransDispInfo>
         {
             sale("Room", 1150, 150, 1, 11.5m, 1.5m),
             new SdhTransaction.sTransDispInfo { mExpenseTypeID = 3, mPackageID = -1, mDateEffective = mDay, mDescription = "Laundry", mQuantity = 1, mAmount = 115, mTax = 15 },
-            new SdhTransaction.sTransDispInfo { mPaymentTypeID = 2, mPackageID = -1, mBankDate = mDay.AddDays(1), mDescription = "Card payment", mQuantity = 1, mAmount = -500 }
+            new SdhTransaction.sTransDispInfo { mPaymentTypeID = 2, mPackageID = -1, mBankDate = mDay.AddDays(1), mDescription = "Card payment", mQuantity = 1, mAmount = -500, mTax = -65 }
         };
     }
 
@@ -72,15 +72,19 @@ public class BookmarkClassTests
         SdhReservation res = new SdhReservation { ReservationID = 5 };
 
         newDatabase(2, false);
-        List<string> l2 = rows(new BookmarkClass().GetTransactionsTable(HTMLDocType.Invoice, folio(), res));
+        string html2 = new BookmarkClass().GetTransactionsTable(HTMLDocType.Invoice, folio(), res);
+        Assert.DoesNotMatch("style=\"[^\"]*<", html2);   // every style attribute is closed
+        List<string> l2 = rows(html2);
         Assert.Equal(new[] { "Date|Description|Price(Excl)|Price (Incl)", "01-Mar-24|Room|R 1,000.00|R 1,161.50", "Sub-Total|R 1,000.00|R 1,161.50", "",
-            "01-Mar-24|Laundry|R 100.00|R 115.00", "02-Mar-24|Card payment|R -500.00|R -500.00", "Sub-Total|R -400.00|R -385.00", "Balance|R 776.50",
+            "01-Mar-24|Laundry|R 100.00|R 115.00", "02-Mar-24|Card payment|R -435.00|R -500.00", "Sub-Total|R -335.00|R -385.00", "Balance|R 776.50",
             "Sales Excl|R 1,000.00", "Expenses Excl|R 100.00", "Tourism Levy|R 11.50", "VAT|R 166.50", "Sub-Total|R 1,276.50", "Payments|R -500.00", "Balance|R 776.50" }, l2);
 
         newDatabase(3, true);
-        List<string> l3 = rows(new BookmarkClass().GetTransactionsTable(HTMLDocType.Invoice, folio(), res));
+        string html3 = new BookmarkClass().GetTransactionsTable(HTMLDocType.Invoice, folio(), res);
+        Assert.DoesNotMatch("style=\"[^\"]*<", html3);
+        List<string> l3 = rows(html3);
         Assert.Equal(new[] { "Date|Description|Price|Line Total|USD", "01-Mar-24|Room|1,161.50|1,161.50|232.30", "Sub-Total|1,000.00|1,161.50|232.30", "",
-            "01-Mar-24|Laundry|115.00|115.00|23.00", "02-Mar-24|Card payment|-500.00|-500.00|-100.00", "Sub-Total|-385.00|-400.00|-77.00", "Balance|776.50|155.30",
+            "01-Mar-24|Laundry|115.00|115.00|23.00", "02-Mar-24|Card payment|-500.00|-500.00|-100.00", "Sub-Total|-385.00|-385.00|-77.00", "Balance|776.50|155.30",
             "Sales Excl|1,000.00|200.00", "Expenses Excl|100.00|20.00", "Tourism Levy|11.50|2.30", "VAT|R 166.50|USD 33.30", "Sub - Total|R 1,276.50|USD 255.30",
             "Payments|-500.00|-100.00", "Balance|776.50|155.30" }, l3);
     }
@@ -102,7 +106,8 @@ public class BookmarkClassTests
             PaymentAllocations = new List<DebtorTrans>
             {
                 new DebtorTrans { mTransactionID = 201, mInvoiceID = 101, mDate = today.AddDays(-8), mDescription = "Card", mAmount = -600 },
-                new DebtorTrans { mTransactionID = 202, mInvoiceID = 102, mDate = today.AddDays(-4), mDescription = "Cash", mAmount = -200 }
+                new DebtorTrans { mTransactionID = 202, mInvoiceID = 102, mDate = today.AddDays(-4), mDescription = "Cash", mAmount = -200 },
+                new DebtorTrans { mTransactionID = 301, mInvoiceID = 999, mDate = today.AddDays(-2), mDescription = "Laundry", mAmount = 20 }
             },
             DebtorPayments = new List<DebtorTrans>
             {
@@ -110,7 +115,8 @@ public class BookmarkClassTests
                 new DebtorTrans { mTransactionID = 202, mDate = today.AddDays(-4), mDescription = "Cash", mAmount = -200 },
                 new DebtorTrans { mTransactionID = 203, mDate = today.AddDays(-3), mDescription = "EFT", mAmount = -150 }
             },
-            DebtorExpenses = new List<DebtorTrans> { new DebtorTrans { mTransactionID = 301, mDate = today.AddDays(-2), mDescription = "Laundry", mAmount = 50 } },
+            DebtorExpenses = new List<DebtorTrans> { new DebtorTrans { mTransactionID = 301, mDate = today.AddDays(-2), mDescription = "Laundry", mAmount = 50 },
+                new DebtorTrans { mTransactionID = 302, mDate = today.AddDays(-1), mDescription = "Minibar", mAmount = 30 } },
             DebtorCommisionsPaid = new List<DebtorCommTrans>
             {
                 new DebtorCommTrans { mIsPaid = true, mDatePaid = today.AddDays(-1), mDate = today.AddDays(-9), mDescription = "Agent commission", mAmount = -80 },
@@ -123,13 +129,13 @@ public class BookmarkClassTests
         List<string> current = rows(new BookmarkClass().GetStatementTable(HTMLDocType.CustomerStatement, debtor, SdhHTMLDoc.StatementType.Current, today.AddDays(-30), today));
         Assert.Equal(new[] { "Date|Invoice|Number|Description|Invoice|Amount|Cumulative|Outstanding|Days|Old",
             $"{d(10)}|101|Stay (V1)|1,600.00", $"{d(8)}|Card|-600.00|1,000.00|10", $"{d(60)}|103|Old stay|300.00|1,300.00|60",
-            "", "Unallocated Payments", $"{d(3)}|EFT|-150.00|1,150.00", "", "Uninvoiced Expenses", $"{d(2)}|Laundry|50.00|1,200.00" }, current);
+            "", "Unallocated Payments", $"{d(3)}|EFT|-150.00|1,150.00", "", "Uninvoiced Expenses", $"{d(2)}|Laundry|30.00|1,180.00", $"{d(1)}|Minibar|30.00|1,210.00" }, current);
 
         // custom: 103 lies outside the period; allocated payments and paid commissions are shown
         List<string> custom = rows(new BookmarkClass().GetStatementTable(HTMLDocType.CustomerStatement, debtor, SdhHTMLDoc.StatementType.Custom, today.AddDays(-30), today));
         Assert.Equal(new[] { "Date|Invoice|Number|Description|Invoice|Amount|Cumulative|Outstanding|Days|Old",
             $"{d(10)}|101|Stay (V1)|1,600.00", $"{d(8)}|Card|-600.00|1,000.00|10", $"{d(5)}|102|Dinner|400.00", $"{d(4)}|Cash|-200.00|1,200.00|5",
-            "", "Unallocated Payments", $"{d(3)}|EFT|-150.00|1,050.00", "", "Uninvoiced Expenses", $"{d(2)}|Laundry|50.00|1,100.00",
+            "", "Unallocated Payments", $"{d(3)}|EFT|-150.00|1,050.00", "", "Uninvoiced Expenses", $"{d(2)}|Laundry|30.00|1,080.00", $"{d(1)}|Minibar|30.00|1,110.00",
             "Invoices with allocated Payments or Expenses", $"{d(10)}|101|Stay (V1)|1,000.00", $"{d(8)}|Card|-600.00", "Allocated to Invoice 101|600.00",
             $"{d(5)}|102|Dinner|200.00", $"{d(4)}|Cash|-200.00", "Allocated to Invoice 102|200.00",
             "Commission Transactions Paid", $"{d(9)}|Agent commission|-80.00" }, custom);

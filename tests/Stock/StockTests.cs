@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using BelraBex;
@@ -143,7 +144,7 @@ namespace Tests.Stock
         }
 
         [Theory]
-        [InlineData(1, 1, 0, 2, "2000000")]  // bulk liquid: litres in millilitres... as the code counts them
+        [InlineData(1, 1, 0, 2, "2000")]     // bulk liquid: litres in millilitres
         [InlineData(0, 0, 12, 2, "2")]       // counted in units: the sales quantity does not apply
         [InlineData(0, 2, 0, 2, "2")]        // weighed, no sales quantity
         public void J6_UnitsGoOnHandConverted(int pBulk, int pMeasurementType, decimal pSalesQuantity, decimal pUnits, string pOnHand)
@@ -151,6 +152,50 @@ namespace Tests.Stock
             Sql($"UPDATE Products SET IsBulkProduct={pBulk}, MeasurementTypeID={pMeasurementType}, SalesQuantity={pSalesQuantity} WHERE ProductID=5");
             Assert.True(Capture("G1", false, Line("G1", 5, pUnits, 1)).Result);
             Assert.Equal(pOnHand, Rows("SELECT UnitsOnHand FROM StockOnHand WHERE ProductID=5"));
+            Assert.True(GoodsReceived.DeleteGoodsReceived("G1", 2));
+            Assert.Equal("0", Rows("SELECT UnitsOnHand FROM StockOnHand WHERE ProductID=5"));
+        }
+
+        [Fact]
+        public void J6_AFailedStepRollsBackAndReportsItsError()
+        {
+            Exception error = Assert.Throws<Exception>(() => Capture("G1", false, Line("G1", 5, 1, 1), Line("G1", 99, 1, 1)));
+            Assert.Equal("Could not save goods received", error.Message);
+            Assert.StartsWith("Could not save GRV", error.InnerException.Message);
+            Assert.Equal("0,0", Rows("SELECT (SELECT COUNT(*) FROM SdlGoodsReceivedHeader), (SELECT COUNT(*) FROM SdlGoodsOnHand)"));
+        }
+
+        [Fact]
+        public void OrdersVouchersAndReturnsKeepTheirFractionsInACommaDecimalCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                PurchaseOrderHandler.PurchaseOrderData order = Order(PoLine(0, 1, 2.5m));
+                order.Header.TaxPercentage = 7.5m;
+                Assert.True(PurchaseOrderHandler.SavePurchaseOrderData(order).Result);
+                int goodsID = int.Parse(Rows("SELECT GoodsID FROM GarletorPurchaseOrderDetail"));
+                order.Details = new List<PurchaseOrderDetailsStruct> { PoLine(goodsID, 1, 3.5m) };
+                Assert.True(PurchaseOrderHandler.SavePurchaseOrderData(order).Result);
+
+                Assert.True(Capture("G1", false, Line("G1", 5, 1.5m, 2.25m)).Result);
+
+                GoodsReceived.GoodsReceivedHeader header = Header("G2");
+                header.DeliveryCost = 9.5m;
+                Assert.True(header.Save(""));
+                Assert.True(GoodsReceived.GoodsReceivedDetails.Save(new List<DetailsStruct> { Line("G2", 5, 0.5m, 4.75m) }));
+                goodsID = int.Parse(Rows("SELECT GoodsID FROM SdlGoodsReceivedDetail WHERE OrderNumber='G2'"));
+                Assert.True(GoodsReceived.GoodsReturnedDetails.Save(new List<GoodsReturnDetailsStruct> { new GoodsReturnDetailsStruct { GoodsID = goodsID, OrderNumber = "G2", ProductID = 5, UnitsReturned = 0.25m, UnitPrice = 4.75m, StorageAreaID = 1 } }, 2));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal("7.5,3.5,11.5", Rows("SELECT TaxPercent, UnitsOrdered, PriceIncl FROM GarletorPurchaseOrderHeader, GarletorPurchaseOrderDetail"));
+            Assert.Equal("G1,1.5,2.25,;G2,0.5,4.75,0.25", Rows("SELECT OrderNumber, NumUnitsReceived, UnitPrice, NumUnitsReturned FROM SdlGoodsReceivedDetail ORDER BY OrderNumber"));
+            Assert.Equal("1.5;-0.25", Rows("SELECT NumUnitsReceived FROM SdlGoodsOnHand ORDER BY rowid"));
+            Assert.Equal("9.5", Rows("SELECT DeliveryCost FROM SdlGoodsReceivedHeader WHERE OrderNumber='G2'"));
         }
 
         [Fact]
@@ -167,6 +212,8 @@ namespace Tests.Stock
         public void J7_VoucherIsSavedRenumberedAndLoaded()
         {
             GoodsReceived.GoodsReceivedHeader header = Header("INV-1");
+            header.ForeignRate = 2.5m;
+            header.InvoiceInclTax = false;
             Assert.True(header.Save(""));
             Assert.True(GoodsReceived.GoodsReceivedDetails.Save(new List<DetailsStruct> { Line("INV-1", 1, 4, 10) }));
             Assert.False(GoodsReceived.GoodsReceivedDetails.GRVHasConsumed("INV-1"));
@@ -180,8 +227,8 @@ namespace Tests.Stock
             Assert.True(GoodsReceived.GoodsReceivedHeader.UpdateOrderTotals("INV-2", 57.5, 7.5));
 
             GoodsReceived.GoodsReceivedHeader loaded = GoodsReceived.GoodsReceivedHeader.GetGRVHeaderDetails("INV-2", false);
-            Assert.Equal(("INV-2", "IINV-1", 7, 15.0, new DateTime(2024, 3, 10), 3, "011", "082"),
-                (loaded.OrderNumber, loaded.InvoiceNumber, loaded.Supplier.accountID, loaded.TaxPercentage, loaded.DeliveryDate, loaded.SupplierContactID, loaded.ContactTel, loaded.ContactCell));
+            Assert.Equal(("INV-2", "IINV-1", 7, 15.0, new DateTime(2024, 3, 10), 3, "011", "082", 2.5m, false),
+                (loaded.OrderNumber, loaded.InvoiceNumber, loaded.Supplier.accountID, loaded.TaxPercentage, loaded.DeliveryDate, loaded.SupplierContactID, loaded.ContactTel, loaded.ContactCell, loaded.ForeignRate, loaded.InvoiceInclTax));
 
             var lines = GoodsReceived.GoodsReceivedDetails.LoadGoodsReceivedDetails(new List<string> { "INV-2" });
             Assert.Equal("1:1000:5:4;3:1000:7:2", string.Join(";", lines.Select(l => $"{l.ProductID}:{l.CategoryID}:{l.SubCategoryID}:{l.UnitsReceived}")));

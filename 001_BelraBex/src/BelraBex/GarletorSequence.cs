@@ -14,8 +14,7 @@ namespace BelraBex
             using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
             {
                 iDB.CreateCommand("INSERT OR IGNORE INTO Sequences (SequenceKey, LastValue) VALUES (@Key, 0); " +
-                                  "UPDATE Sequences SET LastValue = LastValue + 1 WHERE SequenceKey=@Key; " +
-                                  "SELECT LastValue FROM Sequences WHERE SequenceKey=@Key");
+                                  "UPDATE Sequences SET LastValue = LastValue + 1 WHERE SequenceKey=@Key RETURNING LastValue");
                 iDB.AddParameter("@Key", DbType.String, pKey);
                 using (System.Data.Common.DbDataReader reader = iDB.ExecuteReader())
                 {

@@ -28,6 +28,8 @@ namespace BelraBex
                         rateVals.Add(new MonthRateVal
                         {
                             mRateNameID = iDB.SQLGetId(reader, 0),
+                            mMonth = pMonth,
+                            mYear = pYear,
                             mProductID = iDB.SQLGetId(reader, 1),
                             mProductTypeID = iDB.SQLGetId(reader, 2),
                             mInvoiceDescription = iDB.SQLGetString(reader, 3)
@@ -44,6 +46,8 @@ namespace BelraBex
     public struct MonthRateVal
     {
         public int mRateNameID;
+        public int mMonth;
+        public int mYear;
         public int mProductID;
         public int mProductTypeID;
         public string mInvoiceDescription;

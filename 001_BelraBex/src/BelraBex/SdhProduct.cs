@@ -117,7 +117,7 @@ namespace BelraBex
             bool weight = product.MeasurementTypeID == (int)Enums.ProductMeasurementType.Weight;
             bool liquid = product.MeasurementTypeID == (int)Enums.ProductMeasurementType.Liquids;
             if (product.IsBulkProduct)
-                pUnits = pUnits * (weight ? 1000 : liquid ? 1000000 : 1);
+                pUnits = pUnits * (weight || liquid ? 1000 : 1);
             else if (product.SalesQuantity > 0 && (weight || liquid))
                 pUnits = pUnits * product.SalesQuantity;
             int goodsID = GarletorSequence.GetNextValue("SdlGoodsOnHand");

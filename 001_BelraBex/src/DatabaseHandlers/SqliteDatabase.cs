@@ -116,7 +116,7 @@ namespace DatabaseHandlers
             mCommand?.Dispose();
             if (!mOwnsConnection)
                 return;
-            if (mTransactionOwner == this)
+            if (mTransactionOwner?.mConnection == mConnection)
                 mTransactionOwner = null;
             mConnection.Dispose();
         }
