@@ -602,6 +602,11 @@ namespace SulUtils
 					SdlDB.DBServer.AddActivity(String.Format("User added new expense type named {0}",
 						mExpenseType.Name), ActivityCategory.Data, -1, SdlCache.ActiveUserID);
 				}
+				else
+				{
+					MessageBox.Show(this, "Could not save the expense type.", SdlResources.getValue("strHExpType"));
+					return;
+				}
 			}
 
 			//close window

@@ -375,6 +375,8 @@ namespace SulUtils
             catch (Exception lEx)
             {
                 SdlDB.WriteLog(lEx, SdlDB.LogType.WinApp);
+                lMsg = lEx.Message;
+                lIcon = MessageBoxIcon.Error;
             }
             finally
             {
