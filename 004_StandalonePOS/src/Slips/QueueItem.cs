@@ -75,23 +75,23 @@ namespace StandalonePOS.Slips
                 using (IDatabase ldbConnection = DatabaseHandler.GetDatabaseHandler(""))
                 {
                     ldbConnection.CreateCommand(sql, null);
-                    ldbConnection.AddParameter("@QueueID", System.Data.DbType.Int16, QueueID, System.Data.ParameterDirection.Input);
-                    ldbConnection.AddParameter("@PosTabID", System.Data.DbType.Int16, PosTabID, System.Data.ParameterDirection.Input);
-                    ldbConnection.AddParameter("@UserID", System.Data.DbType.Int16, UserID, System.Data.ParameterDirection.Input);
-                    ldbConnection.AddParameter("@POSTerminalID", System.Data.DbType.Int16, POSTerminalID, System.Data.ParameterDirection.Input);
-                    ldbConnection.AddParameter("@SlipType", System.Data.DbType.Int16, SlipType, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@QueueID", System.Data.DbType.Int32, QueueID, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@PosTabID", System.Data.DbType.Int32, PosTabID, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@UserID", System.Data.DbType.Int32, UserID, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@POSTerminalID", System.Data.DbType.Int32, POSTerminalID, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@SlipType", System.Data.DbType.Int32, SlipType, System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@DateQueued", System.Data.DbType.DateTime, DateQueued, System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@TransactionIDs", System.Data.DbType.String, String.Join(",", TransactionIDs.Select(n => n.ToString()).ToArray()), System.Data.ParameterDirection.Input);
-                    ldbConnection.AddParameter("@CashupID", System.Data.DbType.Int16, CashupID, System.Data.ParameterDirection.Input);
-                    ldbConnection.AddParameter("@ReservationID", System.Data.DbType.Int16, ReservationID, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@CashupID", System.Data.DbType.Int32, CashupID, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@ReservationID", System.Data.DbType.Int32, ReservationID, System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@AccountName", System.Data.DbType.String, AccountName, System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@RoomName", System.Data.DbType.String, RoomName, System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@PrintRaw", System.Data.DbType.Boolean, PrintRaw, System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@UserFirstName", System.Data.DbType.String, UserFirstName, System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@UserLastName", System.Data.DbType.String, UserLastName, System.Data.ParameterDirection.Input);
-                    ldbConnection.AddParameter("@SupervisorID", System.Data.DbType.Int16, SupervisorID, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@SupervisorID", System.Data.DbType.Int32, SupervisorID, System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@ShowDeletedTables", System.Data.DbType.Boolean, ShowDeletedTables, System.Data.ParameterDirection.Input);
-                    ldbConnection.AddParameter("@InvoiceID", System.Data.DbType.Int16, InvoiceID, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@InvoiceID", System.Data.DbType.Int32, InvoiceID, System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@FailureReason", System.Data.DbType.String, FailureReason, System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@ProductsPerPrinterList", System.Data.DbType.String, ConvertJsonToString(ProductsPerPrinterList), System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@OrderItems", System.Data.DbType.String, ConvertJsonToString(OrderItems), System.Data.ParameterDirection.Input);
@@ -119,7 +119,7 @@ namespace StandalonePOS.Slips
                 using (IDatabase ldbConnection = DatabaseHandler.GetDatabaseHandler(""))
                 {
                     ldbConnection.CreateCommand(sql, null);
-                    ldbConnection.AddParameter("@QueueID", System.Data.DbType.Int16, pQueueID, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@QueueID", System.Data.DbType.Int32, pQueueID, System.Data.ParameterDirection.Input);
 
                     using (System.Data.Common.DbDataReader reader = ldbConnection.ExecuteReader())
                     {
@@ -168,7 +168,7 @@ namespace StandalonePOS.Slips
                 using (IDatabase ldbConnection = DatabaseHandler.GetDatabaseHandler(""))
                 {
                     ldbConnection.CreateCommand(sql, null);
-                    ldbConnection.AddParameter("@QueueID", System.Data.DbType.Int16, pQueueID, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@QueueID", System.Data.DbType.Int32, pQueueID, System.Data.ParameterDirection.Input);
 
                     llRetval = ldbConnection.ExecuteNonQuery() > 0;
                 }
@@ -190,7 +190,7 @@ namespace StandalonePOS.Slips
                 using (IDatabase ldbConnection = DatabaseHandler.GetDatabaseHandler(""))
                 {
                     ldbConnection.CreateCommand(sql, null);
-                    ldbConnection.AddParameter("@QueueID", System.Data.DbType.Int16, pQueueID, System.Data.ParameterDirection.Input);
+                    ldbConnection.AddParameter("@QueueID", System.Data.DbType.Int32, pQueueID, System.Data.ParameterDirection.Input);
                     ldbConnection.AddParameter("@FailureReason", System.Data.DbType.String, pReason, System.Data.ParameterDirection.Input);
 
                     llRetval = ldbConnection.ExecuteNonQuery() > 0;
