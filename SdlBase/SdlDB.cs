@@ -20,9 +20,13 @@ namespace SdlBase
         /// <summary>The log file; beside the program unless set.</summary>
         public static string LogFile { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SdlBase.log");
 
+        static readonly object mLogLock = new object();
+
         public static void WriteLog(Exception pException, LogType pLogType)
         {
-            File.AppendAllText(LogFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {pLogType}: {pException.Message}{Environment.NewLine}");
+            // posts report back on threads of their own
+            lock (mLogLock)
+                File.AppendAllText(LogFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} {pLogType}: {pException.Message}{Environment.NewLine}");
         }
     }
 }

@@ -217,7 +217,15 @@ namespace POSPrintingQueue.Communication
 
             _client.ExecuteAsync(_request, (response) =>
             {
-                //Do Nothing                
+                //a failed post is logged: the item stays queued on the server
+                try
+                {
+                    ValidateResponseStatus(response);
+                }
+                catch (Exception ex)
+                {
+                    SdlDB.WriteLog(ex, SdlDB.LogType.Error);
+                }
             });
         }
 
