@@ -131,7 +131,7 @@ namespace BelraBex
                                 int TransProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
                                 if (lRatesHandler.mRateVals == null
                                         || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID
-                                        || lRatesHandler.mRateVals[0].mMonth != T.mDateEffective.Month || lRatesHandler.mRateVals[0].mYear != T.mDateEffective.Year)
+                                        || lRatesHandler.mMonth != T.mDateEffective.Month || lRatesHandler.mYear != T.mDateEffective.Year)
                                 {
                                     lRatesHandler.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
@@ -291,7 +291,7 @@ namespace BelraBex
                                 int TransProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
                                 if (lRatesHandler.mRateVals == null
                                         || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID
-                                        || lRatesHandler.mRateVals[0].mMonth != T.mDateEffective.Month || lRatesHandler.mRateVals[0].mYear != T.mDateEffective.Year)
+                                        || lRatesHandler.mMonth != T.mDateEffective.Month || lRatesHandler.mYear != T.mDateEffective.Year)
                                 {
                                     lRatesHandler.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
@@ -398,7 +398,7 @@ namespace BelraBex
                                 int TransProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
                                 if (lRatesHandler.mRateVals == null
                                         || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID
-                                        || lRatesHandler.mRateVals[0].mMonth != T.mDateEffective.Month || lRatesHandler.mRateVals[0].mYear != T.mDateEffective.Year)
+                                        || lRatesHandler.mMonth != T.mDateEffective.Month || lRatesHandler.mYear != T.mDateEffective.Year)
                                 {
                                     lRatesHandler.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }

@@ -112,7 +112,7 @@ namespace BelraBex
                                 int tProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
 
                                 if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID
-                                    || mPackage.mRateVals[0].mMonth != T.mDateEffective.Month || mPackage.mRateVals[0].mYear != T.mDateEffective.Year)
+                                    || mPackage.mMonth != T.mDateEffective.Month || mPackage.mYear != T.mDateEffective.Year)
                                 {
                                     mPackage.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
@@ -335,7 +335,7 @@ namespace BelraBex
                                 int tProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
 
                                 if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID
-                                    || mPackage.mRateVals[0].mMonth != T.mDateEffective.Month || mPackage.mRateVals[0].mYear != T.mDateEffective.Year)
+                                    || mPackage.mMonth != T.mDateEffective.Month || mPackage.mYear != T.mDateEffective.Year)
                                 {
                                     mPackage.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
@@ -439,7 +439,7 @@ namespace BelraBex
                                 int tProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
 
                                 if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID
-                                    || mPackage.mRateVals[0].mMonth != T.mDateEffective.Month || mPackage.mRateVals[0].mYear != T.mDateEffective.Year)
+                                    || mPackage.mMonth != T.mDateEffective.Month || mPackage.mYear != T.mDateEffective.Year)
                                 {
                                     mPackage.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }

@@ -13,6 +13,9 @@ namespace BelraBex
         /// <summary>The items of the package loaded last; null when it has none in that month.</summary>
         public List<MonthRateVal> mRateVals;
 
+        /// <summary>The month and year loaded last.</summary>
+        public int mMonth, mYear;
+
         public void Load(int pRateNameID, int pMonth, int pYear)
         {
             List<MonthRateVal> rateVals = new List<MonthRateVal>();
@@ -28,8 +31,6 @@ namespace BelraBex
                         rateVals.Add(new MonthRateVal
                         {
                             mRateNameID = iDB.SQLGetId(reader, 0),
-                            mMonth = pMonth,
-                            mYear = pYear,
                             mProductID = iDB.SQLGetId(reader, 1),
                             mProductTypeID = iDB.SQLGetId(reader, 2),
                             mInvoiceDescription = iDB.SQLGetString(reader, 3)
@@ -37,6 +38,8 @@ namespace BelraBex
                 }
             }
             mRateVals = rateVals.Count > 0 ? rateVals : null;
+            mMonth = pMonth;
+            mYear = pYear;
         }
     }
 
@@ -46,8 +49,6 @@ namespace BelraBex
     public struct MonthRateVal
     {
         public int mRateNameID;
-        public int mMonth;
-        public int mYear;
         public int mProductID;
         public int mProductTypeID;
         public string mInvoiceDescription;
