@@ -341,7 +341,7 @@ namespace BelraBex
                     return;
                 }
 
-                if (pPurchaseOrderData.Details == null)
+                if (pPurchaseOrderData.Details == null || pPurchaseOrderData.Details.Count == 0)
                 {
                     pResponse.CaptionText = "Error on Table Details";
                     pResponse.MessageText = "No purchase order details to save";

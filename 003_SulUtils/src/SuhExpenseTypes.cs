@@ -86,6 +86,14 @@ namespace SulUtils
 			//initialise windows forms components
 			InitializeComponent();
 
+			//wire button delegates
+			SulOkCancel.mOKFunc += new SulOkCancel.SulOkCancelClickFunc(doSave);
+			SulOkCancel.mCancelFunc += new SulOkCancel.SulOkCancelClickFunc(doCancel);
+
+			//set form buttons
+			AcceptButton = SulOkCancel.OKButton;
+			CancelButton = SulOkCancel.CancelButton;
+
 			//database object active?
 			if (SdlDB.Active == false)
 				return;
@@ -113,14 +121,6 @@ namespace SulUtils
 					}
 				}
 			}
-
-			//wire button delegates
-			SulOkCancel.mOKFunc += new SulOkCancel.SulOkCancelClickFunc(doSave);
-			SulOkCancel.mCancelFunc += new SulOkCancel.SulOkCancelClickFunc(doCancel);
-
-			//set form buttons
-			AcceptButton = SulOkCancel.OKButton;
-			CancelButton = SulOkCancel.CancelButton;
 
 			//expense type record to apply?
 			if (mExpenseType != null)
