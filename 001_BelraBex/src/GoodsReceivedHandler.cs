@@ -74,15 +74,15 @@ namespace BelraBex
                                                 "@Date," +
                                                 Utils.SQLSetIdStr(pGoodsReceivedData.Header.UserID) + "," +
                                                 Utils.SQLSetIdStr(pGoodsReceivedData.Header.StorageAreaID) + "," +
-                                                pGoodsReceivedData.Header.TaxPercentage + "," +
-                                                pGoodsReceivedData.Header.SupplierDiscount + "," +
+                                                pGoodsReceivedData.Header.TaxPercentage.ToString(CultureInfo.InvariantCulture) + "," +
+                                                pGoodsReceivedData.Header.SupplierDiscount.ToString(CultureInfo.InvariantCulture) + "," +
                                                 Db.SQLBoolean(pGoodsReceivedData.Header.DiscountInclTax) + "," +
-                                                pGoodsReceivedData.Header.DeliveryCost + "," +
+                                                pGoodsReceivedData.Header.DeliveryCost.ToString(CultureInfo.InvariantCulture) + "," +
                                                 Db.SQLBoolean(pGoodsReceivedData.Header.InvoiceInclTax) + "," +
                                                 Db.SQLBoolean(pGoodsReceivedData.Header.DeliveryIncludeTax) + "," +
-                                                pGoodsReceivedData.Header.DeliveryTaxAmount + "," +
+                                                pGoodsReceivedData.Header.DeliveryTaxAmount.ToString(CultureInfo.InvariantCulture) + "," +
                                                 Utils.SQLSetIdStr(pGoodsReceivedData.Header.CurrencyNumber) + "," +
-                                                pGoodsReceivedData.Header.ForeignRate + "," +
+                                                pGoodsReceivedData.Header.ForeignRate.ToString(CultureInfo.InvariantCulture) + "," +
                                                 Utils.SQLSetIdStr(pGoodsReceivedData.Header.SupplierContactID) + "," +
                                                 Utils.SQLString(pGoodsReceivedData.Header.ContactTel, true) + "," +
                                                 Utils.SQLString(pGoodsReceivedData.Header.ContactCell, true) + ")";

@@ -73,7 +73,7 @@ namespace Tests.Stock
             };
 
         static GoodsReceived.GoodsReceivedHeader Header(string pOrderNumber) =>
-            new GoodsReceived.GoodsReceivedHeader { OrderNumber = pOrderNumber, InvoiceNumber = "I" + pOrderNumber, Supplier = new SdlAccount(7), SupplierContactID = 3, StorageAreaID = 1, UserID = 2, TaxPercentage = 15, DeliveryDate = new DateTime(2024, 3, 10) };
+            new GoodsReceived.GoodsReceivedHeader { OrderNumber = pOrderNumber, InvoiceNumber = "I" + pOrderNumber, Supplier = new SdlAccount(7), SupplierContactID = 3, StorageAreaID = 1, UserID = 2, TaxPercentage = 15, DeliveryCost = 0.5m, DeliveryDate = new DateTime(2024, 3, 10) };
 
         static DetailsStruct Line(string pOrderNumber, int pProductID, decimal pUnits, decimal pPrice, decimal pOnHand = -1) =>
             new DetailsStruct { OrderNumber = pOrderNumber, ProductID = pProductID, UnitsReceived = pUnits, UnitPrice = pPrice, TaxPercentage = 15, TotalUnits = pUnits, TotalGoodsOnHand = pOnHand < 0 ? pUnits : pOnHand, MeasurementID = pProductID == 1 ? 1 : 0 };
@@ -195,7 +195,7 @@ namespace Tests.Stock
             Assert.Equal("7.5,3.5,11.5", Rows("SELECT TaxPercent, UnitsOrdered, PriceIncl FROM GarletorPurchaseOrderHeader, GarletorPurchaseOrderDetail"));
             Assert.Equal("G1,1.5,2.25,;G2,0.5,4.75,0.25", Rows("SELECT OrderNumber, NumUnitsReceived, UnitPrice, NumUnitsReturned FROM SdlGoodsReceivedDetail ORDER BY OrderNumber"));
             Assert.Equal("1.5;-0.25", Rows("SELECT NumUnitsReceived FROM SdlGoodsOnHand ORDER BY rowid"));
-            Assert.Equal("9.5", Rows("SELECT DeliveryCost FROM SdlGoodsReceivedHeader WHERE OrderNumber='G2'"));
+            Assert.Equal("0.5;9.5", Rows("SELECT DeliveryCost FROM SdlGoodsReceivedHeader ORDER BY OrderNumber"));
         }
 
         [Fact]
