@@ -1,7 +1,7 @@
 namespace SdlDatabaseStructs
 {
     /// <summary>
-    /// The enums of the database structures; BookmarkClass.cs imports them statically and uses none.
+    /// The enums of the database structures; BookmarkClass.Statement.cs imports them statically and uses none.
     /// </summary>
     public static class Enums
     {
