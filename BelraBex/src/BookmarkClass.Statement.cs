@@ -496,11 +496,5 @@ namespace BelraBex
         {
             return "<td colspan=\"" + colspan.ToString() + "\" style=\"vertical-align:top; font-family: Arial, Helvetica, sans-serif; word-wrap: break-all; white-space: normal; text-align:" + pAlign.ToLower() + ";\">" + WebUtility.HtmlEncode(pValue) + "</td>";
         }
-
-
-        string getTableData2(String pValue, Boolean pShowBorder, String pAlign, int colspan = 2)
-        {
-            return "<td colspan=\"" + colspan.ToString() + "\" style=\"vertical-align:top; font-family: Arial, Helvetica, sans-serif; word-wrap: break-all; white-space: normal; text-align:" + pAlign.ToLower() + ";\">" + WebUtility.HtmlEncode(pValue) + "</td>";
-        }
     }
 }

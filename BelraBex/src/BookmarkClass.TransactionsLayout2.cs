@@ -601,17 +601,13 @@ namespace BelraBex
                         if (mShowLocalRates)
                         {
                             lValue += getTableData("&nbsp;", false, "right", 1);
-                            lValue += getTableData2(SdhLevies.GetLevyName(T.LevyID), false, "right", 2);
-                            var lLevyTax = T.LevyTax;
-                            getTableData(lLevyTax.ToString(""), false, "right", 1);
+                            lValue += getTableData(SdhLevies.GetLevyName(T.LevyID), false, "right", 2);
                             lValue += getTableData(GarletorCache.FormatToCurrencyString(T.Amount), true, "right", 1);
                         }
                         else
                         {
-                            lValue += getTableData2("&nbsp;", false, "right", 2);
+                            lValue += getTableData("&nbsp;", false, "right", 2);
                             lValue += getTableData(SdhLevies.GetLevyName(T.LevyID), false, "right", 1);
-                            var lLevyTax = T.LevyTax;
-                            getTableData(lLevyTax.ToString(""), false, "right", 1);
                         }
                         //Foreign rates
                         if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)

@@ -12,7 +12,7 @@ namespace BelraBex
         string getTransactionsPDF3(Enums.HTMLDocType pHTMLDocType, List<SdhTransaction.sTransDispInfo> pTrans, SdhReservation pRes)
         {
             mPDFLayout = 3;
-            string bkIsRemote = "##000000";
+            string lFontColor = "##000000";
             if (this.mActiveVenue.ActivateForeignCurrency)
             {
                 if (pHTMLDocType == Enums.HTMLDocType.CustomerInvoice ||
@@ -29,41 +29,41 @@ namespace BelraBex
             decimal myTotBalance, myTotAmount, myTotSalesAmt, myTotSalesTax, myTotExpensesAmt, myTotAmt, myTotTax, myTotPayAmt, myTotPayTax;
             decimal myTotSubExcl, myTotSubTax, myTotSubAmt, myTotGrandAmt, myTotExpenseExcl, myTotTaxAll, myTotSubTotal, myTotPayments, myTotDue, myTotLevyAmt;
             bool found, foundExpense, myIncPackageAmtEx;
-            decimal myTotLevy, myTotLevyTax, myTotExpenseLevy, myTotUnitAmt;
+            decimal myTotLevy, myTotLevyTax, myTotSalesLevy, myTotUnitAmt;
             List<Levy> myLevyList = new List<Levy>();
             mShowLocalRates = !mActiveVenue.ActivateForeignCurrency || !pRes.ExcludeLocalPricePDF;
             mShowForeignRates = !pRes.ExcludeForeignPricePDF;
-            decimal lM = 0;
+            decimal lLevies = 0;
             string LocalLine;
 
             LocalLine = "<table border=\"0\" cellpadding=\"3\" cellspacing=\"1\" style=\"table-layout: fixed; /*newFontSize*/ width:100%\">";
             LocalLine += "<tbody>";
             LocalLine += "<tr>";
-            LocalLine += "<th style=\"background-color:" + bkIsRemote + "; font-family: Arial, Helvetica, sans-serif; text-align:left; vertical-align:middle; border-bottom:solid; width:12%\"><span style=\"color:" + bkIsRemote + "\">Date</span></th>";
+            LocalLine += "<th style=\"background-color:" + lFontColor + "; font-family: Arial, Helvetica, sans-serif; text-align:left; vertical-align:middle; border-bottom:solid; width:12%\"><span style=\"color:" + lFontColor + "\">Date</span></th>";
             if (pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF)
             {
-                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; font-family: Arial, Helvetica, sans-serif; text-align:left; vertical-align:middle; border-bottom:solid; width:30%\"><span style=\"color:" + bkIsRemote + "\">Description</span></th>";
-                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:10%\"><span style=\"color:" + bkIsRemote + "\">Unit</span></th>";
+                LocalLine += "<th style=\"background-color:" + lFontColor + "; font-family: Arial, Helvetica, sans-serif; text-align:left; vertical-align:middle; border-bottom:solid; width:30%\"><span style=\"color:" + lFontColor + "\">Description</span></th>";
+                LocalLine += "<th style=\"background-color:" + lFontColor + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:10%\"><span style=\"color:" + lFontColor + "\">Unit</span></th>";
             }
             else
             {
-                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; font-family: Arial, Helvetica, sans-serif; text-align:left; vertical-align:middle; border-bottom:solid; width:30%\"><span style=\"color:" + bkIsRemote + "\">Description</span></th>";
+                LocalLine += "<th style=\"background-color:" + lFontColor + "; font-family: Arial, Helvetica, sans-serif; text-align:left; vertical-align:middle; border-bottom:solid; width:30%\"><span style=\"color:" + lFontColor + "\">Description</span></th>";
             }
-            LocalLine += "<th style=\"background-color:" + bkIsRemote + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:5%\"><span style=\"color:" + bkIsRemote + "\">&nbsp</span></th>";
-            LocalLine += "<th style=\"background-color:" + bkIsRemote + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:18%\"><span style=\"color:" + bkIsRemote + "\">Price</span></th>";
+            LocalLine += "<th style=\"background-color:" + lFontColor + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:5%\"><span style=\"color:" + lFontColor + "\">&nbsp</span></th>";
+            LocalLine += "<th style=\"background-color:" + lFontColor + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:18%\"><span style=\"color:" + lFontColor + "\">Price</span></th>";
             if (mShowLocalRates)
             {
-                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:18%\"><span style=\"color:" + bkIsRemote + "\">Line Total</span></th>";
+                LocalLine += "<th style=\"background-color:" + lFontColor + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:18%\"><span style=\"color:" + lFontColor + "\">Line Total</span></th>";
             }
             if (mShowForeignRates && GarletorCache.ActiveVenue.ActivateForeignCurrency)
             {
                 if (!mShowLocalRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:18%\"><span style=\"color:" + bkIsRemote + "\">Line Total</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:18%\"><span style=\"color:" + lFontColor + "\">Line Total</span></th>";
                 }
                 else
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:18%\"><span style=\"color:" + bkIsRemote + "\">" + GarletorCache.CurrencyCodes.GetCode(this.mResCurrencyInfo.CurrencyNumber) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; font-family: Arial, Helvetica, sans-serif; text-align:right; vertical-align:middle; border-bottom:solid; width:18%\"><span style=\"color:" + lFontColor + "\">" + GarletorCache.CurrencyCodes.GetCode(this.mResCurrencyInfo.CurrencyNumber) + "</span></th>";
                 }
             }
             LocalLine += "</tr>";
@@ -93,39 +93,39 @@ namespace BelraBex
             myIncPackageAmtEx = mActiveVenue.InvoiceSummarisePackages ? myIncPackageAmtEx : true;
             myTotLevy = 0;
             myTotLevyTax = 0;
-            myTotExpenseLevy = 0;
+            myTotSalesLevy = 0;
             myTotUnitAmt = 0;
             myLevyList = new List<Levy>();
             if (pTrans != null)
             {
-                SdhMonthRates mPackage = new SdhMonthRates();
-                myTotExpenseLevy = 0;
+                SdhMonthRates lRatesHandler = new SdhMonthRates();
+                myTotSalesLevy = 0;
                 foreach (SdhTransaction.sTransDispInfo T in pTrans)
                 {
                     if (T.mProductID > 0)
                     {
                         string Description = "";
-                        if (T.mPackageID < 0 | myIncPackageAmtEx | myIncPackageAmtEx)
+                        if (T.mPackageID < 0 | myIncPackageAmtEx)
                         {
                             if (T.mPackageID > 0)
                             {
                                 int tProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
 
-                                if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID
-                                    || mPackage.mMonth != T.mDateEffective.Month || mPackage.mYear != T.mDateEffective.Year)
+                                if (lRatesHandler.mRateVals == null || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID
+                                    || lRatesHandler.mMonth != T.mDateEffective.Month || lRatesHandler.mYear != T.mDateEffective.Year)
                                 {
-                                    mPackage.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
+                                    lRatesHandler.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
                                 string details = "";
                                 if (T.mPackageID > 1 && mayShowPackageDetails(pHTMLDocType))
                                 {
                                     if (GarletorCache.IsTypeNonAccommodation(tProductTypeID))
                                     {
-                                        details = mPackage.mRateVals.FirstOrDefault(p => p.mProductID == T.mProductID).mInvoiceDescription;
+                                        details = lRatesHandler.mRateVals.FirstOrDefault(p => p.mProductID == T.mProductID).mInvoiceDescription;
                                     }
                                     else
                                     {
-                                        details = mPackage.mRateVals.FirstOrDefault(p => p.mProductTypeID == tProductTypeID).mInvoiceDescription;
+                                        details = lRatesHandler.mRateVals.FirstOrDefault(p => p.mProductTypeID == tProductTypeID).mInvoiceDescription;
                                     }
                                 }
                                 if (!String.IsNullOrEmpty(details))
@@ -276,7 +276,7 @@ namespace BelraBex
                         myTotAmount += (T.mLevies - T.mLevyTaxes);
                         myTotTax += T.mTax + T.mLevyTaxes;
                         myTotAmt += T.mAmount + T.mLevies;
-                        myTotExpenseLevy += T.mLevies - T.mLevyTaxes;
+                        myTotSalesLevy += T.mLevies - T.mLevyTaxes;
                         found = true;
                     }
                 }
@@ -284,25 +284,25 @@ namespace BelraBex
                 myLevyList = getLeviesForSummarySection(pTrans);
                 if (myLevyList != null && myLevyList.Count > 0)
                 {
-                    lM = myLevyList.Select(T => T.Amount - T.LevyTax).Sum();
+                    lLevies = myLevyList.Select(T => T.Amount - T.LevyTax).Sum();
                 }
 
-                myTotLevy = myTotExpenseLevy + myTotTax;
+                myTotLevy = myTotSalesLevy + myTotTax;
                 if (found == true && mActiveVenue.ShowSubTotals == true && !pRes.ExcludeForeignPricePDF && !pRes.ExcludeLocalPricePDF)
                 {
                     LocalLine += "<tr>";
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                    LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">Sub-Total</th>";
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotBalance - lM, false, false) + "</span></th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                    LocalLine += "<th style=\"text-align:right; background-color:" + lFontColor + "\">Sub-Total</th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotBalance - lLevies, false, false) + "</span></th>";
 
                     if (mShowLocalRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotAmt, false, false) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotAmt, false, false) + "</span></th>";
                     }
                     if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotAmt, false) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(myTotAmt, false) + "</span></th>";
                     }
                     LocalLine += "</tr>";
 
@@ -321,49 +321,49 @@ namespace BelraBex
 
             if (pTrans != null)
             {
-                SdhMonthRates mPackage = new SdhMonthRates();
+                SdhMonthRates lRatesHandler = new SdhMonthRates();
                 foreach (SdhTransaction.sTransDispInfo T in pTrans)
                 {
                     if (T.mExpenseTypeID > 0)
                     {
-                        string rateTemp = "";
+                        string Description = "";
 
-                        if (T.mPackageID < 0 | myIncPackageAmtEx | myIncPackageAmtEx)
+                        if (T.mPackageID < 0 | myIncPackageAmtEx)
                         {
                             if (T.mPackageID > 0)
                             {
                                 int tProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
 
-                                if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID
-                                    || mPackage.mMonth != T.mDateEffective.Month || mPackage.mYear != T.mDateEffective.Year)
+                                if (lRatesHandler.mRateVals == null || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID
+                                    || lRatesHandler.mMonth != T.mDateEffective.Month || lRatesHandler.mYear != T.mDateEffective.Year)
                                 {
-                                    mPackage.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
+                                    lRatesHandler.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
                                 string details = "";
                                 if (mayShowPackageDetails(pHTMLDocType) && T.mLevyID <= 0)
                                 {
                                     if (GarletorCache.IsTypeNonAccommodation(tProductTypeID))
                                     {
-                                        details = mPackage.mRateVals.FirstOrDefault(p => p.mProductID == T.mProductID).mInvoiceDescription;
+                                        details = lRatesHandler.mRateVals.FirstOrDefault(p => p.mProductID == T.mProductID).mInvoiceDescription;
                                     }
                                     else
                                     {
-                                        details = mPackage.mRateVals.FirstOrDefault(p => p.mProductTypeID == tProductTypeID).mInvoiceDescription;
+                                        details = lRatesHandler.mRateVals.FirstOrDefault(p => p.mProductTypeID == tProductTypeID).mInvoiceDescription;
                                     }
                                 }
                                 if (!String.IsNullOrEmpty(details))
                                 {
-                                    rateTemp = rateTemp + "<b>" + T.mDescription + "</b><br>";
-                                    rateTemp += details;
+                                    Description = Description + "<b>" + T.mDescription + "</b><br>";
+                                    Description += details;
                                 }
                                 else
                                 {
-                                    rateTemp += T.mDescription;
+                                    Description += T.mDescription;
                                 }
                             }
                             else
                             {
-                                rateTemp += T.mDescription;
+                                Description += T.mDescription;
                             }
                         }
                         else
@@ -382,17 +382,17 @@ namespace BelraBex
                             }
                             if (rateDetails.Length > 0)
                             {
-                                rateTemp = rateTemp + "<b>" + T.mDescription + "</b><br>";
-                                rateTemp += rateDetails;
+                                Description = Description + "<b>" + T.mDescription + "</b><br>";
+                                Description += rateDetails;
                             }
                             else
                             {
-                                rateTemp += T.mDescription;
+                                Description += T.mDescription;
                             }
                         }
                         LocalLine += "<tr>";
                         LocalLine += getTableData(T.mDateEffectiveShort, true, "left", 1);
-                        LocalLine += getTableData(rateTemp, true, "left", 1);
+                        LocalLine += getTableData(Description, true, "left", 1);
                         if (pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF)
                         {
                             LocalLine += getTableData("&nbsp;", false, "left", 1);
@@ -430,44 +430,44 @@ namespace BelraBex
                 {
                     if (T.mPaymentTypeID > 0)
                     {
-                        string rateTemp = "";
+                        string Description = "";
 
-                        if (T.mPackageID < 0 | myIncPackageAmtEx | myIncPackageAmtEx)
+                        if (T.mPackageID < 0 | myIncPackageAmtEx)
                         {
                             if (T.mPackageID > 0)
                             {
                                 int tProductTypeID = GarletorCache.GetProductTypeID(T.mProductID);
 
-                                if (mPackage.mRateVals == null || mPackage.mRateVals[0].mRateNameID != T.mPackageID
-                                    || mPackage.mMonth != T.mDateEffective.Month || mPackage.mYear != T.mDateEffective.Year)
+                                if (lRatesHandler.mRateVals == null || lRatesHandler.mRateVals[0].mRateNameID != T.mPackageID
+                                    || lRatesHandler.mMonth != T.mDateEffective.Month || lRatesHandler.mYear != T.mDateEffective.Year)
                                 {
-                                    mPackage.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
+                                    lRatesHandler.Load(T.mPackageID, T.mDateEffective.Month, T.mDateEffective.Year);
                                 }
                                 string details = "";
                                 if (mayShowPackageDetails(pHTMLDocType) && T.mLevyID <= 0)
                                 {
                                     if (GarletorCache.IsTypeNonAccommodation(tProductTypeID))
                                     {
-                                        details = mPackage.mRateVals.FirstOrDefault(p => p.mProductID == T.mProductID).mInvoiceDescription;
+                                        details = lRatesHandler.mRateVals.FirstOrDefault(p => p.mProductID == T.mProductID).mInvoiceDescription;
                                     }
                                     else
                                     {
-                                        details = mPackage.mRateVals.FirstOrDefault(p => p.mProductTypeID == tProductTypeID).mInvoiceDescription;
+                                        details = lRatesHandler.mRateVals.FirstOrDefault(p => p.mProductTypeID == tProductTypeID).mInvoiceDescription;
                                     }
                                 }
                                 if (!String.IsNullOrEmpty(details))
                                 {
-                                    rateTemp = rateTemp + "<b>" + T.mDescription + "</b><br>";
-                                    rateTemp += details;
+                                    Description = Description + "<b>" + T.mDescription + "</b><br>";
+                                    Description += details;
                                 }
                                 else
                                 {
-                                    rateTemp += T.mDescription;
+                                    Description += T.mDescription;
                                 }
                             }
                             else
                             {
-                                rateTemp += T.mDescription;
+                                Description += T.mDescription;
                             }
                         }
                         else
@@ -486,12 +486,12 @@ namespace BelraBex
                             }
                             if (rateDetails.Length > 0)
                             {
-                                rateTemp = rateTemp + "<b>" + T.mDescription + "</b><br>";
-                                rateTemp += rateDetails;
+                                Description = Description + "<b>" + T.mDescription + "</b><br>";
+                                Description += rateDetails;
                             }
                             else
                             {
-                                rateTemp += T.mDescription;
+                                Description += T.mDescription;
                             }
                         }
 
@@ -504,7 +504,7 @@ namespace BelraBex
                         {
                             LocalLine += getTableData(T.mDateEffectiveShort, true, "left", 1);
                         }
-                        LocalLine += getTableData(rateTemp, true, "left", 1);
+                        LocalLine += getTableData(Description, true, "left", 1);
                         if (pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF)
                         {
                             LocalLine += getTableData("&nbsp;", false, "left", 1);
@@ -542,21 +542,21 @@ namespace BelraBex
                 if (foundExpense == true && (mActiveVenue.ShowSubTotals == true && !pRes.ExcludeLocalPricePDF && !pRes.ExcludeForeignPricePDF))
                 {
                     LocalLine += "<tr>";
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                     if (pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF)
                     {
-                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                     }
-                    LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">Sub-Total</th>";
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotUnitAmt, false, false) + "</span></th>";
+                    LocalLine += "<th style=\"text-align:right; background-color:" + lFontColor + "\">Sub-Total</th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotUnitAmt, false, false) + "</span></th>";
                     if (mShowLocalRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotSubAmt, false, false) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotSubAmt, false, false) + "</span></th>";
                     }
                     if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotSubAmt, false) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(myTotSubAmt, false) + "</span></th>";
                     }
                     LocalLine += "</tr>";
                 }
@@ -569,18 +569,18 @@ namespace BelraBex
                     if (pRes.ExcludeLocalPricePDF || pRes.ExcludeForeignPricePDF)
                     {
                         LocalLine += "<tr>";
-                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                        LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">Sub-Total</th>";
+                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                        LocalLine += "<th style=\"text-align:right; background-color:" + lFontColor + "\">Sub-Total</th>";
                         if (mShowLocalRates)
                         {
-                            LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotLevy, false, false) + "</span></th>";
+                            LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotLevy, false, false) + "</span></th>";
                         }
                         if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                         {
-                            LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotLevy, false) + "</span></th>";
+                            LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(myTotLevy, false) + "</span></th>";
                         }
                         LocalLine += "</tr>";
                     }
@@ -589,21 +589,21 @@ namespace BelraBex
 
             myTotGrandAmt += myTotAmt + myTotSubAmt;
             LocalLine += "<tr style=\"border-top:solid;\">";
-            LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-            LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+            LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+            LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
             if (pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF)
             {
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
             }
-            LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-            LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\">Balance</th>";
+            LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+            LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\">Balance</th>";
             if (mShowLocalRates)
             {
-                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotGrandAmt, false, false) + "</span></th>";
+                LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotGrandAmt, false, false) + "</span></th>";
             }
             if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
             {
-                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotGrandAmt, false) + "</span></th>";
+                LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(myTotGrandAmt, false) + "</span></th>";
             }
             LocalLine += "</tr>";
 
@@ -611,40 +611,40 @@ namespace BelraBex
             {
 
                 LocalLine += "<tr>";
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                 if (pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF)
                 {
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                 }
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">Sales Excl</th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                LocalLine += "<th style=\"text-align:right; background-color:" + lFontColor + "\">Sales Excl</th>";
                 if (mShowLocalRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotBalance - lM, false, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotBalance - lLevies, false, false) + "</span></th>";
                 }
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotBalance - lM, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(myTotBalance - lLevies, false) + "</span></th>";
                 }
                 LocalLine += "</tr>";
 
                 LocalLine += "<tr>";
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                 if (pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF)
                 {
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                 }
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">Expenses Excl</th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                LocalLine += "<th style=\"text-align:right; background-color:" + lFontColor + "\">Expenses Excl</th>";
                 if (mShowLocalRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotExpenseExcl, false, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotExpenseExcl, false, false) + "</span></th>";
                 }
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotExpenseExcl, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(myTotExpenseExcl, false) + "</span></th>";
                 }
                 LocalLine += "</tr>";
 
@@ -682,11 +682,11 @@ namespace BelraBex
                 }
 
                 decimal xAmount = 0; decimal xLevyTax = 0;
-                bool myIssuperPackage = SdhRateNames.IsPackage(pRes.RateNameID, pRes.CustomRateID);
+                bool myIsPackage = SdhRateNames.IsPackage(pRes.RateNameID, pRes.CustomRateID);
 
-                if (!(GarletorCache.ActiveVenue.InvoiceSummarisePackages && !GarletorCache.ActiveVenue.InvoiceExclLevyFromPackage) || !myIssuperPackage)
+                if (!(GarletorCache.ActiveVenue.InvoiceSummarisePackages && !GarletorCache.ActiveVenue.InvoiceExclLevyFromPackage) || !myIsPackage)
                 {
-                    if (myTotExpenseLevy == 0)
+                    if (myTotSalesLevy == 0)
                     {
                         xAmount = myTotLevyAmt;
                         xLevyTax = myTotLevyTax;
@@ -699,21 +699,21 @@ namespace BelraBex
                 if (myTotTaxAll > 0)
                 {
                     LocalLine += "<tr>";
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                     if (pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF)
                     {
-                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                        LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                     }
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                    LocalLine += "<th style=\"text-align:right; background-color:" + bkIsRemote + "\">" + GarletorCache.GetDefaultTaxName() + "</th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                    LocalLine += "<th style=\"text-align:right; background-color:" + lFontColor + "\">" + GarletorCache.GetDefaultTaxName() + "</th>";
                     if (mShowLocalRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotTaxAll, true, false) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotTaxAll, true, false) + "</span></th>";
                     }
                     if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                     {
-                        LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotTaxAll, true) + "</span></th>";
+                        LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(myTotTaxAll, true) + "</span></th>";
                     }
                     LocalLine += "</tr>";
                 }
@@ -723,57 +723,57 @@ namespace BelraBex
                     LocalLine += "</tr>";
                 }
                 LocalLine += "<tr>";
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                 if (pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF)
                 {
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                 }
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\">" + ((pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF) ? "Total" : "Sub - Total") + "</th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\">" + ((pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF) ? "Total" : "Sub - Total") + "</th>";
                 if (mShowLocalRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotSubTotal, true, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotSubTotal, true, false) + "</span></th>";
                 }
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotSubTotal, true) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-top:solid;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(myTotSubTotal, true) + "</span></th>";
                 }
                 LocalLine += "</tr>";
                 LocalLine += "<tr>";
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                 if (pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF)
                 {
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                 }
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\">Payments</th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\">Payments</th>";
                 if (mShowLocalRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotPayments, false, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotPayments, false, false) + "</span></th>";
                 }
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotPayments, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(myTotPayments, false) + "</span></th>";
                 }
                 LocalLine += "</tr>";
                 LocalLine += "<tr>";
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                 if (pRes.ExcludeForeignPricePDF || pRes.ExcludeLocalPricePDF)
                 {
-                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
+                    LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
                 }
-                LocalLine += "<th colspan=\"1\" style=\"background-color:" + bkIsRemote + "\"></th>";
-                LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid; \">Balance</th>";
+                LocalLine += "<th colspan=\"1\" style=\"background-color:" + lFontColor + "\"></th>";
+                LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid; \">Balance</th>";
                 if (mShowLocalRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getAmountString(myTotDue, false, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + getAmountString(myTotDue, false, false) + "</span></th>";
                 }
                 if (mActiveVenue.ActivateForeignCurrency && mShowForeignRates)
                 {
-                    LocalLine += "<th style=\"background-color:" + bkIsRemote + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + bkIsRemote + "\">" + getExchangeValue(myTotDue, false) + "</span></th>";
+                    LocalLine += "<th style=\"background-color:" + lFontColor + "; text-align:right; font-family: Arial, Helvetica, sans-serif; vertical-align:middle; border-bottom:solid;\"><span style=\"color:" + lFontColor + "\">" + getExchangeValue(myTotDue, false) + "</span></th>";
                 }
                 LocalLine += "</tr>";
                 // transaction total lines - end
