@@ -84,7 +84,7 @@ namespace BelraBex
                                 ListDetails.AccountName = GarletorCache.GetAccountName(ListDetails.AccountID);
                                 ListDetails.InvoiceNumber = DB.SQLGetString(SQLdta, 3) == "?" ? "" : DB.SQLGetString(SQLdta, 3);
                                 ListDetails.InvoiceAmount = DB.SQLGetDecimal(SQLdta, 4);
-                                ListDetails.UserID = Convert.ToInt32(DB.SQLGetId(SQLdta, 5));
+                                ListDetails.UserID = DB.SQLGetId(SQLdta, 5);
                                 ListDetails.UserName = GarletorCache.GetUserFirstLastName(ListDetails.UserID);
                                 ListDetails.IsReturned = ((DB.SQLGetString(SQLdta, 6).Length > 0) ? true : false);
 
@@ -394,7 +394,7 @@ namespace BelraBex
                }
                 else
                 {
-                    GarletorContact stats = new GarletorContact(mSupplier.defaultContactID);
+                    GarletorContact supplierContact = new GarletorContact(mSupplier.defaultContactID);
                     sql = "INSERT INTO SdlGoodsReceivedHeader (GoodsReceivedHeaderID,OrderNumber,InvoiceNumber,SupplierID,VenueAccountNumber,DateTimeReceived,ReceivingUserID" +
                              ",StorageAreaID,InvoiceTaxPerc,DiscountAmount,DiscountIncTax,DeliveryCost,InvoiceInclTax,DeliveryCostInclTax,DeliveryCostTaxAmount,CurrencyNumber,ForeignRate," +
                              "SupplierContactID,SupplierContactTelNo,SupplierContactCellNo) " +
@@ -724,7 +724,7 @@ namespace BelraBex
                         while (SQLdta.Read())
                         {
                             dbDiscount = Convert.ToDouble(DB.SQLGetDecimal(SQLdta, 0).ToString("0.00"));
-                            dbTaxPercentage = Convert.ToDouble(Utils.SQLGetDouble(SQLdta[1]));
+                            dbTaxPercentage = Utils.SQLGetDouble(SQLdta[1]);
                             dbDiscountPrice += ((dbTaxPercentage <= 0) ? dbDiscount : Math.Round(addTax(dbTaxPercentage, dbDiscount), 2));
                         }
                     }
@@ -859,7 +859,7 @@ namespace BelraBex
                 bool bResult = false;
                 bool bActionBatch = false;
                 string sql = "";
-                int transactionID;
+                int goodsID;
                 //check if details already exist for this order
                 int count = (pDetails[0].OrderNumber != null ? Utils.CountRows("SdlGoodsReceivedDetail", "WHERE OrderNumber=" + Utils.SQLString(pDetails[0].OrderNumber, false)) : 0);
 
@@ -873,11 +873,11 @@ namespace BelraBex
 
                         foreach (Structs.DetailsStruct dets in pDetails)
                         {
-                            transactionID = GarletorSequence.GetNextValue("SdlGoodsReceivedDetail");
+                            goodsID = GarletorSequence.GetNextValue("SdlGoodsReceivedDetail");
                             int catID = GarletorCache.GetProductTypeID(dets.ProductID);
                             int subCatID = GarletorCache.getSubCategoryID(dets.ProductID);
 
-                            sql += "SELECT " + Utils.SQLSetIdStr(transactionID)
+                            sql += "SELECT " + Utils.SQLSetIdStr(goodsID)
                                 + "," + Utils.SQLString(dets.OrderNumber, true)
                                 + "," + Utils.SQLSetIdStr(dets.ProductID)
                                 + "," + dets.UnitsReceived.ToString(CultureInfo.InvariantCulture)
@@ -917,12 +917,12 @@ namespace BelraBex
                         //Insert the details one at a time
                         for (int i = 0; i < pDetails.Count; i++)
                         {
-                            transactionID = GarletorSequence.GetNextValue("SdlGoodsReceivedDetail");
+                            goodsID = GarletorSequence.GetNextValue("SdlGoodsReceivedDetail");
                             int catID = GarletorCache.GetProductTypeID(pDetails[i].ProductID);
                             int subCatID = GarletorCache.getSubCategoryID(pDetails[i].ProductID);
                             sql = "INSERT INTO SdlGoodsReceivedDetail (GoodsID,OrderNumber,ProductID,NumUnitsReceived,UnitPrice,TaxPerc,TotUnitsReceived" +
                             ",MeasurementID,GoodsOnHand,Discount,CategoryID,SubCategoryID) VALUES("
-                            + Utils.SQLSetIdStr(transactionID)
+                            + Utils.SQLSetIdStr(goodsID)
                             + "," + Utils.SQLString(pDetails[i].OrderNumber, false)
                             + "," + Utils.SQLSetIdStr(pDetails[i].ProductID)
                             + "," + pDetails[i].UnitsReceived.ToString(CultureInfo.InvariantCulture)
@@ -1129,12 +1129,12 @@ namespace BelraBex
                                 {
                                     case Enums.MeasurementTypes.Volume:
                                         details.MeasurementType = "ml";
-                                        details.Measurement = (Convert.ToInt32(DB.SQLGetId(SQLdta, 5)) > 0) ? GarletorCache.ProductVolumes.Find(delegate(ProductVolume PV) { return PV.VolumeID == DB.SQLGetId(SQLdta, 5); }).Name : "Litre";
+                                        details.Measurement = (DB.SQLGetId(SQLdta, 5) > 0) ? GarletorCache.ProductVolumes.Find(delegate(ProductVolume PV) { return PV.VolumeID == DB.SQLGetId(SQLdta, 5); }).Name : "Litre";
 
                                         break;
                                     case Enums.MeasurementTypes.Weight:
                                         details.MeasurementType = "mg";
-                                        details.Measurement = (Convert.ToInt32(DB.SQLGetId(SQLdta, 5)) > 0) ? GarletorCache.ProductWeights.Find(delegate(ProductWeight PW) { return PW.WeightID == DB.SQLGetId(SQLdta, 5); }).Name : "Kilogram";
+                                        details.Measurement = (DB.SQLGetId(SQLdta, 5) > 0) ? GarletorCache.ProductWeights.Find(delegate(ProductWeight PW) { return PW.WeightID == DB.SQLGetId(SQLdta, 5); }).Name : "Kilogram";
                                         break;
                                     default:
                                         details.MeasurementType = "Units";
@@ -1142,15 +1142,15 @@ namespace BelraBex
                                         break;
                                 }
 
-                                double _dbTaxedPerc = Convert.ToDouble(Utils.SQLGetDouble(SQLdta[3]));
+                                double _dbTaxedPerc = Utils.SQLGetDouble(SQLdta[3]);
                                 double _dbUnitsRcvd = (SQLdta.IsDBNull(1) ? 0 : Utils.SQLGetDouble(SQLdta[1]));
                                 double _dbUnitsReturned = (pCopyGRV ? 0 : Utils.SQLGetDouble(SQLdta[7]));
 
-                                double _dbDiscountIncl = (SQLdta.IsDBNull(8) ? 0 : Utils.SQLGetDouble(SQLdta[8]));
-                                double _dbDiscountExcl = addTax(_dbTaxedPerc, Convert.ToDouble(_dbDiscountIncl));
+                                double _dbDiscountExcl = (SQLdta.IsDBNull(8) ? 0 : Utils.SQLGetDouble(SQLdta[8]));
+                                double _dbDiscountIncl = addTax(_dbTaxedPerc, _dbDiscountExcl);
 
-                                double _dbUnitPriceExcl = Utils.SQLGetDouble(SQLdta[2]) + (_dbUnitsRcvd != 0 ? _dbDiscountIncl / _dbUnitsRcvd : 0);
-                                double _dbUnitPriceIncl = addTax(_dbTaxedPerc, Convert.ToDouble(_dbUnitPriceExcl));
+                                double _dbUnitPriceExcl = Utils.SQLGetDouble(SQLdta[2]) + (_dbUnitsRcvd != 0 ? _dbDiscountExcl / _dbUnitsRcvd : 0);
+                                double _dbUnitPriceIncl = addTax(_dbTaxedPerc, _dbUnitPriceExcl);
 
                                 double _dbTotalExcl = (_dbUnitsRcvd - _dbUnitsReturned) * _dbUnitPriceExcl;
                                 double _dbTotalIncl = _dbTotalExcl * (1 + (_dbTaxedPerc / 100));
@@ -1174,8 +1174,8 @@ namespace BelraBex
                                 }
                                 details.TaxAmount = Convert.ToDouble(_dbTaxAmount.ToString("0.00"));
                                 details.GoodsID = DB.SQLGetId(SQLdta, 6);
-                                details.DiscountExcl = _dbDiscountIncl;
-                                details.DiscountIncl = _dbDiscountExcl;
+                                details.DiscountExcl = _dbDiscountExcl;
+                                details.DiscountIncl = _dbDiscountIncl;
                                 lDetails.Add(details);
                             }
                         }
@@ -1398,7 +1398,7 @@ namespace BelraBex
                 string products = string.Empty;
                 foreach (string returning in pProductsReturning)
                 {
-                    products += returning.ToString() + "\n";
+                    products += returning + "\n";
                 }
 
                 //add log

@@ -35,7 +35,7 @@ namespace BelraBex
                 {
                     tranSP = DB.BeginTransaction();
 
-                    //1(a) - Saving Header -----------------------------------------
+                    //Saving Header -----------------------------------------
                     try
                     {
                         string SQL = "";
@@ -114,7 +114,7 @@ namespace BelraBex
                         throw new Exception("Could not save GRV header", iEx);
                     }
 
-                    //1(b) - Saving Details -----------------------------------------
+                    //Saving Details -----------------------------------------
                     try
                     {
                         string SQL = "";
@@ -193,7 +193,7 @@ namespace BelraBex
                         throw new Exception("Could not save GRV details", iEx);
                     }
 
-                    //1(c) - Goods on Hand -----------------------------------------
+                    //Goods on Hand -----------------------------------------
                     decimal ItemTotUnitsReceived = 0;
                     try
                     {
@@ -257,7 +257,7 @@ namespace BelraBex
                                 DB.SetCommandType(System.Data.CommandType.StoredProcedure);
                                 DB.AddParameter("@ProductID", System.Data.DbType.Int32, goh.ProductID, System.Data.ParameterDirection.Input);
                                 DB.AddParameter("@StorageAreaID", System.Data.DbType.Int32, goh.StorageAreaID, System.Data.ParameterDirection.Input);
-                                var rows = DB.ExecuteNonQuery();
+                                DB.ExecuteNonQuery();
                             }
                         }
                     }

@@ -43,11 +43,11 @@ namespace BelraBex
                     //this is a new order with a new internal order number (back order)
                     try
                     {
-                        string x;
+                        string sql;
                         if (countOrderNumberRows("GarletorPurchaseOrderHeader", pPurchaseOrderData.OrderNumber) > 0
                             && pPurchaseOrderData.OrderNumber == pPurchaseOrderData.Header.OrderNumber)
                         {
-                            x = "UPDATE GarletorPurchaseOrderHeader SET " +
+                            sql = "UPDATE GarletorPurchaseOrderHeader SET " +
                                 "OrderNumber=@OrderNumber" +
                                 " ,InternalOrderNumber=@InternalOrderNumber" +
                                 " ,CaptureDateTime=@CaptureDateTime" +
@@ -72,7 +72,7 @@ namespace BelraBex
                         }
                         else
                         {
-                            x = "INSERT INTO GarletorPurchaseOrderHeader " +
+                            sql = "INSERT INTO GarletorPurchaseOrderHeader " +
                                     "VALUES (@OrderNumber" +
                                         ",@InternalOrderNumber" +
                                         ",@CaptureDateTime" +
@@ -95,7 +95,7 @@ namespace BelraBex
                                         "," + GarletorSequence.GetNextValue("GarletorPurchaseOrderHeader") +
                                         ",@TotalOrderAmount)";
                         }
-                        iDB.CreateCommand(x, lDbTransaction);
+                        iDB.CreateCommand(sql, lDbTransaction);
 
                         iDB.AddParameter("@OrderNumber", DbType.String, Utils.SQLStringPar(pPurchaseOrderData.Header.OrderNumber, false));
                         iDB.AddParameter("@InternalOrderNumber", DbType.String, Utils.SQLStringPar(pPurchaseOrderData.Header.InternalOrderNumber, false));
@@ -132,10 +132,10 @@ namespace BelraBex
                     {//Save Purchase Order Details
                         try
                         {
-                            string x = string.Empty;
+                            string sql = string.Empty;
                             if (countOrderNumberRows("GarletorPurchaseOrderDetail", pPurchaseOrderData.Details[0].OrderNumber) <= 0)
                             {//this is a new one and can just be written...no checks needed
-                                x = "INSERT INTO GarletorPurchaseOrderDetail " +
+                                sql = "INSERT INTO GarletorPurchaseOrderDetail " +
                                   "( GoodsID " +
                                   ",OrderNumber " +
                                   ",ProductID " +
@@ -156,7 +156,7 @@ namespace BelraBex
                                 foreach (Structs.PurchaseOrderDetailsStruct pDetail in pPurchaseOrderData.Details)
                                 {
                                     int lNewGoodsId = GarletorSequence.GetNextValue("GarletorPurchaseOrderDetail");
-                                    x += " SELECT " +
+                                    sql += " SELECT " +
                                     Utils.SQLSetIdStr(lNewGoodsId) +
                                     ",@OrderNumber" + lDetailIndex +
                                     "," + Utils.SQLSetIdStr(pDetail.ProductID) +
@@ -175,9 +175,9 @@ namespace BelraBex
                                     lDetailIndex++;
                                 }
                                 //remove last union
-                                x = x.Substring(0, x.Length - 10);
+                                sql = sql.Substring(0, sql.Length - 10);
 
-                                iDB.CreateCommand(x, lDbTransaction);
+                                iDB.CreateCommand(sql, lDbTransaction);
                                 iDB.AddParameter("@DateTimeRecieved", DbType.DateTime, pPurchaseOrderData.Details[0].DateTimeRecieved);
                                 addDetailParameters(iDB, pPurchaseOrderData.Details);
 
@@ -202,7 +202,7 @@ namespace BelraBex
                                     //Check goods id and see if this is an update or insert
                                     lNewGoodsId = pDetail.GoodsID <= 0 ? GarletorSequence.GetNextValue("GarletorPurchaseOrderDetail") : pDetail.GoodsID;
 
-                                    x += "IF EXISTS (SELECT GoodsID FROM GarletorPurchaseOrderDetail WHERE GoodsID=" + Utils.SQLSetIdStr(lNewGoodsId) +
+                                    sql += "IF EXISTS (SELECT GoodsID FROM GarletorPurchaseOrderDetail WHERE GoodsID=" + Utils.SQLSetIdStr(lNewGoodsId) +
                                        ") BEGIN UPDATE GarletorPurchaseOrderDetail SET" +
                                          " UnitsOrdered=" + pDetail.UnitsOrdered.ToString(CultureInfo.InvariantCulture) +
                                          " ,UnitsReceived=" + pDetail.UnitsReceived.ToString(CultureInfo.InvariantCulture) +
@@ -249,7 +249,7 @@ namespace BelraBex
                                     lDetailIndex++;
                                 }
 
-                                iDB.CreateCommand(x, lDbTransaction);
+                                iDB.CreateCommand(sql, lDbTransaction);
                                 iDB.AddParameter("@DateTimeRecieved", DbType.DateTime, pPurchaseOrderData.Details[0].DateTimeRecieved);
                                 addDetailParameters(iDB, pPurchaseOrderData.Details);
 
@@ -263,15 +263,15 @@ namespace BelraBex
                                     return lResponse;
                                 }
 
-                                x = "DELETE FROM GarletorPurchaseOrderDetail WHERE OrderNumber=@OrderNumber" +
+                                sql = "DELETE FROM GarletorPurchaseOrderDetail WHERE OrderNumber=@OrderNumber" +
                                     " AND GoodsID NOT IN (";
                                 foreach (int id in lIDsToKeep)
                                 {
-                                    x += id + ",";
+                                    sql += id + ",";
                                 }
-                                x = x.TrimEnd(',') + ")";
+                                sql = sql.TrimEnd(',') + ")";
 
-                                iDB.CreateCommand(x, lDbTransaction);
+                                iDB.CreateCommand(sql, lDbTransaction);
                                 iDB.AddParameter("@OrderNumber", DbType.String, Utils.SQLStringPar(pPurchaseOrderData.Details[0].OrderNumber, true));
                                 iDB.ExecuteNonQuery();
                             }
