@@ -37,12 +37,12 @@ namespace BelraBex
         {
             try
             {
-                string x = "SELECT Countries, Provinces, Cities, Suburbs " +
+                string sql = "SELECT Countries, Provinces, Cities, Suburbs " +
                           "FROM OnlineOrderingSupportedAreas";
 
                 using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
                 {
-                    iDB.CreateCommand(x, null);
+                    iDB.CreateCommand(sql, null);
                     using (System.Data.Common.DbDataReader reader = iDB.ExecuteReader())
                     {
                         if (reader.HasRows && reader.Read())
@@ -70,7 +70,7 @@ namespace BelraBex
             try
             {
 
-                string x;
+                string sql;
                 // Clear table
                 using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
                 {
@@ -78,7 +78,7 @@ namespace BelraBex
                     iDB.ExecuteNonQuery();
                 }
                 // Save to Table
-                x = "INSERT INTO OnlineOrderingSupportedAreas " +
+                sql = "INSERT INTO OnlineOrderingSupportedAreas " +
                     "( Countries, Provinces, Cities, Suburbs) " +
                         "VALUES " +
                     "( @Countries, @Provinces, @Cities, @Suburbs)";
@@ -90,7 +90,7 @@ namespace BelraBex
 
                 using (IDatabase iDB = DatabaseHandler.GetDatabaseHandler())
                 {
-                    iDB.CreateCommand(x, null);
+                    iDB.CreateCommand(sql, null);
                     iDB.AddParameter("@Countries", DbType.String, lCountries);
                     iDB.AddParameter("@Provinces", DbType.String, lProvinces);
                     iDB.AddParameter("@Cities", DbType.String, lCities);

@@ -111,9 +111,7 @@ namespace BelraBex
             if (String.IsNullOrEmpty(lPath))
                 return null;
             DirectoryInfo lDirectoryInfo = new DirectoryInfo(lPath);
-            FileInfo[] lFiles = lDirectoryInfo.GetFiles();
-
-            return lFiles;
+            return lDirectoryInfo.GetFiles();
         }
 
 

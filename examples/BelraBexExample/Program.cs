@@ -46,7 +46,7 @@ namespace BelraBexExample
                 case "guest":
                     Guest(a);
                     break;
-                // stock (issue 4) and documents (issue 6)
+                // stock and documents
                 case "stock-setup":
                     StockSetup();
                     break;
@@ -177,7 +177,7 @@ namespace BelraBexExample
                     Console.WriteLine($"  {field.Name}{(field.Mandatory ? " (mandatory)" : "")}");
         }
 
-        // ---- stock (issue 4): product, supplier 7, user 2 and storage area 1 are set up by stock-setup ----
+        // ---- stock: product, supplier 7, user 2 and storage area 1 are set up by stock-setup ----
 
         /// <summary>stock-setup: the product 1 (Soap, counted in units), supplier 7, user 2 and storage area 1 the stock jobs use (the host's part).</summary>
         static void StockSetup()
@@ -263,7 +263,7 @@ namespace BelraBexExample
             }
         }
 
-        // ---- documents (issue 6) ----
+        // ---- documents ----
 
         /// <summary>The venue (symbol R, the PDF layout, foreign currency or not) and the tax, levy, currencies and exchange rates the renderer reads (the host's part).</summary>
         static void DocSetup(int pLayout, bool pForeign)
