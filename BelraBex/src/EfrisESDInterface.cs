@@ -140,10 +140,9 @@ namespace BelraBex
         public static string GetPrivateKey(GarletorVenueInfo pActiveVenue)
         {
             JObject vDataDescription = new JObject { { "codeType", 0 }, { "zipCode", 0 } };
-            string vResponse = doRequest(
+            return doRequest(
                 new JObject { { "content", null }, { "dataDescription", vDataDescription } },
                 pActiveVenue, GarletorCache.Interfaces, pActiveVenue.InterfaceUserID, InterfaceCode.GetKeyAndSignature);
-            return vResponse;
         }
         public static JArray GetGoods(GarletorVenueInfo pActiveVenue, GarletorInterfaces pInterfaceSettings, string pGoodsCode = "")
         {
@@ -270,7 +269,7 @@ namespace BelraBex
                 }
                 SdhProduct vProd = GarletorCache.GetProduct(vDetails[i].ProductID);
                 if (vProd != null && vProd.ESDIsService == false &&
-                    vProd.NeverSold == false && vProd.IsBulkProduct == false && vProd.MeasurementTypeID != 1 &&
+                    vProd.NeverSold == false && vProd.IsBulkProduct == false && vProd.MeasurementTypeID != (int)Enums.MeasurementTypes.Volume &&
                     string.IsNullOrEmpty(vProd.ESDGoodsCode) == false)
                 {
                     vGoods.Add(new JObject() {
@@ -821,7 +820,6 @@ namespace BelraBex
             {
                 decimal vDiscount = 0;
                 decimal vDiscTot = 0;
-                int vDiscCount = 0;
                 for (int i = 0; i < pInvoice.Transactions.Count; i++)
                 {
                     if (pInvoice.Transactions[i].ExpenseTypeID == 5)
@@ -832,7 +830,6 @@ namespace BelraBex
                         pInvoice.Transactions[i].ExpenseTypeID != 5 && pInvoice.Transactions[i].Amount > 0)
                     {
                         vDiscTot += pInvoice.Transactions[i].Amount;
-                        vDiscCount++;
                     }
                 }
                 decimal vSumDiscountUsed = 0;
@@ -1345,7 +1342,6 @@ namespace BelraBex
                             { "returnStateInfo", new JObject {
                                 { "returnCode",""},
                                 { "returnMessage",""}}}};
-                string vCont = GarletorCache.ConvertJsonToString(vGlobalInfo);
                 vResult = WebRequests.DoWebRequest(new WebRequests.RequestStruct
                 {
                     URL = string.Format("http://{0}:{1}/efristcs/ws/tcsapp/getInformation", pInterfaceSettings.ESDHostName, pInterfaceSettings.ESDPort),
