@@ -130,8 +130,8 @@ namespace POSPrintingQueue.Communication
         private void Delete<T>(object toDelete)
         {
             _request.Method = Method.DELETE;
-            var parampa = CreateParameter<object>(toDelete);
-            _request.AddParameter(parampa);
+            var parameter = CreateParameter<object>(toDelete);
+            _request.AddParameter(parameter);
 
             var response = _client.Execute(_request);
             if (Convert.ToInt32(response.StatusCode) == 0)
@@ -145,44 +145,38 @@ namespace POSPrintingQueue.Communication
             _request.Method = Method.GET;
             var response = _client.Execute(_request);
             ValidateResponseStatus(response);
-            T result = JsonConvert.DeserializeObject<T>(response.Content);
-
-            return result;
+            return JsonConvert.DeserializeObject<T>(response.Content);
         }
 
         private T Post<T>(object toPost)
         {
             _request.Method = Method.POST;
-            var parampa = CreateParameter<object>(toPost);
-            _request.AddParameter(parampa);
+            var parameter = CreateParameter<object>(toPost);
+            _request.AddParameter(parameter);
 
             var response = _client.Execute(_request);
             ValidateResponseStatus(response);
 
-            var result = JsonConvert.DeserializeObject<T>(response.Content);
-
-            return result;
+            return JsonConvert.DeserializeObject<T>(response.Content);
         }
 
         private T Post<T>(List<object> toPost)
         {
             _request.Method = Method.POST;
-            var parampa = CreateParameter<List<object>>(toPost);
-            _request.AddParameter(parampa);
+            var parameter = CreateParameter<List<object>>(toPost);
+            _request.AddParameter(parameter);
 
             var response = _client.Execute(_request);
             ValidateResponseStatus(response);
 
-            var result = JsonConvert.DeserializeObject<T>(response.Content);
-
-            return result;
+            return JsonConvert.DeserializeObject<T>(response.Content);
         }
 
         private void Put<T>(object toPut)
         {
             _request.Method = Method.PUT;
-            var parampa = CreateParameter<object>(toPut);
-            _request.AddParameter(parampa);
+            var parameter = CreateParameter<object>(toPut);
+            _request.AddParameter(parameter);
 
             var response = _client.Execute(_request);
             ValidateResponseStatus(response);            
@@ -190,13 +184,7 @@ namespace POSPrintingQueue.Communication
 
         private Parameter CreateParameter<T>(T paramObject)
         {
-            var p = new Parameter("application/json", JsonConvert.SerializeObject(paramObject), ParameterType.RequestBody)
-            {
-                Name = "application/json",
-                Type = ParameterType.RequestBody,
-                Value = JsonConvert.SerializeObject(paramObject)
-            };
-            return p;
+            return new Parameter("application/json", JsonConvert.SerializeObject(paramObject), ParameterType.RequestBody);
         }
 
         private void GetAsync()
@@ -212,8 +200,8 @@ namespace POSPrintingQueue.Communication
         private void PostAsync(object toPost)
         {
             _request.Method = Method.POST;
-            var parampa = CreateParameter<object>(toPost);
-            _request.AddParameter(parampa);
+            var parameter = CreateParameter<object>(toPost);
+            _request.AddParameter(parameter);
 
             _client.ExecuteAsync(_request, (response) =>
             {
@@ -233,8 +221,8 @@ namespace POSPrintingQueue.Communication
         {
             _request.Method = Method.POST;
             _request.Timeout = 100000;
-            var parampa = CreateParameter<List<object>>(toPost);
-            _request.AddParameter(parampa);
+            var parameter = CreateParameter<List<object>>(toPost);
+            _request.AddParameter(parameter);
 
             _client.ExecuteAsync(_request, (response) =>
             {

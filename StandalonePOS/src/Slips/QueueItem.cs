@@ -16,11 +16,11 @@ namespace StandalonePOS.Slips
     {
         #region Constructors
 
-        public QueueItem(int pOrderID) : this()
+        public QueueItem(int pQueueID) : this()
         {
-            if (pOrderID > 0)
+            if (pQueueID > 0)
             {
-                Load(pOrderID);
+                Load(pQueueID);
             }
         }
 
@@ -331,14 +331,12 @@ namespace StandalonePOS.Slips
             json.NullValueHandling = NullValueHandling.Ignore;
             json.MissingMemberHandling = MissingMemberHandling.Ignore;
 
-            string value_string = JsonConvert.SerializeObject(pValue, json);
-            return value_string;
+            return JsonConvert.SerializeObject(pValue, json);
         }
 
         public static T GetObjectFromJson<T>(string pValue)
         {
-            var value = JsonConvert.DeserializeObject<T>(pValue);
-            return value;
+            return JsonConvert.DeserializeObject<T>(pValue);
         }
 
         #endregion Json Methods

@@ -61,7 +61,6 @@ namespace StandalonePOS.Slips
             catch (Exception e)
             {
                 SBase.Utils.WriteLog(e, Utils.LogType.POS);
-                ;
             }
             return Retval;
         }
@@ -125,14 +124,12 @@ namespace StandalonePOS.Slips
                     catch (Exception e)
                     {
                         SBase.Utils.WriteLog(e, Utils.LogType.POS);
-                        ;
                     }
                 }
             }
             catch (Exception e)
             {
                 SBase.Utils.WriteLog(e, Utils.LogType.POS);
-                ;
             }
             return Retval;
         }
@@ -165,7 +162,6 @@ namespace StandalonePOS.Slips
             catch (Exception e)
             {
                 SBase.Utils.WriteLog(e, Utils.LogType.POS);
-                ;
             }
             return Retval;
         }
@@ -191,7 +187,6 @@ namespace StandalonePOS.Slips
             catch (Exception e)
             {
                 SBase.Utils.WriteLog(e, Utils.LogType.POS);
-                ;
             }
             return Retval;
         }
@@ -211,7 +206,6 @@ namespace StandalonePOS.Slips
             catch (Exception e)
             {
                 SBase.Utils.WriteLog(e, Utils.LogType.POS);
-                ;
                 return false;
             }
 
