@@ -643,7 +643,7 @@ namespace SulUtils
 
 		#region Delegates
 
-		private bool di(KeyValuePair<string, string> M)
+		private bool isSelectedESDMeasure(KeyValuePair<string, string> M)
 		{ return M.Key == ESDUnitsOfMeasureComboBox.Text; }
 
 		#endregion

@@ -37,7 +37,7 @@ namespace SulUtils
         private GroupBox manageGratuityBox;
         private TextBox NightsBridgeBBIDTxb, POSRemoteResIPAddrTextBox, POSRemoteResIPPortTextBox;
         private SulOkCancel OkCancel;
-        private ComboBox comboBoxESDCurrency, comboBoxZapperCurrencY;
+        private ComboBox comboBoxESDCurrency, comboBoxZapperCurrency;
 
         /// <summary>Adds pControl to pParent at (pX, pY), after a label when pCaption is given.</summary>
         private static T place<T>(Control pParent, T pControl, string pCaption, int pX, int pY, int pWidth = 150) where T : Control
@@ -128,7 +128,7 @@ namespace SulUtils
             //Mono's DateTimePicker raises no CloseUp: a date picked is checked as it changes
             ESDStartDatePicker.ValueChanged += ESDStartDatePicker_CloseUp;
             comboBoxESDCurrency = place(lESD, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, "ESD currency", 10, 208);
-            comboBoxZapperCurrencY = place(lESD, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, "Zapper currency", 10, 236);
+            comboBoxZapperCurrency = place(lESD, new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList }, "Zapper currency", 10, 236);
             buttonCheckESDStatus = place(lESD, new Button { Text = "Check Status" }, null, 140, 266, 120);
             buttonCheckESDStatus.Click += buttonCheckESDStatus_Click;
 

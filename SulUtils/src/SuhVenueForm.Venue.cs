@@ -51,7 +51,7 @@ namespace SulUtils
             mESDCurrencies = SdlDB.DBServer.GetESDCurrencies();
             fillList(comboBoxESDCurrency, mESDCurrencies, C => C.Key, C => C.Value == lESD.ESDCurrency);
             mZapperCurrencies = SdlDB.DBServer.GetZapperCurrencies();
-            fillList(comboBoxZapperCurrencY, mZapperCurrencies, C => C.Text, C => C.Text == lESD.ZapperCurrency);
+            fillList(comboBoxZapperCurrency, mZapperCurrencies, C => C.Text, C => C.Text == lESD.ZapperCurrency);
             fillList(comboBoxBDCReviewuser, SdlDB.DBServer.LoadAllUsers(), U => new UserStruct { mID = U.UserID, mName = U.Name }, U => U.UserID == lESD.BDCReviewUserID);
 
             POSRemoteResIPAddrTextBox.Text = mActiveVenue.POSRemoteResIPAddr;
@@ -108,7 +108,7 @@ namespace SulUtils
             lESD.ESDStartDate = ESDStartDatePicker.Value.Date;
             if (comboBoxESDCurrency.SelectedItem != null)
                 lESD.ESDCurrency = mESDCurrencies.Find(isSelectedESDCurrency).Value;
-            if (comboBoxZapperCurrencY.SelectedItem != null)
+            if (comboBoxZapperCurrency.SelectedItem != null)
                 lESD.ZapperCurrency = mZapperCurrencies.Find(isSelectedZapperCurrency).Text;
             if (comboBoxBDCReviewuser.SelectedItem != null)
                 lESD.BDCReviewUserID = ((UserStruct)comboBoxBDCReviewuser.SelectedItem).mID;

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using SdlBase;
+using SdlBase.LordaliaWCF.Enums;
 using SdlBase.SemperWCF.Structs;
 
 namespace SulUtils
@@ -82,12 +83,12 @@ namespace SulUtils
             string lServerlist = "";
             if (DataGridViewReportServers.RowCount >= 0)
             {
-                foreach (DataGridViewRow variable in DataGridViewReportServers.Rows)
+                foreach (DataGridViewRow lRow in DataGridViewReportServers.Rows)
                 {
-                    if(!string.IsNullOrEmpty(variable.Cells[0].Value as string))
+                    if(!string.IsNullOrEmpty(lRow.Cells[0].Value as string))
                     {
                         if (!string.IsNullOrEmpty(lServerlist)) lServerlist += ",";
-                        lServerlist += variable.Cells[0].Value.ToString();
+                        lServerlist += lRow.Cells[0].Value.ToString();
                     }
                 }
             }
@@ -98,9 +99,9 @@ namespace SulUtils
         {
             if (string.IsNullOrEmpty(mActiveVenue.ReportServers)) return;
             string[] lServerlist = mActiveVenue.ReportServers.Split(',').Select(sValue => sValue.Trim()).ToArray();
-            foreach (var variable in lServerlist)
+            foreach (var lServer in lServerlist)
             {
-                DataGridViewReportServers.Rows.Add(new object[] { variable });
+                DataGridViewReportServers.Rows.Add(new object[] { lServer });
             }
         }
         #endregion
@@ -350,7 +351,7 @@ namespace SulUtils
             textBoxESDPosSerialNumber.Enabled = textBoxESDPosVendor.Enabled = textBoxESDIP.Enabled = textBoxESDPort.Enabled 
                  = pESDDeviceID > 0 && pESDDeviceID != 3;
             comboBoxESDDevice.Enabled = pESDDeviceID == 3;
-            buttonCheckESDStatus.Enabled = pESDDeviceID == 2 || pESDDeviceID == 4;
+            buttonCheckESDStatus.Enabled = pESDDeviceID == 2 || pESDDeviceID == (int)ESDDevices.ePrinterSpoolDSICSID;
         }
  
         private void buttonCheckESDStatus_Click(object sender, EventArgs e)
@@ -463,7 +464,7 @@ namespace SulUtils
 
         private bool isSelectedZapperCurrency(ComboStruct C)
         {
-            return C.Text == comboBoxZapperCurrencY.SelectedItem.ToString();
+            return C.Text == comboBoxZapperCurrency.SelectedItem.ToString();
         }
     }
 }

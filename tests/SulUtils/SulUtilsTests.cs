@@ -283,7 +283,7 @@ public class SulUtilsTests
         mServer.ESDCurrencies.AddRange(new[] { new KeyValuePair<string, string>("UGX", "101"), new KeyValuePair<string, string>("USD", "102") });
         mServer.ZapperCurrencies.AddRange(new[] { new ComboStruct { Text = "ZAR" }, new ComboStruct { Text = "USD" } });
         SuhVenueForm lForm = openVenue(new SdlVenueInfo { Interfaces = new SdlInterfaces { ESDCurrency = "102", ZapperCurrency = "ZAR" } });
-        ComboBox lESD = get<ComboBox>(lForm, "comboBoxESDCurrency"), lZapper = get<ComboBox>(lForm, "comboBoxZapperCurrencY");
+        ComboBox lESD = get<ComboBox>(lForm, "comboBoxESDCurrency"), lZapper = get<ComboBox>(lForm, "comboBoxZapperCurrency");
         Assert.Equal(new object[] { "USD", "ZAR" }, new[] { lESD.SelectedItem, lZapper.SelectedItem });
         lESD.SelectedIndex = 0;
         lZapper.SelectedIndex = 1;
