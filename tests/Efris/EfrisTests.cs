@@ -70,7 +70,7 @@ namespace Tests.Efris
         }
 
         [Fact]
-        public void J8_SignInvoiceSignsItThenTheOtherUnsignedInvoicesAndCreditNotes()
+        public void SignInvoiceSignsItThenTheOtherUnsignedInvoicesAndCreditNotes()
         {
             Assert.True(UploadProducts());
             // 1, 2 and 7 unsigned since the start (7 sells cake, unknown to the device), 3 without transactions, 5 before the start;
@@ -93,7 +93,7 @@ namespace Tests.Efris
         }
 
         [Fact]
-        public void J8_GoodsAndCategoriesAreReadAcrossPagesOrByCode()
+        public void GoodsAndCategoriesAreReadAcrossPagesOrByCode()
         {
             List<SdhProduct> many = Enumerable.Range(1, 120).Select(i => new SdhProduct { ProductID = 100 + i, Name = "G" + i, ESDGoodsCode = "G" + i, ESDName = "G" + i, ESDMeasureUnit = "PP", ESDCategoryCode = "50000001", Price = i }).ToList();
             Assert.True(EfrisESDInterface.PostGoods(many, new JArray(), out string message));
@@ -105,7 +105,7 @@ namespace Tests.Efris
         }
 
         [Fact]
-        public void J8_PostGoodsAddsAndModifiesAndDoMappingFillsFromTheDeviceAndReportsTheUnmapped()
+        public void PostGoodsAddsAndModifiesAndDoMappingFillsFromTheDeviceAndReportsTheUnmapped()
         {
             // the device knows beer by another name and price; cake has a category but no unit
             SdhProduct beer = new SdhProduct { ProductID = 2, ESDGoodsCode = "BEER", ESDName = "Lager", ESDMeasureUnit = "PP", ESDCategoryCode = "50000002", Price = 4000 };
@@ -122,7 +122,7 @@ namespace Tests.Efris
         }
 
         [Fact]
-        public void J8_UpdateStockSendsTheGrvsEsdItemsOnce()
+        public void UpdateStockSendsTheGrvsEsdItemsOnce()
         {
             Assert.True(UploadProducts());
             Sql("INSERT INTO SdlGoodsReceivedHeader (OrderNumber, SupplierID, DateTimeReceived) VALUES ('GRV1', 7, '2024-03-10'), ('GRV2', 7, '2024-03-11');" +
@@ -139,14 +139,14 @@ namespace Tests.Efris
         [InlineData("1000000001", "Belra Hotel Ltd", "Kampala Road", SdhContact.BuyerType.Corporate)]
         [InlineData("1000000003", "Sarah Namutebi", "Ntinda", SdhContact.BuyerType.Individual)]
         [InlineData("1999999999", null, null, SdhContact.BuyerType.Corporate)]
-        public void J8_ValidateTaxPayerFillsTheContactOfAKnownTin(string pTIN, string pName, string pAddress, SdhContact.BuyerType pType)
+        public void ValidateTaxPayerFillsTheContactOfAKnownTin(string pTIN, string pName, string pAddress, SdhContact.BuyerType pType)
         {
             GarletorContact contact = EfrisESDInterface.ValidateTaxPayer(pTIN);
             Assert.Equal(pName + "|" + pAddress + "|" + pType, contact.BuyerRegName + "|" + contact.BuyerAddress + "|" + contact.BuyerType);
         }
 
         [Fact]
-        public void J8_DictionaryListsUnitsAndCurrenciesAndTheKeyIsAsked()
+        public void DictionaryListsUnitsAndCurrenciesAndTheKeyIsAsked()
         {
             Assert.Equal("Piece=PP,Unit=UN", string.Join(",", EfrisESDInterface.GetMeasurementUnits(GarletorCache.ActiveVenue).Select(u => u.Key + "=" + u.Value)));
             Assert.Equal("UGX=101", string.Join(",", EfrisESDInterface.GetCurrencies(GarletorCache.ActiveVenue).Select(u => u.Key + "=" + u.Value)));
@@ -155,7 +155,7 @@ namespace Tests.Efris
         }
 
         [Fact]
-        public void J8_WithTheDeviceStoppedEveryCallReturnsEmptyOrFalse()
+        public void WithTheDeviceStoppedEveryCallReturnsEmptyOrFalse()
         {
             Invoices("(1, '2024-03-01', 0)", "(1, 1, 1, 2000)");
             Sql("INSERT INTO SdlGoodsReceivedHeader (OrderNumber, SupplierID) VALUES ('GRV1', 7); INSERT INTO SdlGoodsReceivedDetail (OrderNumber, ProductID, TotUnitsReceived, UnitPrice) VALUES ('GRV1', 1, 2, 10)");

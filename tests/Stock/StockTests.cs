@@ -92,7 +92,7 @@ namespace Tests.Stock
             });
 
         [Fact]
-        public void J5_OrderIsSavedThenItsLinesUpdatedAddedAndDropped()
+        public void OrderIsSavedThenItsLinesUpdatedAddedAndDropped()
         {
             Assert.True(PurchaseOrderHandler.SavePurchaseOrderData(Order(PoLine(0, 1, 5), PoLine(0, 2, 3))).Result);
             Assert.Equal("PO-1,PO1,7,1,115", Rows("SELECT OrderNumber, InternalOrderNumber, SupplierID, PurchaseOrderHeaderID, TotalOrderAmount FROM GarletorPurchaseOrderHeader"));
@@ -110,7 +110,7 @@ namespace Tests.Stock
         [InlineData(0, "No order number specified")]
         [InlineData(1, "No purchase order header to save")]
         [InlineData(2, "No purchase order details to save")]
-        public void J5_InvalidOrderIsRefused(int pFault, string pMessage)
+        public void InvalidOrderIsRefused(int pFault, string pMessage)
         {
             PurchaseOrderHandler.PurchaseOrderData order = Order(PoLine(0, 1, 5));
             if (pFault == 0) order.OrderNumber = order.Header.OrderNumber = null;
@@ -123,7 +123,7 @@ namespace Tests.Stock
         }
 
         [Fact]
-        public void J6_GrvFromOrderGoesOnHandUpdatesTotalsRemovesOrderAndLogs()
+        public void GrvFromOrderGoesOnHandUpdatesTotalsRemovesOrderAndLogs()
         {
             PurchaseOrderHandler.SavePurchaseOrderData(Order(PoLine(0, 1, 2)));
             ResponseStruct response = Capture("PO-1", true, Line("PO-1", 1, 2, 12), Line("PO-1", 2, 3, 4), Line("PO-1", 3, 1, 1));
@@ -147,7 +147,7 @@ namespace Tests.Stock
         [InlineData(1, 1, 0, 2, "2000")]     // bulk liquid: litres in millilitres
         [InlineData(0, 0, 12, 2, "2")]       // counted in units: the sales quantity does not apply
         [InlineData(0, 2, 0, 2, "2")]        // weighed, no sales quantity
-        public void J6_UnitsGoOnHandConverted(int pBulk, int pMeasurementType, decimal pSalesQuantity, decimal pUnits, string pOnHand)
+        public void UnitsGoOnHandConverted(int pBulk, int pMeasurementType, decimal pSalesQuantity, decimal pUnits, string pOnHand)
         {
             Sql($"UPDATE Products SET IsBulkProduct={pBulk}, MeasurementTypeID={pMeasurementType}, SalesQuantity={pSalesQuantity} WHERE ProductID=5");
             Assert.True(Capture("G1", false, Line("G1", 5, pUnits, 1)).Result);
@@ -157,7 +157,7 @@ namespace Tests.Stock
         }
 
         [Fact]
-        public void J6_AFailedStepRollsBackAndReportsItsError()
+        public void AFailedStepRollsBackAndReportsItsError()
         {
             Exception error = Assert.Throws<Exception>(() => Capture("G1", false, Line("G1", 5, 1, 1), Line("G1", 99, 1, 1)));
             Assert.Equal("Could not save goods received", error.Message);
@@ -199,7 +199,7 @@ namespace Tests.Stock
         }
 
         [Fact]
-        public void J6_GrvWithoutUserIsRefused()
+        public void GrvWithoutUserIsRefused()
         {
             var data = new GoodsReceivedHandler.GoodsReceivedOnHandData { Header = Header("G1"), Details = new List<DetailsStruct> { Line("G1", 5, 1, 1) }, GoodsOnHand = new List<GoodsOnHand>() };
             ResponseStruct response = GoodsReceivedHandler.SaveGoodsReceivedOnHand(data);
@@ -209,7 +209,7 @@ namespace Tests.Stock
         }
 
         [Fact]
-        public void J7_VoucherIsSavedRenumberedAndLoaded()
+        public void VoucherIsSavedRenumberedAndLoaded()
         {
             GoodsReceived.GoodsReceivedHeader header = Header("INV-1");
             header.ForeignRate = 2.5m;
@@ -241,7 +241,7 @@ namespace Tests.Stock
         }
 
         [Fact]
-        public void J7_ListBySupplierDatesAndReturnsDropsUnfinished()
+        public void ListBySupplierDatesAndReturnsDropsUnfinished()
         {
             foreach (string order in new[] { "A", "B", "C" })
             {
@@ -265,7 +265,7 @@ namespace Tests.Stock
         }
 
         [Fact]
-        public void J7_ReturnsTakeOffWhatTheReturnedUnitsWereOnHand()
+        public void ReturnsTakeOffWhatTheReturnedUnitsWereOnHand()
         {
             Capture("R-1", false, Line("R-1", 1, 10, 2));
             Assert.Equal("3400", Rows("SELECT UnitsOnHand FROM StockOnHand"));
@@ -279,7 +279,7 @@ namespace Tests.Stock
         }
 
         [Fact]
-        public void J7_DeleteTakesOffWhatCapturePutOn()
+        public void DeleteTakesOffWhatCapturePutOn()
         {
             Capture("R-1", false, Line("R-1", 2, 1, 2));
             Capture("R-2", false, Line("R-2", 2, 2, 2), Line("R-2", 1, 1, 10), Line("R-2", 3, 2, 1));
@@ -291,7 +291,7 @@ namespace Tests.Stock
         }
 
         [Fact]
-        public void J7_NewGrvProductsArePurchasableNonAccommodationWithLastPrice()
+        public void NewGrvProductsArePurchasableNonAccommodationWithLastPrice()
         {
             var products = GoodsReceived.GoodsReceivedDetails.GetNewGRVProducts(15);
             Assert.Equal("Beer:340 ml:11.5;Flour:Enter in KG:2.3;Napkins:Units:1.15;Soap:Units:2.3",

@@ -97,7 +97,7 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J16_ExpenseTypeIsAddedThenEdited()
+    public void ExpenseTypeIsAddedThenEdited()
     {
         SuhExpenseTypes lForm = openExpenseType(0);
         type(lForm, "NameTextBox", "Laundry");
@@ -120,7 +120,7 @@ public class SulUtilsTests
     [Theory]
     [InlineData("", "Linen", "The name may not be empty.")]
     [InlineData("Linen", "", "The description may not be empty.")]
-    public void J16_IncompleteExpenseTypeIsRefused(string pName, string pDescription, string pMessage)
+    public void IncompleteExpenseTypeIsRefused(string pName, string pDescription, string pMessage)
     {
         SuhExpenseTypes lForm = openExpenseType(0);
         type(lForm, "NameTextBox", pName);
@@ -132,7 +132,7 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J16_FixedRecordsAreLockedAndBadDebtIsTaxed()
+    public void FixedRecordsAreLockedAndBadDebtIsTaxed()
     {
         SuhExpenseTypes lForm = openExpenseType((int)ExpenseValues.BadDebt);
         Assert.False(get<TextBox>(lForm, "NameTextBox").Enabled);
@@ -148,7 +148,7 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J16_UntaxedExpenseTypeIsSavedAndTheDialogCloses()
+    public void UntaxedExpenseTypeIsSavedAndTheDialogCloses()
     {
         SuhExpenseTypes lForm = openExpenseType(0);
         type(lForm, "NameTextBox", "Parking Fine");
@@ -160,7 +160,7 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J16_TaxPickedAfterTheTaxMessageIsSaved()
+    public void TaxPickedAfterTheTaxMessageIsSaved()
     {
         SuhExpenseTypes lForm = openExpenseType(0);
         type(lForm, "NameTextBox", "Towels");
@@ -179,7 +179,7 @@ public class SulUtilsTests
     [Theory]
     [InlineData((int)ESDDevices.ePrinterSpoolDSICSID, true)]
     [InlineData(2, false)]
-    public void J16_ESDFieldsOnlyForTheDSICSDevice(int pDevice, bool pEnabled)
+    public void ESDFieldsOnlyForTheDSICSDevice(int pDevice, bool pEnabled)
     {
         SdlCache.Interfaces.ESDDeviceID = pDevice;
         SuhExpenseTypes lForm = openExpenseType(1000);
@@ -191,7 +191,7 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J17_VenueSettingsAreLoadedAndSaved()
+    public void VenueSettingsAreLoadedAndSaved()
     {
         SuhVenueForm lForm = openVenue(new SdlVenueInfo { ReplicateOptionsMaster = 1 | 4, ReplicateOptionsSlave1 = 2, ReportServers = "rep1, rep2", DocumentFormats = new[] { 1, 1, 1, 4, 1 } });
         DataTable lReplication = get<DataTable>(lForm, "mReplicationDataTable");
@@ -212,7 +212,7 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J17_EachFormatRefillsItsTemplatesWhichOnlyWordAndPDFUse()
+    public void EachFormatRefillsItsTemplatesWhichOnlyWordAndPDFUse()
     {
         SuhVenueForm lForm = openVenue(new SdlVenueInfo());
         foreach (string lDocument in new[] { "Proforma", "Invoice", "Deposit", "Quotation", "Waitlist" })
@@ -230,7 +230,7 @@ public class SulUtilsTests
     [Theory]
     [InlineData("super", true)]
     [InlineData("guess", false)]
-    public void J17_ProtectedValuesNeedTheSupervisorPassword(string pPassword, bool pUnlocked)
+    public void ProtectedValuesNeedTheSupervisorPassword(string pPassword, bool pUnlocked)
     {
         SuhVenueForm lForm = openVenue(new SdlVenueInfo());
         click(get<Button>(lForm, "ProtectedPosBtn"), pDialog =>
@@ -244,7 +244,7 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J17_ESDDeviceChoiceAndStatus()
+    public void ESDDeviceChoiceAndStatus()
     {
         TcpListener lDevice = new TcpListener(IPAddress.Loopback, 0);
         lDevice.Start();
@@ -266,7 +266,7 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J17_TickingAServerClearsTheRow()
+    public void TickingAServerClearsTheRow()
     {
         SuhVenueForm lForm = openVenue(new SdlVenueInfo { ReplicateOptionsMaster = 1 });
         DataGrid lGrid = get<DataGrid>(lForm, "DataGridReplication");
@@ -278,7 +278,7 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J17_ESDAndZapperCurrenciesAreChosen()
+    public void ESDAndZapperCurrenciesAreChosen()
     {
         mServer.ESDCurrencies.AddRange(new[] { new KeyValuePair<string, string>("UGX", "101"), new KeyValuePair<string, string>("USD", "102") });
         mServer.ZapperCurrencies.AddRange(new[] { new ComboStruct { Text = "ZAR" }, new ComboStruct { Text = "USD" } });
@@ -293,7 +293,7 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J17_ReviewsAreRetrievedForTheChosenUserAndTheFormStaysOpen()
+    public void ReviewsAreRetrievedForTheChosenUserAndTheFormStaysOpen()
     {
         mServer.SaveUser(new SdlUser { UserID = 5, Name = "Anna" });
         mServer.SaveUser(new SdlUser { UserID = 6, Name = "Ben" });
@@ -311,7 +311,7 @@ public class SulUtilsTests
     [Theory]
     [InlineData(1, true)]
     [InlineData(0, false)]
-    public void J17_FutureESDStartDateIsRefused(int pDaysAhead, bool pRefused)
+    public void FutureESDStartDateIsRefused(int pDaysAhead, bool pRefused)
     {
         SuhVenueForm lForm = openVenue(new SdlVenueInfo { Interfaces = new SdlInterfaces { ESDStartDate = DateTime.Today.AddDays(-30) } });
         DateTimePicker lPicker = get<DateTimePicker>(lForm, "ESDStartDatePicker");
@@ -321,7 +321,7 @@ public class SulUtilsTests
     }
 
     [Fact]
-    public void J17_NightsBridgeAndCasualSalesOverrideRemoteSettings()
+    public void NightsBridgeAndCasualSalesOverrideRemoteSettings()
     {
         SuhVenueForm lForm = openVenue(new SdlVenueInfo { POSRemoteResIPAddr = "127.0.0.1", POSRemoteResIPPort = 8090, ManagePOSGratuities = true });
         get<TextBox>(lForm, "NightsBridgeBBIDTxb").Text = "BB42";
